@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Auth
+{
+    public static class AuthRuntime
+    {
+        public static MonoBehaviour CoroutineHost { get; set; }
+    }
+}
