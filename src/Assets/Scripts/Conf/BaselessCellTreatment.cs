@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Conf
+{
+    public enum BaselessCellTreatment
+    {
+        Mark,
+        Disable,
+        Error,
+        IndicateError = Error
+    }
+}

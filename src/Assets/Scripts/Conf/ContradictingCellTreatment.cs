@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Conf
+{
+    public enum ContradictingCellTreatment
+    {
+        Disable,
+        Error,
+        Mark
+    }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Conf
+{
+    public enum FieldSessionMode
+    {
+        GeneratedPlay,
+        OwnPlay,
+        Edit,
+        CompetitionPlay,
+        Progress
+    }
+}

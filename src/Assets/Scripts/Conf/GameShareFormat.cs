@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Conf
+{
+    public enum GameShareFormat
+    {
+        Classic,
+        Base64Url
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Conf
+{
+    public enum TargetNumberDisplay
+    {
+        Show
+    }
+}

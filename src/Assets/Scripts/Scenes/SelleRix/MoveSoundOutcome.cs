@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum MoveSoundOutcome
+    {
+        None,
+        CellDeleted,
+        WrongMove,
+        GoodMove,
+        UnconnectedMove
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum NumberSetKind
+    {
+        Integers,
+        Cyclic,
+        Permutation,
+        DirectSum
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum PlayArea
+    {
+        NONE
+    }
+}

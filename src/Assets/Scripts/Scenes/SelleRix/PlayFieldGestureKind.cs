@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum PlayFieldGestureKind
+    {
+        None,
+        Pinch,
+        Pan
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Scenes.SelleRix.Tutorial
+{
+    public enum TutorialSwipeDirection
+    {
+        None,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum UserGamesContextMenuItem
+    {
+        CreateFolder,
+        CreateListFromFolder,
+        Rename,
+        Delete
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum UserGamesEntryKind
+    {
+        Folder,
+        Game,
+        GameList
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum UserGamesPointerIntent
+    {
+        Pending,
+        Scroll,
+        ArmDrag
+    }
+}

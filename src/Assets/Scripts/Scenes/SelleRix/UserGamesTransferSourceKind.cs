@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Scenes.SelleRix
+{
+    public enum UserGamesTransferSourceKind
+    {
+        None,
+        StorageFile,
+        StorageFolder,
+        FieldContent,
+        SharingClipboard
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Util
+{
+    public enum FieldType
+    {
+        PlayField,
+        ChooseField
+    }
+}

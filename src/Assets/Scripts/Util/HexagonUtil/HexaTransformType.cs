@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Util.HexagonUtil
+{
+    public enum HexaTransformType
+    {
+        Rotate60AroundPoint,
+        MoveByVector,
+        FlipAroundHorizontalAxis,
+        FlipAroundVerticalAxis
+    }
+}

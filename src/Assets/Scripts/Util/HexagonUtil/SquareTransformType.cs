@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Util.HexagonUtil
+{
+    public enum SquareTransformType
+    {
+        Rotate90AroundPoint,
+        MoveByVector,
+        FlipAroundHorizontalAxis,
+        FlipAroundVerticalAxis
+    }
+}

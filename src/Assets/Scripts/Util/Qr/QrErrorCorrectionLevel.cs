@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Util.Qr
+{
+    public enum QrErrorCorrectionLevel
+    {
+        L,
+        M,
+        Q,
+        H
+    }
+}
