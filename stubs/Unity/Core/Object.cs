@@ -1,0 +1,262 @@
+// Plain stand-in for the Unity engine (not Unity): only the members the game calls.
+using System;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61
+    }
+
+    public enum FindObjectsSortMode
+    {
+        None = 0,
+        InstanceID = 1
+    }
+
+    public enum FindObjectsInactive
+    {
+        Exclude = 0,
+        Include = 1
+    }
+
+    /// <summary>Base of every engine object: name, destroy state and Unity's "== null after Destroy".</summary>
+    public class Object
+    {
+        private static int nextInstanceId = 1;
+
+        [NonSerialized] internal bool destroyed;
+        [NonSerialized] internal bool destroyQueued;
+        [NonSerialized] private readonly int instanceId;
+        [NonSerialized] private string objectName = "";
+
+        public Object()
+        {
+            instanceId = nextInstanceId++;
+        }
+
+        public virtual string name
+        {
+            get { return objectName; }
+            set { objectName = value ?? ""; }
+        }
+
+        public HideFlags hideFlags { get; set; }
+
+        public int GetInstanceID()
+        {
+            return instanceId;
+        }
+
+        public override string ToString()
+        {
+            return name + " (" + GetType().FullName + ")";
+        }
+
+        public override bool Equals(object other)
+        {
+            if (other != null && !(other is Object)) return false;
+            return CompareObjects(this, (Object)other);
+        }
+
+        public override int GetHashCode()
+        {
+            return instanceId;
+        }
+
+        private static bool IsNullOrDestroyed(Object o)
+        {
+            return ReferenceEquals(o, null) || o.destroyed;
+        }
+
+        private static bool CompareObjects(Object a, Object b)
+        {
+            bool aNull = IsNullOrDestroyed(a);
+            bool bNull = IsNullOrDestroyed(b);
+            if (aNull && bNull) return true;
+            if (aNull || bNull) return false;
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator ==(Object a, Object b)
+        {
+            return CompareObjects(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b)
+        {
+            return !CompareObjects(a, b);
+        }
+
+        public static implicit operator bool(Object o)
+        {
+            return !IsNullOrDestroyed(o);
+        }
+
+        // ---------- destroy ----------
+
+        public static void Destroy(Object obj)
+        {
+            Destroy(obj, 0f);
+        }
+
+        public static void Destroy(Object obj, float t)
+        {
+            if (IsNullOrDestroyed(obj)) return;
+            Engine.QueueDestroy(obj, t);
+        }
+
+        public static void DestroyImmediate(Object obj)
+        {
+            DestroyImmediate(obj, false);
+        }
+
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        {
+            if (IsNullOrDestroyed(obj)) return;
+            Engine.DestroyNow(obj);
+        }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+        }
+
+        // ---------- instantiate ----------
+
+        public static Object Instantiate(Object original)
+        {
+            return Cloner.Instantiate(original, null, false, false, Vector3.zero, Quaternion.identity);
+        }
+
+        public static Object Instantiate(Object original, Transform parent)
+        {
+            return Cloner.Instantiate(original, parent, false, false, Vector3.zero, Quaternion.identity);
+        }
+
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
+        {
+            return Cloner.Instantiate(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
+        }
+
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        {
+            return Cloner.Instantiate(original, null, false, true, position, rotation);
+        }
+
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
+        {
+            return Cloner.Instantiate(original, parent, false, true, position, rotation);
+        }
+
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            return (T)Instantiate((Object)original);
+        }
+
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        {
+            return (T)Instantiate((Object)original, parent);
+        }
+
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            return (T)Instantiate((Object)original, parent, worldPositionStays);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            return (T)Instantiate((Object)original, position, rotation);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            return (T)Instantiate((Object)original, position, rotation, parent);
+        }
+
+        // ---------- find ----------
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            return FindObjectOfType<T>(false);
+        }
+
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
+        {
+            foreach (Object o in Engine.FindObjects(typeof(T), includeInactive))
+            {
+                return (T)o;
+            }
+            return null;
+        }
+
+        public static Object FindObjectOfType(Type type)
+        {
+            foreach (Object o in Engine.FindObjects(type, false))
+            {
+                return o;
+            }
+            return null;
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return FindObjectsOfType<T>(false);
+        }
+
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
+        {
+            List<T> list = new List<T>();
+            foreach (Object o in Engine.FindObjects(typeof(T), includeInactive))
+            {
+                list.Add((T)o);
+            }
+            return list.ToArray();
+        }
+
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            return new List<Object>(Engine.FindObjects(type, false)).ToArray();
+        }
+
+        public static T FindFirstObjectByType<T>() where T : Object
+        {
+            return FindObjectOfType<T>(false);
+        }
+
+        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
+        {
+            return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
+        }
+
+        public static T FindAnyObjectByType<T>() where T : Object
+        {
+            return FindObjectOfType<T>(false);
+        }
+
+        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
+        {
+            return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
+        }
+
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
+        {
+            return FindObjectsOfType<T>(false);
+        }
+
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
+        {
+            return FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
+        }
+    }
+}
