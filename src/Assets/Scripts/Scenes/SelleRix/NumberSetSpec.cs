@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Text;
 using Assets.Scripts.Scenes.SelleRix.Ui;
 using Assets.Scripts.Util;
+using HexagonUtil = Assets.Scripts.Util.HexagonUtil;
 using UnityEngine;
 
 namespace Assets.Scripts.Scenes.SelleRix

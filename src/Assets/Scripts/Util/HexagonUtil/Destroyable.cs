@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Util.HexagonUtil
+{
+    public interface Destroyable
+    {
+        void Destroy();
+    }
+}
