@@ -1,3 +1,4 @@
+using Assets.Scripts.Scenes.SelleRix;
 using Assets.Scripts.Util;
 using Assets.Scripts.Util.HexagonUtil;
 using Prefabs;
@@ -92,9 +93,9 @@ public class FieldScript : MonoBehaviour
 
     public void InitHpArrContent()
     {
-        var factors = ctrScript.gamset.GetCellScaleMults(forPrefab: true);
-        float slotWidth = factors.slotWidth;
-        float slotHeight = factors.slotHeight;
+        var factors = ctrScript.gamset.GetCellScaleMults(isSquare: true);
+        float slotWidth = factors.x;
+        float slotHeight = factors.y;
 
         GameObject hexSquare = Resources.Load<GameObject>("Prefabs/Square");
         if (hexSquare == null)

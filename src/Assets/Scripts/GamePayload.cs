@@ -620,14 +620,14 @@ namespace Assets.Scripts.Scenes.SelleRix
                 sb,
                 taskOnly.t,
                 taskOnly.Representation,
-                useRepresentationForValues: !taskOnly.IsDecimalRepresentation,
+                asString: !taskOnly.IsDecimalRepresentation,
                 allowMissingValue: true);
             sb.Append(",\"s\":");
             Game.AppendXyValueArr(
                 sb,
                 taskOnly.s,
                 taskOnly.Representation,
-                useRepresentationForValues: !taskOnly.IsDecimalRepresentation);
+                asString: !taskOnly.IsDecimalRepresentation);
             if (!taskOnly.IsDecimalRepresentation)
             {
                 sb.Append(",\"r\":");

@@ -15,12 +15,12 @@ namespace Assets.Scripts.Scenes.SelleRix
         {
             if (Host == null || Node == null) return;
             var source = Node.IsFolder
-                ? UserGamesTransferSourceKind.Folder
-                : UserGamesTransferSourceKind.File;
+                ? UserGamesTransferSourceKind.StorageFolder
+                : UserGamesTransferSourceKind.StorageFile;
             bool canArm = UserGamesTapDragClassifier.CanArmDrag(
                 source,
                 Node.IsFolder,
-                dragEnabled: true,
+                canArmZone: true,
                 isProtectedRoot: StringStoreOps.IsProtectedRoot(Node.FullPath));
             Host.OnHoldPressBegan(source, Node.FullPath, Node, eventData.position, canArm, GetComponent<Image>());
         }

@@ -130,7 +130,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return;
             }
 
-            SelleRixOverlayWidgets.RefreshScrollableBody(bodyLabel, includeVerticalScrollbar: true);
+            SelleRixOverlayWidgets.RefreshScrollableBody(bodyLabel, resetToTop: true);
         }
 
         private void ApplyOverlayLayout()

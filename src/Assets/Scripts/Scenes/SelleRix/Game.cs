@@ -3,10 +3,7 @@ using UnityEngine;
 using System.Text;
 using Newtonsoft.Json;
 
-using Assets.ArClasses;
 using System;
-using Assets.Scripts.Equations;
-using Assets.Scripts.Solver;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Conf;
 using Assets.Scripts.App;

@@ -2,7 +2,6 @@ using Assets.Scripts.Util;
 using Assets.Scripts.Conf;
 using Assets.Scripts.App;
 using Assets.Scripts.Scenes.SelleRix.Tutorial;
-using Assets.Scripts.Scenes.DispCon;
 using System.Collections.Generic;
 using System;
 using System.Linq;
@@ -366,7 +365,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             IReadOnlyList<string> validCodes = NumberRepresentation.GetCodesCompatibleWith(
                 gameLogic.CollectPlayFieldIntegerValues(),
                 NumberRepresentation.Active.Code,
-                excludeComplementaryRepresentations: !AllowedNumbers.AllowsComplementRepresentations);
+                excludeComplements: !AllowedNumbers.AllowsComplementRepresentations);
             bool compatible = false;
             for (int i = 0; i < validCodes.Count; i++)
                 if (string.Equals(validCodes[i], newCode, StringComparison.Ordinal)) { compatible = true; break; }

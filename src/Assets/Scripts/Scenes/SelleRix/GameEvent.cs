@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using Assets.Scripts.Conf;
-using Assets.Scripts.Prefabs;
+using Prefabs;
 
 namespace Assets.Scripts.Scenes.SelleRix
 {

@@ -1,4 +1,3 @@
-using Assets.Scripts.Audio;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Conf;
 using Assets.Scripts.App;
@@ -449,7 +448,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                     currentIntermediateBlinkCoroutine = EndOfGameCOR.GetInstance(ctr, null,
                         OnIntermediateTargetBlinkFinished, -1f,
                         intermediateCell.Path, intermediateCell,
-                        ctr.Disp.MyUserConf.MyGameSettings, 3);
+                        ctr.Disp.MyUserConf.MyGameSettings, 3, false);
                     currentIntermediateBlinkCoroutine.Start();
                 }
             }
@@ -1987,7 +1986,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             // Zwischenblinken: zeigt den Weg zum erreichten Ziel, waehrend das naechste Ziel
             // bereits freigegeben wird.
             var intermediateCor = EndOfGameCOR.GetInstance(ctr, null, OnIntermediateTargetBlinkFinished, -1f,
-                achievedTarget.Path, achievedTarget, ctr.Disp.MyUserConf.MyGameSettings, 3);
+                achievedTarget.Path, achievedTarget, ctr.Disp.MyUserConf.MyGameSettings, 3, false);
             currentIntermediateBlinkCoroutine = intermediateCor;
 
             // Erreichtes Ziel bleibt als erreicht markiert.
@@ -2464,12 +2463,12 @@ namespace Assets.Scripts.Scenes.SelleRix
             }
 
             pendingMoveSound = GameMoveSoundResolver.Resolve(
-                isPlayLike: ctr?.Disp?.IsPlayLikeMode == true,
-                undoRedoMutation: false,
+                isHexplayer: ctr?.Disp?.IsPlayLikeMode == true,
+                isUndoRedo: false,
                 oldValue: evt.OldValue,
-                currentText: hex.Text,
-                arithmeticError: arithmeticError,
-                reachesTarget: hex.IsGrounded);
+                newValue: hex.Text,
+                isArithmeticError: arithmeticError,
+                isGrounded: hex.IsGrounded);
         }
 
         private void PlayMoveSoundIfNeeded()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Conf;
-using Assets.Scripts.Prefabs;
+using Prefabs;
 using Assets.Scripts.Util.HexagonUtil;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -248,17 +248,17 @@ namespace Assets.Scripts.Scenes.SelleRix
                 {
                     continue;
                 }
-                (g.t[i][0], g.t[i][1]) = st.doTransform(x: orig.t[i][0], y: orig.t[i][1]);
+                (g.t[i][0], g.t[i][1]) = st.doTransform(origX: orig.t[i][0], origY: orig.t[i][1]);
             }
             for (int i = 0; i < g.s.Length; i++)
             {
-                (g.s[i][0], g.s[i][1]) = st.doTransform(x: orig.s[i][0], y: orig.s[i][1]);
+                (g.s[i][0], g.s[i][1]) = st.doTransform(origX: orig.s[i][0], origY: orig.s[i][1]);
             }
             if (g.sol != null)
             {
                 for (int i = 0; i < g.sol.Length; i++)
                 {
-                    (g.sol[i][0], g.sol[i][1]) = st.doTransform(x: orig.sol[i][0], y: orig.sol[i][1]);
+                    (g.sol[i][0], g.sol[i][1]) = st.doTransform(origX: orig.sol[i][0], origY: orig.sol[i][1]);
                 }
             }
             return g;
@@ -273,17 +273,17 @@ namespace Assets.Scripts.Scenes.SelleRix
                 {
                     continue;
                 }
-                (g.t[i][0], g.t[i][1]) = ht.doTransform(x: orig.t[i][0], y: orig.t[i][1]);
+                (g.t[i][0], g.t[i][1]) = ht.doTransform(origX: orig.t[i][0], origY: orig.t[i][1]);
             }
             for (int i = 0; i < g.s.Length; i++)
             {
-                (g.s[i][0], g.s[i][1]) = ht.doTransform(x: orig.s[i][0], y: orig.s[i][1]);
+                (g.s[i][0], g.s[i][1]) = ht.doTransform(origX: orig.s[i][0], origY: orig.s[i][1]);
             }
             if (g.sol != null)
             {
                 for (int i = 0; i < g.sol.Length; i++)
                 {
-                    (g.sol[i][0], g.sol[i][1]) = ht.doTransform(x: orig.sol[i][0], y: orig.sol[i][1]);
+                    (g.sol[i][0], g.sol[i][1]) = ht.doTransform(origX: orig.sol[i][0], origY: orig.sol[i][1]);
                 }
             }
             return g;
@@ -301,8 +301,8 @@ namespace Assets.Scripts.Scenes.SelleRix
                     continue;
                 }
 
-                if (!RowSegmentLimit.CandidateAllowed(existing: pathSoFar, newX: hex.X, newY: hex.Y, newIsMiddle: isMiddle,
-                        colCnt: colCnt, halfRowCnt: halfRowCnt))
+                if (!RowSegmentLimit.CandidateAllowed(path: pathSoFar, candidateX: hex.X, candidateY: hex.Y, isMiddle: isMiddle,
+                        columns: colCnt, halfRowCount: halfRowCnt))
                 {
                     continue;
                 }
@@ -558,7 +558,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                     }
                 }
 
-                sourceList.Add(new PrimitiveCell(newX, newY, value));
+                sourceList.Add(new PrimitiveCell(newX, newY, value, 0));
                 if (!useAlgebraicSampling && value != 0)
                 {
                     gcd = Gcd(gcd, value);
@@ -592,7 +592,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         public Game GetGame()    // Just for tests
         {
-            return Game.FromJson(arg: @"
+            return Game.FromJson(str: @"
                 {
                     ""t"":[2, 0, -2]
                    ,""s"":[[4, 2, 1], [3, 2, -1], [3, 1, -1]]

@@ -562,20 +562,20 @@ namespace Assets.Scripts.Scenes.SelleRix
             var saveOptions = BuildSaveGameOptions(gl);
 
             userGamesPanel.Open(
-                onLoad: OnGameLoadedFromPanel,
-                onSave: (kind, msg, currentGameOnly) =>
+                onLoaded: OnGameLoadedFromPanel,
+                jsonProvider: (kind, msg, currentGameOnly) =>
                 {
                     if (!CanSaveCurrentGame()) return null;
                     var currentGl = Disp.GameControllerSCR?.MyGameLogic;
                     return SerializeGameForSave(kind, currentGl, msg, currentGameOnly);
                 },
-                saveOptions: saveOptions,
-                suggestedSaveStamp: suggestedStamp,
-                suggestedMessage: listMsg,
-                onOpenFolderRequested: _ => { },
-                onEndOfGame: null,
-                canSave: CanSaveCurrentGame,
-                onGameListSelected: OnGameListLoadedFromPanel);
+                options: saveOptions,
+                defaultName: suggestedStamp,
+                initialMsg: listMsg,
+                onSaved: _ => { },
+                onClosed: null,
+                canSaveCurrentField: CanSaveCurrentGame,
+                onListLoaded: OnGameListLoadedFromPanel);
         }
 
         /// <summary>Редактор: подтверждение поддера «удалить» в буфере открытого списка.</summary>
@@ -613,17 +613,17 @@ namespace Assets.Scripts.Scenes.SelleRix
                 listMsg = game.msg;
 
             userGamesPanel.Open(
-                onLoad: OnGameLoadedFromPanel,
-                onSave: (kind, msg, currentGameOnly) =>
+                onLoaded: OnGameLoadedFromPanel,
+                jsonProvider: (kind, msg, currentGameOnly) =>
                     SerializeGameForSave(GameSaveKind.WithSolution,
                         gl, msg, currentGameOnly),
-                saveOptions: SaveGameOptions.ForcedKind(GameSaveKind.WithSolution),
-                suggestedSaveStamp: suggested,
-                suggestedMessage: listMsg,
-                onOpenFolderRequested: _ => { },
-                onEndOfGame: GoToMainMenuFromEndOfGame,
-                canSave: () => true,
-                onGameListSelected: null);
+                options: SaveGameOptions.ForcedKind(GameSaveKind.WithSolution),
+                defaultName: suggested,
+                initialMsg: listMsg,
+                onSaved: _ => { },
+                onClosed: GoToMainMenuFromEndOfGame,
+                canSaveCurrentField: () => true,
+                onListLoaded: null);
         }
 
         private void GoToMainMenuFromEndOfGame()
@@ -805,7 +805,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private void StopTutorialIfRunning()
         {
-            Disp?.AbortTutorialSession(restoreEditorSession: false);
+            Disp?.AbortTutorialSession(markCompleted: false);
         }
 
         public void ToCreatorPlayer()

@@ -298,7 +298,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
                 return;
             }
             baselinePrefs.ApplyTo(disp.MyUserConf.MyGameSettings);
-            disp.ApplyLanguage(disp.MyUserConf.MyGameSettings.LanguageCode, persist: false);
+            disp.ApplyLanguage(disp.MyUserConf.MyGameSettings.LanguageCode, persistSettings: false);
             disp.GameAudioSCR?.ApplyVolumes(
                 disp.MyUserConf.MyGameSettings.BackgroundMusicVolumePercent,
                 disp.MyUserConf.MyGameSettings.SoundEffectsVolumePercent);
@@ -339,7 +339,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
             if (disp?.MyUserConf?.MyGameSettings == null) {
                 return;
             }
-            disp.ApplyLanguage(disp.MyUserConf.MyGameSettings.LanguageCode, persist: false);
+            disp.ApplyLanguage(disp.MyUserConf.MyGameSettings.LanguageCode, persistSettings: false);
             SelleRixUiStyleProvider.ApplyFromGameSettings(disp.MyUserConf.MyGameSettings);
             SelleRixUiStyleProvider.ApplyAndRefresh();
             disp.GameAudioSCR?.ApplyVolumes(
@@ -371,7 +371,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
             inputScope = SelleRixUgUiDialogScaffold.EnsureInputScope(contentRoot);
             inputScope.SetCancelAction(CancelChanges);
             SelleRixUgUiDialogScaffold.ScrollAreaResult scrollResult =
-                SelleRixUgUiDialogScaffold.CreateScrollArea(contentRoot, dialogMetrics, "SettingsScroll", enableVerticalNavigation: true, inputScope: inputScope);
+                SelleRixUgUiDialogScaffold.CreateScrollArea(contentRoot, dialogMetrics, "SettingsScroll", useSettingsPadding: true, inputScope: inputScope);
             scrollContent = scrollResult.Content;
             titleLabel = SelleRixUgUiDialogScaffold.CreateTitle(scrollContent, "Title", string.Empty, dialogMetrics);
 
@@ -860,7 +860,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
             }
 
             string languageCode = GameSettings.SupportedLanguageCodes[index];
-            disp.ApplyLanguage(languageCode, persist: false);
+            disp.ApplyLanguage(languageCode, persistSettings: false);
             ApplyLocalizedLabels();
             MarkSettingsEdited();
         }
@@ -1094,7 +1094,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
             }
 
             disp.MyUserConf.MyGameSettings.ApplyPersistedSettingsDefaults();
-            disp.ApplyLanguage(disp.MyUserConf.MyGameSettings.LanguageCode, persist: false);
+            disp.ApplyLanguage(disp.MyUserConf.MyGameSettings.LanguageCode, persistSettings: false);
             SelleRixUiStyleProvider.ApplyFromGameSettings(disp.MyUserConf.MyGameSettings);
             SelleRixUiStyleProvider.ApplyAndRefresh();
             SyncUiFromGameSettings();

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using Assets.Scripts.Scenes.SelleRix;
 using Assets.Scripts.Conf;
-using Assets.Scripts.Scenes.SelleRix.CellLabelSetTypes;
 
 namespace Prefabs
 {

@@ -1,6 +1,5 @@
-using Assets.Conf.SelleRix;
 using Assets.Scripts.Util;
-using Assets.Scripts.Prefabs;
+using Prefabs;
 using Assets.Scripts.Conf;
 using UnityEngine;
 

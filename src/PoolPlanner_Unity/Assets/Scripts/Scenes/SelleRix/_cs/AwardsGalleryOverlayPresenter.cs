@@ -277,7 +277,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 scrollHostRt,
                 dialogMetrics,
                 "AwardsScroll",
-                wrapContentWidth: false,
+                useSettingsPadding: false,
                 inputScope: inputScope);
             listContent = scrollResult.Content;
 
