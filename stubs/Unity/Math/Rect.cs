@@ -27,6 +27,11 @@ namespace UnityEngine
             m_Height = size.y;
         }
 
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
+        {
+            return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+        }
+
         public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }

@@ -317,6 +317,24 @@ namespace UnityEngine.StandIn
             return m;
         }
 
+        internal static void CallScriptableMessage(ScriptableObject so, string name)
+        {
+            for (Type t = so.GetType(); t != null && t != typeof(ScriptableObject); t = t.BaseType)
+            {
+                MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (m == null) continue;
+                try
+                {
+                    m.Invoke(so, null);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                }
+                return;
+            }
+        }
+
         internal static bool HasMessage(MonoBehaviour mb, string name)
         {
             return FindMethod(mb.GetType(), name) != null;
@@ -404,11 +422,26 @@ namespace UnityEngine.StandIn
             }
         }
 
-        internal static void BroadcastAll(string message)
+        /// <summary>OnApplicationFocus(hasFocus) to every running behaviour that declares it.</summary>
+        internal static void SendFocus(bool hasFocus)
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
-                if (Runs(mb)) CallMessage(mb, message);
+                if (!Runs(mb)) continue;
+                for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    MethodInfo m = t.GetMethod("OnApplicationFocus", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(bool) }, null);
+                    if (m == null) continue;
+                    try
+                    {
+                        m.Invoke(mb, new object[] { hasFocus });
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Debug.LogException(e.InnerException ?? e);
+                    }
+                    break;
+                }
             }
         }
 

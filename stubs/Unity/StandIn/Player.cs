@@ -9,8 +9,9 @@ namespace UnityEngine.StandIn
     /// The player loop of the Unity stand-in, for the host program and the tests.
     /// <para>Reset() destroys every object and clears coroutines, Invoke calls, time, input, the prefab registry,
     /// the clipboard and the in-memory PlayerPrefs cache (test isolation; the PlayerPrefs file stays).</para>
-    /// <para>Step(delta) runs one frame: this frame's input edges, Start of behaviours not yet started, Update,
-    /// Invoke calls, coroutines, LateUpdate, WaitForEndOfFrame coroutines, the destroy queue, web-request completion,
+    /// <para>Step(delta) runs one frame: this frame's input edges, Start of behaviours not yet started (in the first frame
+    /// after Reset also OnApplicationFocus(true), as the player sends at start), Update,
+    /// Invoke calls, coroutines, LateUpdate, the LateFrame event, WaitForEndOfFrame coroutines, the destroy queue, web-request completion,
     /// then time advances by delta (scaled by Time.timeScale for Time.time/deltaTime).</para>
     /// <para>RunFrames/RunSeconds/RunUntil repeat Step. RunUntil returns true as soon as the condition holds
     /// (checked before each frame), false when maxSeconds of frames have run without it.</para>
@@ -30,8 +31,12 @@ namespace UnityEngine.StandIn
 
         public static bool QuitRequested { get; internal set; }
 
+        /// <summary>Raised once a frame right after LateUpdate (Unity's "canvases will render" moment); the UI lays out here.</summary>
+        public static event Action LateFrame;
+
         public static void Reset()
         {
+            Networking.UnityWebRequest.AbortAll();
             Engine.ResetAll();
             foreach (GameObject p in prefabs.Values)
             {
@@ -42,6 +47,8 @@ namespace UnityEngine.StandIn
             Input.ResetAll();
             HostInput.ResetAll();
             PlayerPrefs.ResetCache();
+            Resources.ClearCache();
+            AudioListener.pause = false;
             GUIUtility.systemCopyBuffer = "";
             QuitRequested = false;
         }
@@ -53,13 +60,16 @@ namespace UnityEngine.StandIn
             Time.deltaTimeValue = deltaSeconds * Time.timeScale;
             HostInput.ApplyFrame();
             Engine.StartPhase();
+            if (Engine.tick == 1) Engine.SendFocus(true);
             Engine.UpdatePhase("Update");
             Engine.InvokePhase();
             Engine.CoroutinePhase(false);
             Engine.UpdatePhase("LateUpdate");
+            Action lateFrame = LateFrame;
+            if (lateFrame != null) lateFrame();
             Engine.CoroutinePhase(true);
             Engine.DestroyPhase();
-            // Networking.UnityWebRequest.CompleteFinished();
+            Networking.UnityWebRequest.CompleteFinished(deltaSeconds);
             Time.timeValue += Time.deltaTimeValue;
             Time.unscaledTimeValue += deltaSeconds;
             Time.realtimeValue += deltaSeconds;
@@ -140,6 +150,8 @@ namespace UnityEngine.StandIn
         {
             Application.persistentDataPathValue = path;
             PlayerPrefs.ResetCache();
+            Resources.ClearCache();
+            AudioListener.pause = false;
         }
 
         public static void SetAbsoluteUrl(string url)
@@ -155,8 +167,8 @@ namespace UnityEngine.StandIn
 
         public static string ResourcesRoot
         {
-            get { return null; }
-            set { }
+            get { return Resources.Root; }
+            set { Resources.Root = value; }
         }
 
         public static void RegisterPrefab(string resourcesPath, GameObject prefab)
