@@ -100,10 +100,6 @@ namespace UnityEngine
         {
         }
 
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
         }
@@ -179,11 +175,6 @@ namespace UnityEngine
             return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
         }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return Create(texture, rect, pivot, 100f);
-        }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
             if (texture == null) return null;
@@ -199,7 +190,6 @@ namespace UnityEngine
 
         public Texture2D texture { get { return tex; } }
         public Rect rect { get { return spriteRect; } }
-        public Rect textureRect { get { return spriteRect; } }
         public Vector2 pivot { get { return pivotPixels; } }
         public float pixelsPerUnit { get { return ppu; } }
         public Vector4 border { get { return spriteBorder; } }

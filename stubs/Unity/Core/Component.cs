@@ -124,21 +124,6 @@ namespace UnityEngine
         {
             return gameObjectRef.GetComponentInParent(type, false);
         }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return gameObjectRef.GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            return gameObjectRef.GetComponentsInParent<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName)
-        {
-            gameObjectRef.SendMessage(methodName);
-        }
     }
 
     /// <summary>A component that can be enabled and disabled.</summary>

@@ -15,13 +15,11 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal int lastTick;
         internal object waitingOn;
         internal float resumeAt;
-        internal bool waitEndOfFrame;
 
         internal Coroutine()
         {
@@ -37,11 +35,6 @@ namespace UnityEngine
         {
             this.seconds = seconds;
         }
-    }
-
-    /// <summary>Resumes after LateUpdate of the current frame.</summary>
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
     }
 
     /// <summary>A yield instruction that waits while keepWaiting is true (checked once a frame).</summary>
@@ -135,30 +128,9 @@ namespace UnityEngine
             get { return isDoneFlag; }
         }
 
-        public virtual float progress
-        {
-            get { return isDoneFlag ? 1f : 0f; }
-        }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDoneFlag) value(this);
-                else completedHandlers += value;
-            }
-            remove { completedHandlers -= value; }
-        }
-
-        private Action<AsyncOperation> completedHandlers;
-
         internal void SetDone()
         {
-            if (isDoneFlag) return;
             isDoneFlag = true;
-            Action<AsyncOperation> h = completedHandlers;
-            completedHandlers = null;
-            if (h != null) h(this);
         }
     }
 }

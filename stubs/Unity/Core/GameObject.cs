@@ -13,10 +13,6 @@ namespace UnityEngine
         [NonSerialized] internal bool activeSelfFlag = true;
         [NonSerialized] internal bool isAssetRoot;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, null)
         {
         }
@@ -93,8 +89,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStatic { get; set; }
-
         public void SetActive(bool value)
         {
             if (destroyed || activeSelfFlag == value) return;
@@ -132,24 +126,9 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-            {
-                if (c.GetType().Name == type && !c.destroyed) return c;
-            }
-            return null;
-        }
-
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
             return component != null;
         }
 
@@ -276,36 +255,7 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> list = new List<T>();
-            Transform t = transformRef;
-            while (t != null)
-            {
-                GameObject g = t.gameObjectRef;
-                if (includeInactive || g.activeInHierarchy)
-                {
-                    foreach (Component c in g.components)
-                    {
-                        if (c is T && !c.destroyed) list.Add((T)(object)c);
-                    }
-                }
-                t = t.parentRef;
-            }
-            return list.ToArray();
-        }
-
         // ---------- messages ----------
-
-        public void SendMessage(string methodName)
-        {
-            Engine.SendMessage(this, methodName);
-        }
 
         // ---------- find ----------
 
@@ -313,21 +263,6 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             return Engine.FindActive(name);
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return Engine.FindWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return Engine.FindWithTag(tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Engine.FindAllWithTag(tag);
         }
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    /// <summary>Base of the game's scripts: lifecycle messages, coroutines and Invoke.</summary>
+    /// <summary>Base of the game's scripts: lifecycle messages and coroutines.</summary>
     public class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal bool awoken;
@@ -14,23 +14,9 @@ namespace UnityEngine
         [NonSerialized] internal bool enableCalled;
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            return Engine.StartCoroutine(this, routine, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            IEnumerator routine = Engine.InvokeNamed(this, methodName, value) as IEnumerator;
-            if (routine == null) return null;
-            return Engine.StartCoroutine(this, routine, methodName);
+            return Engine.StartCoroutine(this, routine);
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -43,44 +29,14 @@ namespace UnityEngine
             Engine.StopCoroutine(this, routine);
         }
 
+        /// <summary>Stops only coroutines started by name (StartCoroutine(string)); the game starts none that way, so nothing stops.</summary>
         public void StopCoroutine(string methodName)
         {
-            Engine.StopCoroutine(this, methodName);
         }
 
         public void StopAllCoroutines()
         {
             Engine.StopAllCoroutines(this);
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            Engine.Invoke(this, methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            Engine.Invoke(this, methodName, time, repeatRate);
-        }
-
-        public void CancelInvoke()
-        {
-            Engine.CancelInvoke(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            Engine.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Engine.IsInvoking(this, methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

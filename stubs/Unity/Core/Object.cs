@@ -19,18 +19,6 @@ namespace UnityEngine
         HideAndDontSave = 61
     }
 
-    public enum FindObjectsSortMode
-    {
-        None = 0,
-        InstanceID = 1
-    }
-
-    public enum FindObjectsInactive
-    {
-        Exclude = 0,
-        Include = 1
-    }
-
     /// <summary>Base of every engine object: name, destroy state and Unity's "== null after Destroy".</summary>
     public class Object
     {
@@ -53,11 +41,6 @@ namespace UnityEngine
         }
 
         public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
 
         public override string ToString()
         {
@@ -128,10 +111,6 @@ namespace UnityEngine
             Engine.DestroyNow(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
-
         // ---------- instantiate ----------
 
         public static Object Instantiate(Object original)
@@ -200,15 +179,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (Object o in Engine.FindObjects(type, false))
-            {
-                return o;
-            }
-            return null;
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             return FindObjectsOfType<T>(false);
@@ -222,41 +192,6 @@ namespace UnityEngine
                 list.Add((T)o);
             }
             return list.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return new List<Object>(Engine.FindObjects(type, false)).ToArray();
-        }
-
-        public static T FindFirstObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>(false);
-        }
-
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-        {
-            return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-        }
-
-        public static T FindAnyObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>(false);
-        }
-
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-        {
-            return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(false);
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
         }
     }
 }

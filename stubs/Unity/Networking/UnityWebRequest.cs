@@ -26,10 +26,10 @@ namespace UnityEngine.Networking
             DataProcessingError = 4
         }
 
-        public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
+        internal const string kHttpVerbGET = "GET";
+        private const string kHttpVerbPOST = "POST";
+        private const string kHttpVerbPUT = "PUT";
+        private const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         private static readonly List<UnityWebRequest> inFlight = new List<UnityWebRequest>();
@@ -98,9 +98,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
-
         public bool isDone { get { return done; } }
         public Result result { get { return resultValue; } }
         public long responseCode { get { return responseCodeValue; } }
@@ -120,7 +117,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its method cannot be called again.");
-            operation = new UnityWebRequestAsyncOperation(this);
+            operation = new UnityWebRequestAsyncOperation();
             cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             HttpRequestMessage msg;
             try
@@ -215,7 +212,7 @@ namespace UnityEngine.Networking
 
         private bool aborted;
 
-        public void Abort()
+        private void Abort()
         {
             aborted = true;
             if (cancel != null) cancel.Cancel();
@@ -278,12 +275,9 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
+        internal UnityWebRequestAsyncOperation()
         {
-            webRequest = request;
         }
-
-        public UnityWebRequest webRequest { get; private set; }
     }
 
     public abstract class DownloadHandler : IDisposable

@@ -6,26 +6,17 @@ using System.Reflection;
 
 namespace UnityEngine.StandIn
 {
-    /// <summary>The scene, the lifecycle, coroutines, Invoke and the destroy queue behind the object model.</summary>
+    /// <summary>The scene, the lifecycle, coroutines and the destroy queue behind the object model.</summary>
     internal static class Engine
     {
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
-        private static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         private static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 
         /// <summary>Counts player-loop steps; a coroutine step records it so "yield return null" waits for the next step.</summary>
         internal static int tick;
-
-        private sealed class InvokeEntry
-        {
-            public MonoBehaviour target;
-            public string method;
-            public float at;
-            public float repeat;
-        }
 
         // ---------- scene registry ----------
 
@@ -113,25 +104,6 @@ namespace UnityEngine.StandIn
                 if (i < 0 && (!rooted || t == null)) return g;
             }
             return null;
-        }
-
-        internal static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject g in SceneObjects(false))
-            {
-                if (g.CompareTag(tag)) return g;
-            }
-            return null;
-        }
-
-        internal static GameObject[] FindAllWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject g in SceneObjects(false))
-            {
-                if (g.CompareTag(tag)) list.Add(g);
-            }
-            return list.ToArray();
         }
 
         // ---------- components ----------
@@ -335,11 +307,6 @@ namespace UnityEngine.StandIn
             }
         }
 
-        internal static bool HasMessage(MonoBehaviour mb, string name)
-        {
-            return FindMethod(mb.GetType(), name) != null;
-        }
-
         /// <summary>Calls a parameterless message method if the script declares it; exceptions are logged, as Unity does.</summary>
         internal static object CallMessage(MonoBehaviour mb, string name)
         {
@@ -353,40 +320,6 @@ namespace UnityEngine.StandIn
             {
                 Debug.LogException(e.InnerException ?? e);
                 return null;
-            }
-        }
-
-        /// <summary>Calls a method by name with no or one argument (StartCoroutine(string), Invoke, SendMessage).</summary>
-        internal static object InvokeNamed(MonoBehaviour mb, string name, object arg)
-        {
-            for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (m.Name != name) continue;
-                    ParameterInfo[] ps = m.GetParameters();
-                    if (ps.Length > 1 || (ps.Length == 0 && arg != null)) continue;
-                    try
-                    {
-                        return m.Invoke(mb, ps.Length == 0 ? null : new[] { arg });
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        Debug.LogException(e.InnerException ?? e);
-                        return null;
-                    }
-                }
-            }
-            Debug.LogError("Method '" + name + "' not found on " + mb.GetType().Name);
-            return null;
-        }
-
-        internal static void SendMessage(GameObject go, string methodName)
-        {
-            foreach (Component c in go.components.ToArray())
-            {
-                MonoBehaviour mb = c as MonoBehaviour;
-                if (mb != null && !mb.destroyed && FindMethod(mb.GetType(), methodName) != null) CallMessage(mb, methodName);
             }
         }
 
@@ -408,7 +341,7 @@ namespace UnityEngine.StandIn
                     any = true;
                     mb.started = true;
                     IEnumerator routine = CallMessage(mb, "Start") as IEnumerator;
-                    if (routine != null && !mb.destroyed) StartCoroutine(mb, routine, null);
+                    if (routine != null && !mb.destroyed) StartCoroutine(mb, routine);
                 }
                 if (!any) break;
             }
@@ -447,7 +380,7 @@ namespace UnityEngine.StandIn
 
         // ---------- coroutines ----------
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (owner.destroyed || owner.gameObjectRef == null || !owner.gameObjectRef.activeInHierarchy)
@@ -458,7 +391,6 @@ namespace UnityEngine.StandIn
             Coroutine co = new Coroutine();
             co.owner = owner;
             co.routine = routine;
-            co.methodName = methodName;
             co.stack.Push(routine);
             owner.coroutines.Add(co);
             coroutines.Add(co);
@@ -516,10 +448,6 @@ namespace UnityEngine.StandIn
                     co.resumeAt = Time.time + ((WaitForSeconds)current).seconds;
                     co.waitingOn = current;
                 }
-                else if (current is WaitForEndOfFrame)
-                {
-                    co.waitEndOfFrame = true;
-                }
                 else if (current is Coroutine || current is AsyncOperation)
                 {
                     co.waitingOn = current;
@@ -540,7 +468,7 @@ namespace UnityEngine.StandIn
             return true;
         }
 
-        internal static void CoroutinePhase(bool endOfFrame)
+        internal static void CoroutinePhase()
         {
             foreach (Coroutine co in coroutines.ToArray())
             {
@@ -550,10 +478,8 @@ namespace UnityEngine.StandIn
                     Finish(co);
                     continue;
                 }
-                if (co.waitEndOfFrame != endOfFrame) continue;
-                if (!endOfFrame && !Ready(co)) continue;
+                if (!Ready(co)) continue;
                 co.waitingOn = null;
-                co.waitEndOfFrame = false;
                 Advance(co);
             }
         }
@@ -572,57 +498,11 @@ namespace UnityEngine.StandIn
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine co in owner.coroutines.ToArray())
-            {
-                if (co.methodName == methodName) Finish(co);
-            }
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in owner.coroutines.ToArray())
             {
                 Finish(co);
-            }
-        }
-
-        // ---------- Invoke ----------
-
-        internal static void Invoke(MonoBehaviour mb, string method, float time, float repeat)
-        {
-            InvokeEntry e = new InvokeEntry();
-            e.target = mb;
-            e.method = method;
-            e.at = Time.time + time;
-            e.repeat = repeat;
-            invokes.Add(e);
-        }
-
-        internal static void CancelInvoke(MonoBehaviour mb, string method)
-        {
-            invokes.RemoveAll(e => ReferenceEquals(e.target, mb) && (method == null || e.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            return invokes.Exists(e => ReferenceEquals(e.target, mb) && e.method == method);
-        }
-
-        internal static void InvokePhase()
-        {
-            foreach (InvokeEntry e in invokes.ToArray())
-            {
-                if (e.target.destroyed)
-                {
-                    invokes.Remove(e);
-                    continue;
-                }
-                if (Time.time < e.at || !invokes.Contains(e)) continue;
-                if (e.repeat > 0f) e.at += e.repeat;
-                else invokes.Remove(e);
-                InvokeNamed(e.target, e.method, null);
             }
         }
 
@@ -679,7 +559,6 @@ namespace UnityEngine.StandIn
             if (mb != null)
             {
                 StopAllCoroutines(mb);
-                CancelInvoke(mb, null);
                 if (mb.enableCalled)
                 {
                     mb.enableCalled = false;
@@ -702,8 +581,7 @@ namespace UnityEngine.StandIn
                     MonoBehaviour mb = c as MonoBehaviour;
                     if (mb == null || mb.destroyed) continue;
                     StopAllCoroutines(mb);
-                    CancelInvoke(mb, null);
-                    if (mb.enableCalled)
+                        if (mb.enableCalled)
                     {
                         mb.enableCalled = false;
                         CallMessage(mb, "OnDisable");
@@ -749,7 +627,6 @@ namespace UnityEngine.StandIn
             behaviours.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
-            invokes.Clear();
             tick = 0;
         }
     }

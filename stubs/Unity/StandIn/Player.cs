@@ -7,11 +7,11 @@ namespace UnityEngine.StandIn
 {
     /// <summary>
     /// The player loop of the Unity stand-in, for the host program and the tests.
-    /// <para>Reset() destroys every object and clears coroutines, Invoke calls, time, input, the prefab registry,
+    /// <para>Reset() destroys every object and clears coroutines, time, input, the prefab registry,
     /// the clipboard and the in-memory PlayerPrefs cache (test isolation; the PlayerPrefs file stays).</para>
     /// <para>Step(delta) runs one frame: this frame's input edges, Start of behaviours not yet started (in the first frame
     /// after Reset also OnApplicationFocus(true), as the player sends at start), Update,
-    /// Invoke calls, coroutines, LateUpdate, the LateFrame event, WaitForEndOfFrame coroutines, the destroy queue, web-request completion,
+    /// coroutines, LateUpdate, the LateFrame event, the destroy queue, web-request completion,
     /// then time advances by delta (scaled by Time.timeScale for Time.time/deltaTime).</para>
     /// <para>RunFrames/RunSeconds/RunUntil repeat Step. RunUntil returns true as soon as the condition holds
     /// (checked before each frame), false when maxSeconds of frames have run without it.</para>
@@ -62,12 +62,10 @@ namespace UnityEngine.StandIn
             Engine.StartPhase();
             if (Engine.tick == 1) Engine.SendFocus(true);
             Engine.UpdatePhase("Update");
-            Engine.InvokePhase();
-            Engine.CoroutinePhase(false);
+            Engine.CoroutinePhase();
             Engine.UpdatePhase("LateUpdate");
             Action lateFrame = LateFrame;
             if (lateFrame != null) lateFrame();
-            Engine.CoroutinePhase(true);
             Engine.DestroyPhase();
             Networking.UnityWebRequest.CompleteFinished(deltaSeconds);
             Time.timeValue += Time.deltaTimeValue;
