@@ -27,6 +27,11 @@ namespace UnityEngine
             m_Height = size.y;
         }
 
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
+        {
+            return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+        }
+
         public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }
@@ -51,11 +56,6 @@ namespace UnityEngine
         public bool Contains(Vector3 point)
         {
             return Contains((Vector2)point);
-        }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
         }
 
         public static bool operator ==(Rect a, Rect b)
