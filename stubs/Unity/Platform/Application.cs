@@ -45,6 +45,12 @@ namespace UnityEngine
             get { return absoluteURLValue; }
         }
 
+        /// <summary>The player's version ("version+build"), as Unity's Player Settings would give it.</summary>
+        public static string version
+        {
+            get { return "0.9.0+1"; }
+        }
+
         public static string identifier
         {
             get { return "com.ixretro.arcoring"; }
