@@ -112,6 +112,8 @@ public sealed class GServerState
     public readonly object Gate = new();
     public readonly SeedData Seed;
     public TimeSpan AccessTokenLifetime = TimeSpan.FromMinutes(15);
+    /// <summary>While true every connection is dropped, as if the server were unreachable; the state stays.</summary>
+    public volatile bool Offline;
 
     public readonly Dictionary<int, User> Users = new();
     public readonly Dictionary<string, AccessToken> AccessTokens = new();

@@ -2,6 +2,8 @@
 // clients call, under /api/v1 (plus /health and /static), from its in-memory state (GServerState) and the
 // seed files in data/. Errors come FastAPI-style as {"detail": ...}. Listens on http://127.0.0.1:5080
 // unless --urls says otherwise; --AccessTokenSeconds N sets the access-token lifetime (default 900).
+// Typing "offline" on its console drops every connection (as an unreachable server would) while the state
+// stays; "online" answers again.
 using System.IO.Compression;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -38,6 +40,11 @@ public static class GServerApp
         WebApplication app = builder.Build();
         app.Use(async (http, next) =>
         {
+            if (state.Offline)
+            {
+                http.Abort();
+                return;
+            }
             try
             {
                 await next(http);
@@ -323,8 +330,22 @@ internal static class Program
     private static void Main(string[] args)
     {
         WebApplication app = GServerApp.Build(args);
+        GServerState state = GServerApp.StateOf(app);
         app.Start();
         Console.WriteLine("g-server stand-in (not the real server) listening on " + string.Join(", ", app.Urls) + "/api/v1");
+        Console.WriteLine("type 'offline' to drop connections (state kept), 'online' to answer again");
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim() == "offline" || line.Trim() == "online")
+                {
+                    state.Offline = line.Trim() == "offline";
+                    Console.WriteLine("g-server stand-in is " + line.Trim());
+                }
+            }
+        }) { IsBackground = true }.Start();
         app.WaitForShutdown();
     }
 }
