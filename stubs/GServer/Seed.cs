@@ -84,10 +84,10 @@ public sealed class SeedData
         {
             foreach (string file in Directory.GetFiles(listDir, "*.json"))
             {
-                string text = File.ReadAllText(file);
-                if (!ValidGameList(JsonNode.Parse(text)))
+                JsonNode list = JsonNode.Parse(File.ReadAllText(file), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
+                if (!ValidGameList(list))
                     throw new InvalidDataException("game list " + file + " is not a classic game list of 1-30 games");
-                seed.GameLists[Path.GetFileNameWithoutExtension(file)] = text;
+                seed.GameLists[Path.GetFileNameWithoutExtension(file)] = list.ToJsonString();
             }
         }
         return seed;
