@@ -87,7 +87,7 @@ namespace Assets.Scripts.Auth
             if (refreshResult != null && refreshResult.Success)
             {
                 ApiTokenResponse tokens = JsonUtility.FromJson<ApiTokenResponse>(refreshResult.Body);
-                AuthSession.Instance.SetTokens(tokens.access_token, tokens.refresh_token, persist: true);
+                AuthSession.Instance.SetTokens(tokens.access_token, tokens.refresh_token, persist: AuthSession.Instance.IsPersisted);
                 onComplete?.Invoke(true);
             }
             else

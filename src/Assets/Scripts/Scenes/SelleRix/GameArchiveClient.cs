@@ -41,7 +41,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                                          + " detail=" + (result.ErrorDetail ?? result.Body));
                     }
                 },
-                skipAuth: false);
+                useAuth: true);
         }
 
         public static string BuildSolveRequestJson(Game game, int solutionValue)

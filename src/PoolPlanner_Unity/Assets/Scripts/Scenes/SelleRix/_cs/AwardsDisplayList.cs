@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Scripts.Auth.CollectibleApi;
+using static Assets.Scripts.Auth.CollectibleApi;
 
 namespace Assets.Scripts.Scenes.SelleRix
 {

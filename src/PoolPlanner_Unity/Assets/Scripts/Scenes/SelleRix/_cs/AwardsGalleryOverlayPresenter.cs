@@ -1,5 +1,5 @@
 using System;
-using Assets.Scripts.Auth.CollectibleApi;
+using static Assets.Scripts.Auth.CollectibleApi;
 using Assets.Scripts.Conf;
 using Assets.Scripts.Scenes.SelleRix.Ui;
 using Assets.Scripts.Util;

@@ -16,7 +16,7 @@ namespace Assets.Scripts.Auth
         {
             var body = new ApiAnonymousRegisterRequest { installation_id = installationId, short_name = shortName };
             ApiResult result = null;
-            yield return GServerAPIClient.PostJson("/anonymous/register?" + AppQuery(), JsonUtility.ToJson(body), r => result = r, requiresAuth: false);
+            yield return GServerAPIClient.PostJson("/anonymous/register?" + AppQuery(), JsonUtility.ToJson(body), r => result = r, useAuth: false);
             ApiAnonymousUserResponse resp = null;
             if (result != null && result.Success && !string.IsNullOrEmpty(result.Body))
                 resp = JsonUtility.FromJson<ApiAnonymousUserResponse>(result.Body);
@@ -27,7 +27,7 @@ namespace Assets.Scripts.Auth
         {
             string path = "/anonymous/me?installation_id=" + Uri.EscapeDataString(installationId ?? "") + "&" + AppQuery();
             ApiResult result = null;
-            yield return GServerAPIClient.Get(path, r => result = r, requiresAuth: false);
+            yield return GServerAPIClient.Get(path, r => result = r, useAuth: false);
             ApiAnonymousUserResponse resp = null;
             if (result != null && result.Success && !string.IsNullOrEmpty(result.Body))
                 resp = JsonUtility.FromJson<ApiAnonymousUserResponse>(result.Body);
@@ -38,7 +38,7 @@ namespace Assets.Scripts.Auth
         {
             var body = new ApiAnonymousScoreUpdateRequest { installation_id = installationId, total_score = totalScore < 0 ? 0 : totalScore };
             ApiResult result = null;
-            yield return GServerAPIClient.PutJson("/anonymous/me/score?" + AppQuery(), JsonUtility.ToJson(body), r => result = r, requiresAuth: false);
+            yield return GServerAPIClient.PutJson("/anonymous/me/score?" + AppQuery(), JsonUtility.ToJson(body), r => result = r, useAuth: false);
             ApiAnonymousUserResponse resp = null;
             if (result != null && result.Success && !string.IsNullOrEmpty(result.Body))
                 resp = JsonUtility.FromJson<ApiAnonymousUserResponse>(result.Body);
@@ -49,7 +49,7 @@ namespace Assets.Scripts.Auth
         {
             var body = new ApiAnonymousMergeRequest { installation_id = installationId };
             ApiResult result = null;
-            yield return GServerAPIClient.PostJson("/anonymous/merge?" + AppQuery(), JsonUtility.ToJson(body), r => result = r, requiresAuth: true);
+            yield return GServerAPIClient.PostJson("/anonymous/merge?" + AppQuery(), JsonUtility.ToJson(body), r => result = r, useAuth: true);
             ApiUserPrefsResponse resp = null;
             if (result != null && result.Success && !string.IsNullOrEmpty(result.Body))
                 resp = JsonUtility.FromJson<ApiUserPrefsResponse>(result.Body);
