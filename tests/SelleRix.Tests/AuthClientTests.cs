@@ -1,0 +1,169 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Auth;
+using GServer;
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace SelleRix.Tests
+{
+    /// <summary>The g-server clients and the session, against the g-server stand-in on a free loopback port.</summary>
+    public sealed class AuthClientTests : IDisposable
+    {
+        private sealed class Host : MonoBehaviour { }
+
+        private readonly WebApplication server;
+        private readonly GServerState state;
+        private readonly string dataDir = Path.Combine(Path.GetTempPath(), "selrx-auth-" + Guid.NewGuid().ToString("N"));
+
+        public AuthClientTests()
+        {
+            Player.Reset();
+            Player.SetPersistentDataPath(dataDir);
+            server = GServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            server.StartAsync().GetAwaiter().GetResult();
+            state = GServerApp.StateOf(server);
+            GServerAPIConfig.ResetForTests(server.Urls.First() + "/api/v1");
+            AuthSession.Instance.Clear();
+            AuthRuntime.CoroutineHost = new GameObject("AuthHost").AddComponent<Host>();
+        }
+
+        public void Dispose()
+        {
+            server.StopAsync().GetAwaiter().GetResult();
+            Player.Reset();
+            Directory.Delete(dataDir, true);
+        }
+
+        /// <summary>Runs frames until the routine has ended (web requests complete between frames).</summary>
+        private static void Run(IEnumerator routine)
+        {
+            bool done = false;
+            AuthRuntime.CoroutineHost.StartCoroutine(Wrap(routine, () => done = true));
+            RunUntil(() => done);
+        }
+
+        private static IEnumerator Wrap(IEnumerator routine, Action onEnd)
+        {
+            yield return routine;
+            onEnd();
+        }
+
+        private static void RunUntil(Func<bool> condition)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Player.Step(1f / 30f);
+            }
+            Assert.True(condition(), "the routine did not end");
+        }
+
+        private void LogIn(string name, bool persist)
+        {
+            state.Register(name, name + "@example.org", "password123");
+            state.VerifyEmail(state.LastVerificationToken(name + "@example.org"));
+            ApiResult login = null;
+            Run(GServerAPIClient.PostJson("/auth/login",
+                JsonUtility.ToJson(new ApiLoginRequest { login = name, password = "password123" }), r => login = r));
+            ApiTokenResponse tokens = JsonUtility.FromJson<ApiTokenResponse>(login.Body);
+            AuthSession.Instance.SetTokens(tokens.access_token, tokens.refresh_token, persist);
+        }
+
+        /// <summary>A new start: PlayerPrefs read again from their file, the session built anew.</summary>
+        private static void Restart()
+        {
+            Player.Reset();
+            typeof(AuthSession).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ExpiredAccessTokenIsRefreshedOnceAndTheRequestRetried(bool persist)
+        {
+            LogIn("alice", persist);
+            string oldToken = AuthSession.Instance.AccessToken;
+            state.ExpireAccessTokens("alice");
+
+            ApiResult me = null;
+            Run(GServerAPIClient.Get("/users/me", r => me = r));
+
+            Assert.True(me.Success);
+            Assert.Equal("alice", JsonUtility.FromJson<ApiUserProfileResponse>(me.Body).username);
+            Assert.NotEqual(oldToken, AuthSession.Instance.AccessToken);
+            string refreshed = AuthSession.Instance.AccessToken;
+            Restart();
+            Assert.Equal(persist, AuthSession.Instance.IsLoggedIn);
+            Assert.Equal(persist ? refreshed : "", AuthSession.Instance.AccessToken);
+        }
+
+        [Fact]
+        public void RefusedRefreshEndsTheSession()
+        {
+            LogIn("bob", true);
+            state.ExpireAccessTokens("bob");
+            state.RefreshTokens.Clear();
+
+            ApiResult me = null;
+            Run(GServerAPIClient.Get("/users/me", r => me = r));
+
+            Assert.Equal(401, me.StatusCode);
+            Assert.False(AuthSession.Instance.IsLoggedIn);
+            Restart();
+            Assert.False(AuthSession.Instance.IsLoggedIn);
+        }
+
+        [Theory]
+        [InlineData("", "anonymous_name.error_empty")]
+        [InlineData("   ", "anonymous_name.error_empty")]
+        [InlineData("abcdefghijklmnopqrstu", "anonymous_name.error_too_long")]
+        [InlineData(" abcdefghijklmnopqrst ", null)]
+        public void ShortNameRules(string name, string errorKey)
+        {
+            Assert.Equal(errorKey == null, AnonymousUserService.TryValidateShortName(name, out string key));
+            Assert.Equal(errorKey, key);
+        }
+
+        [Fact]
+        public void AnonymousRegistrationAndRePromptWhenTheServerForgotIt()
+        {
+            Assert.True(AnonymousUserService.NeedsRegistration());
+            string id = AnonymousUserService.EnsureInstallationId();
+            ApiAnonymousUserResponse profile = null;
+            Run(AnonymousUserApi.Register(id, "Zed", (r, p) => profile = p));
+            AnonymousUserService.ApplyRegistration(profile.short_name, profile.long_name);
+
+            Assert.True(AnonymousUserService.IsAnonymousActive());
+            Assert.False(AnonymousUserService.NeedsRegistration());
+            Assert.StartsWith("Zed#", AnonymousUserService.LongName);
+
+            state.Installations.Remove(id);
+            ApiResult me = null;
+            Run(AnonymousUserApi.GetMe(id, (r, p) => me = r));
+            Assert.Equal(404, me.StatusCode);
+            AnonymousUserService.ClearRegistrationForRePrompt();
+
+            Assert.True(AnonymousUserService.NeedsRegistration());
+            Assert.Equal("Zed", AnonymousUserService.ShortName);
+            Assert.Equal(id, AnonymousUserService.EnsureInstallationId());
+        }
+
+        [Fact]
+        public void ShortLinkCreatedThenResolved()
+        {
+            UrlShortsApi.CreateResult created = null;
+            Run(UrlShortsApi.Create("gl=starter", (r, c) => created = c));
+            UrlShortsApi.FetchResult fetched = null;
+            Run(UrlShortsApi.Get(created.short_id, (r, f) => fetched = f));
+
+            Assert.Equal("gl=starter", fetched.target);
+        }
+    }
+}
