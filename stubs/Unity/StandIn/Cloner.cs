@@ -8,9 +8,10 @@ namespace UnityEngine.StandIn
 {
     /// <summary>
     /// Instantiate: a new GameObject tree with new components of the same types. Game scripts get their
-    /// public and [SerializeField] fields copied; the stand-in's own engine/UI components get every field
-    /// not marked [NonSerialized]. References to objects inside the original tree point to the clones;
-    /// lists, arrays and [Serializable] classes are copied.
+    /// public and [SerializeField] fields copied; the stand-in's own engine/UI components (namespaces UnityEngine*,
+    /// TMPro) get every field not marked [NonSerialized]. Copied: values, strings, Unity objects (references to objects
+    /// inside the original tree point to the clones), lists, arrays and [Serializable] classes (deep). Delegates and
+    /// other class references are not copied: the clone keeps what its constructor set.
     /// </summary>
     internal static class Cloner
     {
@@ -158,7 +159,7 @@ namespace UnityEngine.StandIn
                 for (int i = 0; i < arr.Length; i++)
                 {
                     object value = CopyValue(arr.GetValue(i), map, engine, depth + 1);
-                    copy.SetValue(ReferenceEquals(value, Skip) ? null : value, i);
+                    copy.SetValue(ReferenceEquals(value, Skip) ? arr.GetValue(i) : value, i);
                 }
                 return copy;
             }
@@ -168,7 +169,7 @@ namespace UnityEngine.StandIn
                 foreach (object e in (IList)v)
                 {
                     object value = CopyValue(e, map, engine, depth + 1);
-                    list.Add(ReferenceEquals(value, Skip) ? null : value);
+                    list.Add(ReferenceEquals(value, Skip) ? e : value);
                 }
                 return list;
             }
@@ -192,10 +193,10 @@ namespace UnityEngine.StandIn
                 }
                 return copy;
             }
-            return engine ? v : Skip;
+            return Skip;
         }
 
-        /// <summary>A value Unity would not serialize: the clone keeps what its constructor set.</summary>
+        /// <summary>A value Unity would not serialize (in a field: the clone keeps what its constructor set; in a list: shared).</summary>
         private static readonly object Skip = new object();
 
         private sealed class RefComparer : IEqualityComparer<Object>

@@ -24,6 +24,9 @@ namespace UnityEngine.StandIn
     /// the scene (as a Unity asset: Find and FindObjectsOfType do not see it, its scripts get no messages); its activeSelf
     /// is what clones get. Build it with SetActive(false) at the root so that no Awake runs on it, register it, then
     /// SetActive(true) if clones should start active.</para>
+    /// <para>Lifecycle as Unity: AddComponent on an active object runs Awake and OnEnable at once; on an inactive one they
+    /// wait for its activation. To get Unity's scene-load order (the whole scene exists before the first Awake), build the
+    /// scene under roots set inactive and then SetActive(true) them: Awake/OnEnable then run parent first, in child order.</para>
     /// </summary>
     public static class Player
     {
