@@ -7,12 +7,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Console.WriteLine(message); }
         public static void LogWarning(object message) { Console.WriteLine("WARNING: " + message); }
-        public static void LogWarning(object message, Object context) { Console.WriteLine("WARNING: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("ERROR: " + message); }
-        public static void LogError(object message, Object context) { Console.Error.WriteLine("ERROR: " + message); }
         public static void LogException(Exception exception) { Console.Error.WriteLine("EXCEPTION: " + exception); }
-        public static void LogException(Exception exception, Object context) { Console.Error.WriteLine("EXCEPTION: " + exception); }
     }
 }

@@ -15,7 +15,7 @@ namespace UnityEngine.StandIn
     /// </summary>
     internal static class Cloner
     {
-        internal static Object Instantiate(Object original, Transform parent, bool worldStays, bool hasPose, Vector3 position, Quaternion rotation)
+        internal static Object Instantiate(Object original, Transform parent, bool worldStays)
         {
             if (ReferenceEquals(original, null) || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject sourceGo = original as GameObject;
@@ -47,7 +47,7 @@ namespace UnityEngine.StandIn
             {
                 t.parentRef = parent;
                 parent.children.Add(t);
-                if (worldStays && !hasPose)
+                if (worldStays)
                 {
                     t.position = sourceGo.transformRef.position;
                 }
@@ -55,12 +55,7 @@ namespace UnityEngine.StandIn
             else
             {
                 Engine.roots.Add(root);
-                if (sourceGo.transformRef.parentRef != null && !hasPose) t.position = sourceGo.transformRef.position;
-            }
-            if (hasPose)
-            {
-                t.position = position;
-                t.rotation = rotation;
+                if (sourceGo.transformRef.parentRef != null) t.position = sourceGo.transformRef.position;
             }
             if (root.activeInHierarchy) Engine.Refresh(root);
             return map[original];

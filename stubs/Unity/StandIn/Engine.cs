@@ -12,7 +12,7 @@ namespace UnityEngine.StandIn
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+        private static readonly List<Object> destroyQueue = new List<Object>();
         private static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 
         /// <summary>Counts player-loop steps; a coroutine step records it so "yield return null" waits for the next step.</summary>
@@ -508,23 +508,23 @@ namespace UnityEngine.StandIn
 
         // ---------- destroy ----------
 
-        internal static void QueueDestroy(Object obj, float delay)
+        internal static void QueueDestroy(Object obj)
         {
             if (obj.destroyQueued) return;
             obj.destroyQueued = true;
-            destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+            destroyQueue.Add(obj);
         }
 
+        /// <summary>End of frame: destroys what Destroy queued (also what OnDestroy queues meanwhile).</summary>
         internal static void DestroyPhase()
         {
             for (int round = 0; round < 16 && destroyQueue.Count > 0; round++)
             {
-                List<KeyValuePair<Object, float>> due = destroyQueue.FindAll(p => p.Value <= Time.time);
-                if (due.Count == 0) break;
-                destroyQueue.RemoveAll(p => p.Value <= Time.time);
-                foreach (KeyValuePair<Object, float> p in due)
+                Object[] due = destroyQueue.ToArray();
+                destroyQueue.Clear();
+                foreach (Object o in due)
                 {
-                    DestroyNow(p.Key);
+                    DestroyNow(o);
                 }
             }
         }
