@@ -84,19 +84,12 @@ namespace UnityEngine
             {
                 if (part.Length == 0) continue;
                 Transform next = null;
-                if (part == "..")
+                foreach (Transform c in cur.children)
                 {
-                    next = cur.parentRef;
-                }
-                else
-                {
-                    foreach (Transform c in cur.children)
+                    if (c.gameObjectRef.name == part)
                     {
-                        if (c.gameObjectRef.name == part)
-                        {
-                            next = c;
-                            break;
-                        }
+                        next = c;
+                        break;
                     }
                 }
                 if (next == null) return null;
