@@ -52,10 +52,6 @@ namespace Assets.Scripts.Auth
             {
                 PlayerPrefs.SetString(AccessTokenKey, accessToken ?? "");
                 PlayerPrefs.SetString(RefreshTokenKey, refreshToken ?? "");
-                if (CurrentUser != null)
-                {
-                    PlayerPrefs.SetString(CurrentUserKey, JsonUtility.ToJson(CurrentUser));
-                }
             }
             else
             {
