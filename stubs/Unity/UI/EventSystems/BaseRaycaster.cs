@@ -1,0 +1,25 @@
+// Plain stand-in for Unity's UI (not Unity): only the members the game calls.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        internal static readonly List<BaseRaycaster> s_Raycasters = new List<BaseRaycaster>();
+
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (!s_Raycasters.Contains(this))
+                s_Raycasters.Add(this);
+        }
+
+        protected override void OnDisable()
+        {
+            s_Raycasters.Remove(this);
+            base.OnDisable();
+        }
+    }
+}
