@@ -26,6 +26,11 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
+        static Canvas()
+        {
+            UnityEngine.StandIn.Player.LateFrame += UnityEngine.UI.LayoutRebuilder.RebuildAll;
+        }
+
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private bool m_OverrideSorting;

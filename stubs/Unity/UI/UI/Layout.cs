@@ -373,8 +373,8 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// Runs the layout pass: over a subtree, fitters then groups, parents before children, widths before heights.
-    /// Unity does it before drawing each frame; here it runs on demand (raycasts, ForceUpdateCanvases,
-    /// ForceRebuildLayoutImmediate) and once a frame when the player loop offers the hook.
+    /// Unity does it before drawing each frame; here once a frame after LateUpdate (Player.LateFrame) and on
+    /// demand (raycasts, ForceUpdateCanvases, ForceRebuildLayoutImmediate).
     /// </summary>
     public static class LayoutRebuilder
     {
