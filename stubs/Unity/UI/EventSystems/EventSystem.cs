@@ -73,8 +73,14 @@ namespace UnityEngine.EventSystems
         /// <summary>Every raycast target under the point, topmost first.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
-            raycastResults.Clear();
             UnityEngine.UI.LayoutRebuilder.RebuildAll();
+            RaycastWithCurrentLayout(eventData, raycastResults);
+        }
+
+        /// <summary>The input module's raycast: on the layout of the last frame, as in Unity.</summary>
+        internal void RaycastWithCurrentLayout(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
             foreach (BaseRaycaster module in BaseRaycaster.s_Raycasters.ToArray())
             {
                 if (module == null || !module.IsActive())

@@ -46,7 +46,7 @@ namespace UnityEngine.EventSystems
             m_Mouse.button = PointerEventData.InputButton.Left;
 
             var hits = new List<RaycastResult>();
-            eventSystem.RaycastAll(m_Mouse, hits);
+            eventSystem.RaycastWithCurrentLayout(m_Mouse, hits);
             m_Mouse.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : new RaycastResult();
 
             ProcessPress(m_Mouse, Input.GetMouseButtonDown(0), Input.GetMouseButtonUp(0));

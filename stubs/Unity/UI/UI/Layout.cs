@@ -71,21 +71,30 @@ namespace UnityEngine.UI
             return min;
         }
 
+        /// <summary>Min, preferred and flexible size along an axis (cached during a layout pass).</summary>
+        public static Vector3 GetSizes(RectTransform rect, int axis)
+        {
+            Vector3 sizes;
+            var cache = LayoutRebuilder.s_SizeCache;
+            if (cache != null && cache.TryGetValue((rect, axis), out sizes))
+                return sizes;
+            float min = axis == 0 ? GetProperty(rect, e => e.minWidth, 0) : GetProperty(rect, e => e.minHeight, 0);
+            float preferred = axis == 0 ? GetProperty(rect, e => e.preferredWidth, 0) : GetProperty(rect, e => e.preferredHeight, 0);
+            float flexible = axis == 0 ? GetProperty(rect, e => e.flexibleWidth, 0) : GetProperty(rect, e => e.flexibleHeight, 0);
+            sizes = new Vector3(min, Mathf.Max(min, preferred), flexible);
+            if (cache != null)
+                cache[(rect, axis)] = sizes;
+            return sizes;
+        }
+
         public static float GetMinSize(RectTransform rect, int axis)
         {
-            return axis == 0 ? GetProperty(rect, e => e.minWidth, 0) : GetProperty(rect, e => e.minHeight, 0);
+            return GetSizes(rect, axis).x;
         }
 
         public static float GetPreferredSize(RectTransform rect, int axis)
         {
-            if (axis == 0)
-                return Mathf.Max(GetProperty(rect, e => e.minWidth, 0), GetProperty(rect, e => e.preferredWidth, 0));
-            return Mathf.Max(GetProperty(rect, e => e.minHeight, 0), GetProperty(rect, e => e.preferredHeight, 0));
-        }
-
-        public static float GetFlexibleSize(RectTransform rect, int axis)
-        {
-            return axis == 0 ? GetProperty(rect, e => e.flexibleWidth, 0) : GetProperty(rect, e => e.flexibleHeight, 0);
+            return GetSizes(rect, axis).y;
         }
     }
 
@@ -124,9 +133,22 @@ namespace UnityEngine.UI
 
         private float Total(int axis, int which)
         {
+            Vector3 totals = CachedTotals(axis);
+            return which == 0 ? totals.x : which == 1 ? totals.y : totals.z;
+        }
+
+        /// <summary>Min, preferred and flexible totals; computed once per layout pass (as Unity's input pass).</summary>
+        internal Vector3 CachedTotals(int axis)
+        {
+            Vector3 totals;
+            if (LayoutRebuilder.s_PassCache != null && LayoutRebuilder.s_PassCache.TryGetValue((this, axis), out totals))
+                return totals;
             float min, preferred, flexible;
             CalcAlongAxis(axis, out min, out preferred, out flexible);
-            return which == 0 ? min : which == 1 ? preferred : flexible;
+            totals = new Vector3(min, preferred, flexible);
+            if (LayoutRebuilder.s_PassCache != null)
+                LayoutRebuilder.s_PassCache[(this, axis)] = totals;
+            return totals;
         }
 
         public virtual float minWidth => Total(0, 0);
@@ -209,9 +231,10 @@ namespace UnityEngine.UI
             }
             else
             {
-                min = LayoutSizes.GetMinSize(child, axis);
-                preferred = LayoutSizes.GetPreferredSize(child, axis);
-                flexible = LayoutSizes.GetFlexibleSize(child, axis);
+                Vector3 sizes = LayoutSizes.GetSizes(child, axis);
+                min = sizes.x;
+                preferred = sizes.y;
+                flexible = sizes.z;
             }
             if (childForceExpand)
                 flexible = Mathf.Max(flexible, 1);
@@ -291,8 +314,8 @@ namespace UnityEngine.UI
             }
             else
             {
-                float totalMin, totalPreferred, totalFlexible;
-                CalcAlongAxis(axis, out totalMin, out totalPreferred, out totalFlexible);
+                Vector3 totals = CachedTotals(axis);
+                float totalMin = totals.x, totalPreferred = totals.y, totalFlexible = totals.z;
                 float pos = axis == 0 ? padding.left : padding.top;
                 float itemFlexibleMultiplier = 0;
                 float surplusSpace = size - totalPreferred;
@@ -378,6 +401,12 @@ namespace UnityEngine.UI
     /// </summary>
     public static class LayoutRebuilder
     {
+        /// <summary>Group totals of the running pass (one axis); null outside a pass.</summary>
+        internal static Dictionary<(LayoutGroup, int), Vector3> s_PassCache;
+
+        /// <summary>Element sizes of the running pass; null outside a pass.</summary>
+        internal static Dictionary<(RectTransform, int), Vector3> s_SizeCache;
+
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null)
@@ -402,7 +431,19 @@ namespace UnityEngine.UI
             for (int round = 0; round < 2; round++)
             {
                 for (int axis = 0; axis < 2; axis++)
-                    SetLayout(root, axis);
+                {
+                    s_PassCache = new Dictionary<(LayoutGroup, int), Vector3>();
+                    s_SizeCache = new Dictionary<(RectTransform, int), Vector3>();
+                    try
+                    {
+                        SetLayout(root, axis);
+                    }
+                    finally
+                    {
+                        s_PassCache = null;
+                        s_SizeCache = null;
+                    }
+                }
             }
         }
 
