@@ -28,7 +28,20 @@ namespace UnityEngine
     {
         static Canvas()
         {
-            UnityEngine.StandIn.Player.LateFrame += UnityEngine.UI.LayoutRebuilder.RebuildAll;
+            UnityEngine.StandIn.Player.LateFrame += LateFrameLayout;
+        }
+
+        /// <summary>Once a frame after LateUpdate (Unity: before the canvases render): the layout pass.</summary>
+        private static void LateFrameLayout()
+        {
+            try
+            {
+                UnityEngine.UI.LayoutRebuilder.RebuildAll();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;

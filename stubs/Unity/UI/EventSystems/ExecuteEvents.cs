@@ -37,7 +37,6 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
         public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
         public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
-        public static readonly EventFunction<ICancelHandler> cancelHandler = (h, d) => h.OnCancel(d);
 
         private static void GetEventList<T>(GameObject go, List<IEventSystemHandler> results) where T : IEventSystemHandler
         {

@@ -71,7 +71,6 @@ namespace UnityEngine.EventSystems
                 data.dragging = false;
                 data.useDragThreshold = true;
                 data.pressPosition = data.position;
-                data.pointerPressRaycast = data.pointerCurrentRaycast;
 
                 GameObject selectHandlerGo = ExecuteEvents.GetEventHandler<ISelectHandler>(currentOverGo);
                 if (selectHandlerGo != eventSystem.currentSelectedGameObject)

@@ -46,7 +46,6 @@ namespace UnityEngine.UI
                 {
                     gameObject = graphic.gameObject,
                     module = this,
-                    screenPosition = eventData.position,
                     index = results.Count,
                     depth = depth,
                     sortingOrder = graphicCanvas != null ? graphicCanvas.sortingOrder : 0
