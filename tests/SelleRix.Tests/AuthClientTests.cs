@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Auth;
+using Assets.Scripts.Conf;
 using GServer;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -36,6 +37,7 @@ namespace SelleRix.Tests
 
         public void Dispose()
         {
+            GServerConnectivityService.ResetForTests();
             server.StopAsync().GetAwaiter().GetResult();
             Player.Reset();
             Directory.Delete(dataDir, true);
@@ -65,10 +67,23 @@ namespace SelleRix.Tests
             Assert.True(condition(), "the routine did not end");
         }
 
-        private void LogIn(string name, bool persist)
+        private void Register(string name)
         {
             state.Register(name, name + "@example.org", "password123");
             state.VerifyEmail(state.LastVerificationToken(name + "@example.org"));
+        }
+
+        private static void Sync(Action<Action<bool, string>> call)
+        {
+            bool? ok = null;
+            call((success, error) => ok = success);
+            RunUntil(() => ok.HasValue);
+            Assert.True(ok.Value);
+        }
+
+        private void LogIn(string name, bool persist)
+        {
+            Register(name);
             ApiResult login = null;
             Run(GServerAPIClient.PostJson("/auth/login",
                 JsonUtility.ToJson(new ApiLoginRequest { login = name, password = "password123" }), r => login = r));
@@ -164,6 +179,53 @@ namespace SelleRix.Tests
             Run(UrlShortsApi.Get(created.short_id, (r, f) => fetched = f));
 
             Assert.Equal("gl=starter", fetched.target);
+        }
+        [Fact]
+        public void LocalPrefsAreImportedOnlyOnce()
+        {
+            LogIn("carol", false);
+            UserConf first = new UserConf();
+            first.MyGameSettings.TotalScore = 5;
+            AuthSession.Instance.PendingLocalImport = true;
+            Sync(cb => UserPrefsSyncService.ImportLocalOnce(first, cb));
+            Assert.False(AuthSession.Instance.PendingLocalImport);
+
+            UserConf second = new UserConf();
+            second.MyGameSettings.TotalScore = 9;
+            Sync(cb => UserPrefsSyncService.ImportLocalOnce(second, cb));
+
+            Assert.Equal(5, second.GetTotalScoreValue());
+            Assert.Equal(5, state.Users.Values.Single(u => u.Username == "carol").TotalScore);
+        }
+
+        [Fact]
+        public void StoredSessionWorksOfflineAndPushesItsOfflineChangesAfterTheReconnect()
+        {
+            Register("dave");
+            StayLoggedInStorage.Save("dave", "password123");
+            UserConf conf = new UserConf();
+            Run(UserPrefsSyncService.TrySilentRestoreRoutine(conf));
+            Assert.Equal("dave", AuthSession.Instance.CurrentUser.username);
+            Assert.False(UserOfflinePrefsCache.HasPendingChanges(AuthSession.Instance.CurrentUser.id));
+
+            state.Offline = true;
+            Restart();
+            AuthRuntime.CoroutineHost = new GameObject("AuthHost").AddComponent<Host>();
+            Run(UserPrefsSyncService.TrySilentRestoreRoutine(conf));
+            Assert.True(AuthSession.Instance.IsLoggedIn && AuthSession.Instance.IsOfflineSession);
+            int uid = AuthSession.Instance.CurrentUser.id;
+            conf.MyGameSettings.TotalScore = 42;
+            UserOfflinePrefsCache.RecordIfOffline(conf);
+            Assert.True(UserOfflinePrefsCache.HasPendingChanges(uid));
+
+            state.Offline = false;
+            GServerConnectivityService.SetOnlineForTests(true);
+            Run(UserPrefsSyncService.TryRestoreOnlineSessionRoutine(conf));
+            Assert.False(AuthSession.Instance.IsOfflineSession);
+            Sync(cb => UserPrefsSyncService.PushOfflineCache(conf, uid, cb));
+
+            Assert.False(UserOfflinePrefsCache.HasPendingChanges(uid));
+            Assert.Equal(42, state.Users[uid].TotalScore);
         }
     }
 }
