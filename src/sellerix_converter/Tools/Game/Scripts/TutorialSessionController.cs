@@ -3,7 +3,6 @@ namespace Assets.Scripts.Scenes.SelleRix.Tutorial
     using System.Collections;
     using Assets.Scripts.App;
     using Assets.Scripts.Conf;
-    using Assets.Scripts.Scenes.GameScene;
     using TMPro;
     using UnityEngine;
     using UnityEngine.UI;

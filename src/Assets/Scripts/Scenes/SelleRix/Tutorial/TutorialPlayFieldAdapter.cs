@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Conf;
-using Assets.Scripts.Prefabs;
+using Prefabs;
 using UnityEngine;
 
 namespace Assets.Scripts.Scenes.SelleRix.Tutorial
@@ -315,7 +315,7 @@ namespace Assets.Scripts.Scenes.SelleRix.Tutorial
             controller?.Disp?.GameAudioSCR?.BeginTutorialMusic(kind, cyclic);
         }
 
-        public void EndMusic(string kind)
+        public void EndMusic(string kind = null)
         {
             controller?.Disp?.GameAudioSCR?.EndTutorialMusic(kind);
         }
