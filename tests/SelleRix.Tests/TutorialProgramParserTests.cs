@@ -82,7 +82,7 @@ namespace SelleRix.Tests
         {
             List<TutorialCommand> cmds = Parse(
                 "[['WRITXT', null], ['WRITXT', 12], ['WRITXB'], ['PUTLST', [1, '2', null], [0, 0, 2.5]],"
-                + " ['RECVAL', [3, 4, 7], '1500'], ['ENDMUS', null], ['BEGMUS', 'background', true]]");
+                + " ['RECVAL', [3, 4, 7], '1500'], ['ENDMUS', null], ['BEGMUS', 'background', true], ['SETCOL', ' 00ff00 ', [1, 1]]]");
 
             Assert.Equal((true, (string)null), (cmds[0].HasTextArg, cmds[0].TextArg));
             Assert.Equal("12", cmds[1].TextArg);
@@ -91,6 +91,7 @@ namespace SelleRix.Tests
             Assert.Equal((3, 4, "7", 1500), (cmds[4].RecCell.X, cmds[4].RecCell.Y, cmds[4].RecCell.Value, cmds[4].IntArg));
             Assert.Null(cmds[5].StringArg);
             Assert.Equal(("background", true), (cmds[6].StringArg, cmds[6].BoolArg));
+            Assert.Equal((true, new UnityEngine.Color(0f, 1f, 0f, 1f)), (cmds[7].HasColorArg, cmds[7].ColorArg));
         }
 
         [Theory]
@@ -116,6 +117,7 @@ namespace SelleRix.Tests
         [InlineData("[['BEGMUS', 'FANFARE', 1]]", "cyclic flag must be a boolean")]
         [InlineData("[['ENDMUS', 'LOUD']]", "ENDMUS kind must be FANFARE or BACKGROUND")]
         [InlineData("[['SETVAR', '', 1]]", "variable name must be a non-empty string")]
+        [InlineData("[['SETCOL', 'nocolor', [1, 1]]]", "SETCOL color 'nocolor' is not a valid HTML color")]
         public void InvalidProgramsAreRejectedWithTheirReason(string program, string reason)
         {
             Assert.False(TutorialProgramParser.TryParse(J(program), out TutorialProgram parsed, out string error));
