@@ -1,5 +1,5 @@
 using System;
-using Assets.Scripts.Auth.CollectibleApi;
+using static Assets.Scripts.Auth.CollectibleApi;
 using Assets.Scripts.Conf;
 using Assets.Scripts.Scenes.SelleRix.Ui;
 using Assets.Scripts.Util;
@@ -277,7 +277,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 scrollHostRt,
                 dialogMetrics,
                 "AwardsScroll",
-                wrapContentWidth: false,
+                useSettingsPadding: false,
                 inputScope: inputScope);
             listContent = scrollResult.Content;
 
