@@ -1,4 +1,5 @@
 using Assets.Scripts.Util.Qr;
+using UnityEngine;
 using Xunit;
 
 namespace SelleRix.Tests
@@ -20,6 +21,13 @@ namespace SelleRix.Tests
             AssertFinder(m, quiet, far);
             Assert.False(m.IsDark(0, 0));
             Assert.False(m.IsDark(m.Size - 1, m.Size - 1));
+
+            // The texture has the top row (y = 0) at its top, i.e. at the highest texture row.
+            Texture2D tex = QrCodeTextureFactory.Create(m, 2);
+            Assert.Equal(m.Size * 2, tex.width);
+            for (int y = 0; y < m.Size; y++)
+                for (int x = 0; x < m.Size; x++)
+                    Assert.Equal(m.IsDark(x, y), tex.GetPixel(2 * x + 1, 2 * (m.Size - 1 - y) + 1).r < 0.5f);
         }
 
         [Fact]

@@ -32,6 +32,8 @@ namespace UnityEngine.EventSystems
             (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IEndDragHandler> endDragHandler =
             (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
+        public static readonly EventFunction<IDropHandler> dropHandler =
+            (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IScrollHandler> scrollHandler =
             (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);

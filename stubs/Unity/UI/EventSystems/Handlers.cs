@@ -19,6 +19,8 @@ namespace UnityEngine.EventSystems
 
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
+    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
+
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
 
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }

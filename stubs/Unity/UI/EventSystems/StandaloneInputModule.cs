@@ -5,7 +5,7 @@ namespace UnityEngine.EventSystems
 {
     /// <summary>
     /// Turns the legacy Input mouse (position, left button, wheel) into pointer events each frame:
-    /// enter/exit, down/up/click, begin/drag/end drag, scroll; selection on press.
+    /// enter/exit, down/up/click, begin/drag/drop/end drag, scroll; selection on press.
     /// Keyboard navigation events (move/submit/cancel axes) are not sent.
     /// </summary>
     public class StandaloneInputModule : BaseInputModule
@@ -106,6 +106,8 @@ namespace UnityEngine.EventSystems
                 data.pointerPress = null;
                 data.rawPointerPress = null;
 
+                if (data.pointerDrag != null && data.dragging)
+                    ExecuteEvents.ExecuteHierarchy(currentOverGo, data, ExecuteEvents.dropHandler);
                 if (data.pointerDrag != null && data.dragging)
                     ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
 
