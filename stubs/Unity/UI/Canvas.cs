@@ -26,6 +26,24 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
+        static Canvas()
+        {
+            UnityEngine.StandIn.Player.LateFrame += LateFrameLayout;
+        }
+
+        /// <summary>Once a frame after LateUpdate (Unity: before the canvases render): the layout pass.</summary>
+        private static void LateFrameLayout()
+        {
+            try
+            {
+                UnityEngine.UI.LayoutRebuilder.RebuildAll();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private bool m_OverrideSorting;

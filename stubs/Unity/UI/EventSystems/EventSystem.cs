@@ -10,7 +10,11 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get { return m_EventSystems.Count > 0 ? m_EventSystems[0] : null; }
+            get
+            {
+                m_EventSystems.RemoveAll(e => e == null);
+                return m_EventSystems.Count > 0 ? m_EventSystems[0] : null;
+            }
             set
             {
                 int index = m_EventSystems.IndexOf(value);
@@ -69,8 +73,14 @@ namespace UnityEngine.EventSystems
         /// <summary>Every raycast target under the point, topmost first.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
-            raycastResults.Clear();
             UnityEngine.UI.LayoutRebuilder.RebuildAll();
+            RaycastWithCurrentLayout(eventData, raycastResults);
+        }
+
+        /// <summary>The input module's raycast: on the layout of the last frame, as in Unity.</summary>
+        internal void RaycastWithCurrentLayout(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
             foreach (BaseRaycaster module in BaseRaycaster.s_Raycasters.ToArray())
             {
                 if (module == null || !module.IsActive())
