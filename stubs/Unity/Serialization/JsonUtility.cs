@@ -18,7 +18,7 @@ namespace UnityEngine
     /// <summary>
     /// JSON with Unity's rules, on Newtonsoft.Json: public fields and [SerializeField] private fields (not static,
     /// readonly, const or [NonSerialized]; no properties) of serializable types: primitives, strings, enums (as
-    /// numbers), [Serializable] classes and structs, arrays and List&lt;T&gt; of those. Null strings are written as "",
+    /// numbers), [Serializable] classes and structs, arrays and List&lt;T&gt; of those. Null strings (also in string lists and arrays) are written as "",
     /// null lists/arrays as [], null [Serializable] objects as an object of default values. Old names from
     /// [FormerlySerializedAs] are read too. ISerializationCallbackReceiver is called around writing and reading.
     /// Values of the wrong type are skipped when reading; malformed JSON throws ArgumentException.
@@ -190,8 +190,12 @@ namespace UnityEngine
             public object GetValue(object target)
             {
                 object v = field.GetValue(target);
-                if (v != null) return v;
-                return DefaultFor(field.FieldType);
+                if (v == null) return DefaultFor(field.FieldType);
+                string[] arr = v as string[];
+                if (arr != null && Array.IndexOf(arr, null) >= 0) return Array.ConvertAll(arr, e => e ?? "");
+                List<string> list = v as List<string>;
+                if (list != null && list.Contains(null)) return list.ConvertAll(e => e ?? "");
+                return v;
             }
 
             public void SetValue(object target, object value)
