@@ -1,9 +1,11 @@
 using System.Linq;
 using Assets.Scripts.Scenes.SelleRix;
+using UnityEngine;
 using Xunit;
 using Src = Assets.Scripts.Scenes.SelleRix.UserGamesTransferSourceKind;
 using Tgt = Assets.Scripts.Scenes.SelleRix.UserGamesTransferTargetKind;
 using Op = Assets.Scripts.Scenes.SelleRix.UserGamesTransferOp;
+using Intent = Assets.Scripts.Scenes.SelleRix.UserGamesPointerIntent;
 
 namespace SelleRix.Tests
 {
@@ -50,6 +52,47 @@ namespace SelleRix.Tests
         public void ContextMenuItems(string path, bool isFolder, string expected)
         {
             Assert.Equal(expected, string.Join(",", UserGamesContextMenuRules.ForPath(path, isFolder).Select(i => i.ToString())));
+        }
+
+        // Hold 0.45 s without moving arms a drag; moving more than 10 px (dx + dy) scrolls instead.
+        [Theory]
+        [InlineData(0f, 0f, 0.2f, Intent.Pending)]
+        [InlineData(3f, 4f, 0.5f, Intent.ArmDrag)]
+        [InlineData(6f, 6f, 0.5f, Intent.Scroll)]
+        public void HeldPointerIsClassified(float dx, float dy, float seconds, Intent expected)
+        {
+            Assert.Equal(expected, UserGamesTapDragClassifier.ClassifyWhileHeld(Vector2.zero, new Vector2(dx, dy), seconds));
+        }
+
+        [Theory]
+        [InlineData(40f, true)]
+        [InlineData(41f, false)]
+        public void ReleaseWithinClickDistanceIsATap(float dx, bool tap)
+        {
+            Assert.Equal(tap, UserGamesTapDragClassifier.IsTapOnRelease(Vector2.zero, new Vector2(dx, 0f)));
+        }
+
+        [Theory]
+        [InlineData(Src.StorageFile, false, false, false, true)]
+        [InlineData(Src.StorageFile, true, true, false, false)]
+        [InlineData(Src.StorageFolder, true, true, false, true)]
+        [InlineData(Src.StorageFolder, true, true, true, false)]
+        [InlineData(Src.FieldContent, false, false, false, false)]
+        [InlineData(Src.FieldContent, false, true, false, true)]
+        [InlineData(Src.SharingClipboard, false, false, false, true)]
+        [InlineData(Src.None, false, true, false, false)]
+        public void DragArmsOnlyForMovableSources(Src source, bool isFolder, bool canArmZone, bool protectedRoot, bool arms)
+        {
+            Assert.Equal(arms, UserGamesTapDragClassifier.CanArmDrag(source, isFolder, canArmZone, protectedRoot));
+        }
+
+        [Theory]
+        [InlineData(false, 0, true)]
+        [InlineData(true, 0, false)]
+        [InlineData(false, 1, false)]
+        public void PointerEndCountsOnlyWhenNothingIsHeld(bool mouseHeld, int touches, bool honored)
+        {
+            Assert.Equal(honored, UserGamesTapDragClassifier.ShouldHonorPointerEnd(mouseHeld, touches));
         }
     }
 }
