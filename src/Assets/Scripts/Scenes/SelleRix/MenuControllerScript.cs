@@ -875,6 +875,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             Disp.PendingPresetGame = new Game();
             Disp.PendingEnterShowSolutionMode = false;
             AwardsBarController.SyncListMessage(Disp);
+            GameListBarController.EnsureOn(Disp)?.gameObject.SetActive(true);
         }
 
         public void OnEnable()
