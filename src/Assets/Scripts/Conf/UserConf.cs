@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
 using UnityEngine;
 
@@ -111,10 +112,12 @@ namespace Assets.Scripts.Conf
         /// <summary>At start: what the logged-in user changed while offline wins over the prefs just pulled.</summary>
         public void ApplyOfflineCacheIfPending()
         {
+            UserOfflinePrefsCache.ApplyIfPending(this);
         }
 
         private void RecordOfflineChanges()
         {
+            UserOfflinePrefsCache.RecordIfOffline(this);
         }
 
         private static GameSettings ParseGameSettings(string json)
