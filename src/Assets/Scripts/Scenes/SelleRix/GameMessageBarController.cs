@@ -1,5 +1,4 @@
 using Assets.Scripts.Conf;
-using Assets.Scripts.Persistence;
 using Assets.Scripts.Scenes.SelleRix.Ui;
 using Assets.Scripts.Util;
 using System;
