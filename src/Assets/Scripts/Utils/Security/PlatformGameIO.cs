@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using Assets.Scripts.Conf;
-using Assets.Scripts.GameData.Persistence;
 using UnityEngine;
 
 namespace Assets.Scripts.Scenes.SelleRix
