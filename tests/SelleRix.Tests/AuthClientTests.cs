@@ -1,70 +1,25 @@
 using System;
-using System.Collections;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Conf;
 using GServer;
-using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static SelleRix.Tests.GServerStandIn;
 
 namespace SelleRix.Tests
 {
     /// <summary>The g-server clients and the session, against the g-server stand-in on a free loopback port.</summary>
     public sealed class AuthClientTests : IDisposable
     {
-        private sealed class Host : MonoBehaviour { }
-
-        private readonly WebApplication server;
-        private readonly GServerState state;
-        private readonly string dataDir = Path.Combine(Path.GetTempPath(), "selrx-auth-" + Guid.NewGuid().ToString("N"));
-
-        public AuthClientTests()
-        {
-            Player.Reset();
-            Player.SetPersistentDataPath(dataDir);
-            server = GServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
-            server.StartAsync().GetAwaiter().GetResult();
-            state = GServerApp.StateOf(server);
-            GServerAPIConfig.ResetForTests(server.Urls.First() + "/api/v1");
-            AuthSession.Instance.Clear();
-            AuthRuntime.CoroutineHost = new GameObject("AuthHost").AddComponent<Host>();
-        }
+        private readonly GServerStandIn gserver = new GServerStandIn();
+        private GServerState state => gserver.State;
 
         public void Dispose()
         {
-            GServerConnectivityService.ResetForTests();
-            server.StopAsync().GetAwaiter().GetResult();
-            Player.Reset();
-            Directory.Delete(dataDir, true);
-        }
-
-        /// <summary>Runs frames until the routine has ended (web requests complete between frames).</summary>
-        private static void Run(IEnumerator routine)
-        {
-            bool done = false;
-            AuthRuntime.CoroutineHost.StartCoroutine(Wrap(routine, () => done = true));
-            RunUntil(() => done);
-        }
-
-        private static IEnumerator Wrap(IEnumerator routine, Action onEnd)
-        {
-            yield return routine;
-            onEnd();
-        }
-
-        private static void RunUntil(Func<bool> condition)
-        {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                Player.Step(1f / 30f);
-            }
-            Assert.True(condition(), "the routine did not end");
+            gserver.Dispose();
         }
 
         private void Register(string name)
@@ -210,7 +165,7 @@ namespace SelleRix.Tests
 
             state.Offline = true;
             Restart();
-            AuthRuntime.CoroutineHost = new GameObject("AuthHost").AddComponent<Host>();
+            NewCoroutineHost();
             Run(UserPrefsSyncService.TrySilentRestoreRoutine(conf));
             Assert.True(AuthSession.Instance.IsLoggedIn && AuthSession.Instance.IsOfflineSession);
             int uid = AuthSession.Instance.CurrentUser.id;
