@@ -10,7 +10,7 @@ namespace Assets.Scripts.Auth
     public static class AnonymousUserService
     {
         /// <summary>As the name field allows (characterLimit 20).</summary>
-        public const int ShortNameMaxLength = 20;
+        private const int ShortNameMaxLength = 20;
 
         private const string InstallationIdKey = "ANON_INSTALLATION_ID";
         private const string ShortNameKey = "ANON_SHORT_NAME";
