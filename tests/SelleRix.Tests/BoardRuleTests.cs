@@ -150,5 +150,21 @@ namespace SelleRix.Tests
             Assert.Equal(ScoreAward.ComputePoints(gvBefore, g.gv.Value), gcs.gamset.TotalScore - scoreBefore);
             Assert.True(gcs.gamset.TotalScore > scoreBefore);
         }
+        [Fact]
+        public void TargetsAreReachedInOrderAndTheEndOfGameBlinkingEnds()
+        {
+            Build("{\"t\":[[4,5,3],[5,5,5]],\"s\":[[2,5,1],[3,5,2]]}");
+            Enter(4, 5, "3");
+            Assert.Equal(HexaState.TargetAchieved, Cell(4, 5).MyState);
+            Assert.Equal(HexaState.TargetMutable, Cell(5, 5).MyState);
+            Player.RunSeconds(2f);
+            Enter(5, 5, "5");
+            Assert.Equal(MainStateType.OuterGame, gcs.Disp.MainState);
+            GameObject firework = GameObject.Find("EndOfGamePositivEffect");
+            Assert.NotNull(firework);
+            Player.RunSeconds(11f);
+            Assert.False(firework.activeSelf);
+            Assert.True(Cell(5, 5).gameObject.activeSelf);
+        }
     }
 }
