@@ -31,8 +31,11 @@ namespace SelleRix.Host
             cam.orthographicSize = 5f;
             cameraGo.AddComponent<AudioListener>();
 
+            // The root sits at the world origin: the board under it lives in world space (UI below has root canvases).
             GameObject root = new GameObject("Dispatcher", typeof(RectTransform));
             root.SetActive(false);
+            ((RectTransform)root.transform).anchorMin = Vector2.zero;
+            ((RectTransform)root.transform).anchorMax = Vector2.zero;
             DispatcherScript disp = root.AddComponent<DispatcherScript>();
             BuildUpperMenu(root.transform);
             BuildGameController(root.transform);
