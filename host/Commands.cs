@@ -204,7 +204,7 @@ namespace SelleRix.Host
             int rows = 0;
             for (int x = 0; x < cols; x++) rows = Math.Max(rows, field.HpArr.GetRowCount(x));
             string[,] cells = new string[cols, rows];
-            int width = 1;
+            int[] width = new int[cols];
             for (int x = 0; x < cols; x++)
             {
                 for (int y = 0; y < rows; y++)
@@ -212,7 +212,7 @@ namespace SelleRix.Host
                     HexaScript h = field.HpArr.IndexExists(x, y) ? field.HpArr.GetObj(x, y) : null;
                     string text = h == null ? "" : (h.Text.Length > 0 ? h.Text : (h.Purpose.Length > 0 ? h.Purpose : "."));
                     cells[x, y] = h == null || !h.gameObject.activeInHierarchy ? "-" : OneLine(text).Replace(' ', '_') + ":" + h.MyState;
-                    width = Math.Max(width, cells[x, y].Length);
+                    width[x] = Math.Max(width[x], cells[x, y].Length);
                 }
             }
             o.WriteLine("board " + field.name + " " + cols + "x" + rows + " (tapcell x y; top row first)");
@@ -221,7 +221,7 @@ namespace SelleRix.Host
                 StringBuilder sb = new StringBuilder("  y" + y.ToString().PadRight(2));
                 for (int x = 0; x < cols; x++)
                 {
-                    sb.Append(' ').Append(cells[x, y].PadRight(width));
+                    sb.Append(' ').Append(cells[x, y].PadRight(width[x]));
                 }
                 o.WriteLine(sb.ToString().TrimEnd());
             }
