@@ -59,6 +59,7 @@ namespace SelleRix.Host
                     Commands.RunFrames(1);
                 }
             }
+            if (Player.QuitRequested) Console.WriteLine("(the game has quit)");
             return 0;
         }
 
