@@ -1,0 +1,48 @@
+using System.IO;
+using Assets.Scripts.Auth;
+using Assets.Scripts.Scenes.SelleRix;
+using SelleRix.Host;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace SelleRix.Tests
+{
+    /// <summary>For tests of the jobs: the host's scene and its typed commands, as a player runs them.</summary>
+    public static class HostScene
+    {
+        /// <summary>What the host does at start; the init methods read gserver_api.txt, so the stand-in's address is set again.</summary>
+        public static DispatcherScript Start()
+        {
+            string baseUrl = GServerAPIConfig.BaseUrl;
+            Player.Reset();
+            Player.RunInitializeOnLoadMethods(typeof(DispatcherScript).Assembly);
+            GServerAPIConfig.ResetForTests(baseUrl);
+            return SceneBuilder.Build();
+        }
+
+        /// <summary>Runs real-time frames until an active object of that name exists (false after 30 s).</summary>
+        public static bool WaitFor(string name)
+        {
+            for (int i = 0; i < 900 && GameObject.Find(name) == null; i++)
+            {
+                Commands.RunFrames(1);
+            }
+            return GameObject.Find(name) != null;
+        }
+
+        /// <summary>Runs one typed command (click, type, key, tapcell, ...), as the host reads it.</summary>
+        public static void Run(string line)
+        {
+            Assert.True(Commands.Run(line, TextWriter.Null));
+        }
+
+        /// <summary>What the `screen` command prints.</summary>
+        public static string Screen()
+        {
+            StringWriter screen = new StringWriter();
+            Commands.Run("screen", screen);
+            return screen.ToString();
+        }
+    }
+}
