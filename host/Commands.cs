@@ -160,7 +160,7 @@ namespace SelleRix.Host
             else GUIUtility.systemCopyBuffer = text;
         }
 
-        /// <summary>The active texts and controls in hierarchy order (one line each, by object name), then the fields.</summary>
+        /// <summary>The active texts, controls and pictures (by sprite) in hierarchy order (one line each, by object name), then the fields.</summary>
         public static void Screen(TextWriter o)
         {
             foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
@@ -181,6 +181,7 @@ namespace SelleRix.Host
                     else if (c is Button) o.WriteLine("button " + name + off);
                     else if (c is Toggle) o.WriteLine("toggle " + name + ": " + (((Toggle)c).isOn ? "on" : "off") + off);
                     else if (c is TMP_InputField) o.WriteLine("input " + name + ": " + OneLine(((TMP_InputField)c).text) + off);
+                    else if (c is Image && ((Image)c).sprite != null && !string.IsNullOrEmpty(((Image)c).sprite.name)) o.WriteLine("image " + name + ": " + ((Image)c).sprite.name);
                     else if (c is Slider) o.WriteLine("slider " + name + ": " + ((Slider)c).value.ToString(CultureInfo.InvariantCulture) + off);
                     else if (c is TMP_Dropdown)
                     {

@@ -678,7 +678,6 @@ namespace Assets.Scripts.Scenes.SelleRix
             {
                 return;
             }
-            gameObject.SetActive(true);
             for (int i = contentRect.childCount - 1; i >= 0; i--)
             {
                 Destroy(contentRect.GetChild(i).gameObject);

@@ -641,7 +641,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                     && result.ErrorDetail == "EMAIL_NOT_VERIFIED")
                 {
                     ShowStatus("auth.error_email_not_verified");
-                    resendEmailField.text = registerEmailField.text;
+                    resendEmailField.text = loginField.text.Trim();
                     ShowVerifyForm();
                 }
                 else
