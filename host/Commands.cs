@@ -141,15 +141,17 @@ namespace SelleRix.Host
 
         private static void Drag(Vector3 from, Vector3 to)
         {
+            // Press and hold still for 0.6 s (longer than a long-press), move over 10 frames, rest, release.
             const int steps = 10;
             HostInput.SetMousePosition(from);
             HostInput.MouseButtonDown(0);
-            RunFrames(2);
+            RunFrames(18);
             for (int i = 1; i <= steps; i++)
             {
                 HostInput.SetMousePosition(from + (to - from) * ((float)i / steps));
                 RunFrames(1);
             }
+            RunFrames(2);
             HostInput.MouseButtonUp(0);
         }
 
