@@ -264,9 +264,13 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private void BeginForm(string title)
         {
+            // The previous form goes at the end of the frame (its button may be running its click right now).
             for (int i = box.childCount - 1; i >= 0; i--)
             {
-                UnityEngine.Object.DestroyImmediate(box.GetChild(i).gameObject);
+                GameObject old = box.GetChild(i).gameObject;
+                old.SetActive(false);
+                old.transform.SetParent(null, false);
+                UnityEngine.Object.Destroy(old);
             }
 
             msgInput = null;
