@@ -126,7 +126,7 @@ namespace SelleRix.Tests
         }
 
         [Fact]
-        public void ShortLinkCreatedThenResolved()
+        public void ShortLinkToAHostedListResolvesToTheList()
         {
             UrlShortsApi.CreateResult created = null;
             Run(UrlShortsApi.Create("gl=starter", (r, c) => created = c));
@@ -134,6 +134,9 @@ namespace SelleRix.Tests
             Run(UrlShortsApi.Get(created.short_id, (r, f) => fetched = f));
 
             Assert.Equal("gl=starter", fetched.target);
+            GameListApi.FetchResult hosted = null;
+            Run(GameListApi.Get(fetched.target.Substring(3), (r, f) => hosted = f));
+            Assert.True(hosted.list.Count > 0);
         }
         [Fact]
         public void LocalPrefsAreImportedOnlyOnce()
@@ -170,7 +173,7 @@ namespace SelleRix.Tests
             Assert.True(AuthSession.Instance.IsLoggedIn && AuthSession.Instance.IsOfflineSession);
             int uid = AuthSession.Instance.CurrentUser.id;
             conf.MyGameSettings.TotalScore = 42;
-            UserOfflinePrefsCache.RecordIfOffline(conf);
+            conf.SaveGameSettings();
             Assert.True(UserOfflinePrefsCache.HasPendingChanges(uid));
 
             state.Offline = false;
