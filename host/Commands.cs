@@ -105,7 +105,7 @@ namespace SelleRix.Host
         {
             if (cmd == "click")
             {
-                if (ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler) == null)
+                if (ReferenceEquals(ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler), null))
                     Missing("click handler on " + p[1], o);
             }
             else if (cmd == "type")
