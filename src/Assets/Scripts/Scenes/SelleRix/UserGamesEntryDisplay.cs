@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace Assets.Scripts.Scenes.SelleRix
 {
     /// <summary>
@@ -16,14 +13,14 @@ namespace Assets.Scripts.Scenes.SelleRix
         {
             if (isFolder)
                 return UserGamesEntryKind.Folder;
-            return ReadListGames(payload) != null ? UserGamesEntryKind.GameList : UserGamesEntryKind.Game;
+            return ReadList(payload) != null ? UserGamesEntryKind.GameList : UserGamesEntryKind.Game;
         }
 
         /// <summary>Number of games in a stored list, or 0 when the text is not a list.</summary>
         public static int TryCountGamesInList(string payload)
         {
-            List<object> games = ReadListGames(payload);
-            return games != null ? games.Count : 0;
+            GameList list = ReadList(payload);
+            return list != null ? list.Count : 0;
         }
 
         public static float FontSizeForKind(float baseSize, UserGamesEntryKind kind)
@@ -44,21 +41,12 @@ namespace Assets.Scripts.Scenes.SelleRix
             return kind == UserGamesEntryKind.Folder;
         }
 
-        /// <summary>
-        /// The games array of a stored list, else null. A list is a bare JSON array or an object with a
-        /// "games" array and no single "game" (the list shapes GameList reads).
-        /// </summary>
-        private static List<object> ReadListGames(string payload)
+        /// <summary>The stored list (classic JSON or share URL), else null.</summary>
+        private static GameList ReadList(string payload)
         {
             if (!GameShareCodec.TryDecodeToJson(payload, out string json, out _))
                 return null;
-            string trimmed = json.TrimStart();
-            if (trimmed.StartsWith("[", StringComparison.Ordinal))
-                return MyJsonUtil.Json2Lst(trimmed);
-            Dictionary<string, object> dict = MyJsonUtil.FromJson(trimmed);
-            if (dict == null || dict.ContainsKey("game"))
-                return null;
-            return dict.TryGetValue("games", out object games) ? games as List<object> : null;
+            return GameList.TryParse(json, out GameList list, out _) ? list : null;
         }
     }
 }
