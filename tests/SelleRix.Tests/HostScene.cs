@@ -1,4 +1,5 @@
 using System.IO;
+using Assets.Scripts.App;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
 using SelleRix.Host;
@@ -19,6 +20,26 @@ namespace SelleRix.Tests
             Player.RunInitializeOnLoadMethods(typeof(DispatcherScript).Assembly);
             GServerAPIConfig.ResetForTests(baseUrl);
             return SceneBuilder.Build();
+        }
+
+        /// <summary>
+        /// A first start on fresh data through the first-run prompts (language, device agreement, player name)
+        /// to the board; null when the beta has expired (the start stops at the expiry panel).
+        /// </summary>
+        public static DispatcherScript StartToBoard(string playerName = "Tester1")
+        {
+            DispatcherScript disp = Start();
+            if (BetaLicenseService.IsExpired())
+                return null;
+            Assert.True(WaitFor("Lang_English"));
+            Run("click Lang_English");
+            Assert.True(WaitFor("device_agreement_agree"));
+            Run("click device_agreement_agree");
+            Assert.True(WaitFor("AnonymousNameInput"));
+            Run("type AnonymousNameInput " + playerName);
+            Run("click ConfirmAnonymousName");
+            Assert.True(WaitFor("PlayField"));
+            return disp;
         }
 
         /// <summary>Runs real-time frames until an active object of that name exists (false after 30 s).</summary>

@@ -29,17 +29,9 @@ namespace SelleRix.Tests
         [Fact]
         public void PlayerManagesSavedGamesByTapAndDrag()
         {
-            disp = HostScene.Start();
-            if (BetaLicenseService.IsExpired())
+            disp = HostScene.StartToBoard();
+            if (disp == null)
                 return;
-            Assert.True(HostScene.WaitFor("Lang_English"));
-            HostScene.Run("click Lang_English");
-            Assert.True(HostScene.WaitFor("device_agreement_agree"));
-            HostScene.Run("click device_agreement_agree");
-            Assert.True(HostScene.WaitFor("AnonymousNameInput"));
-            HostScene.Run("type AnonymousNameInput Tester1");
-            HostScene.Run("click ConfirmAnonymousName");
-            Assert.True(HostScene.WaitFor("PlayField"));
             HostScene.Run("click MenuButton");
             HostScene.Run("click B_NewGame");
             HostScene.Run("click GameManagerButton");
