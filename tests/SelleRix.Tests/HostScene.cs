@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using Assets.Scripts.App;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
@@ -17,6 +18,8 @@ namespace SelleRix.Tests
         {
             string baseUrl = GServerAPIConfig.BaseUrl;
             Player.Reset();
+            // A new start is a new process: the login session is read again from PlayerPrefs.
+            typeof(AuthSession).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Player.RunInitializeOnLoadMethods(typeof(DispatcherScript).Assembly);
             GServerAPIConfig.ResetForTests(baseUrl);
             return SceneBuilder.Build();
@@ -50,6 +53,16 @@ namespace SelleRix.Tests
                 Commands.RunFrames(1);
             }
             return GameObject.Find(name) != null;
+        }
+
+        /// <summary>Runs real-time frames until the condition holds (false after the given seconds).</summary>
+        public static bool WaitUntil(System.Func<bool> condition, double seconds = 15)
+        {
+            for (int i = 0; i < seconds * 30 && !condition(); i++)
+            {
+                Commands.RunFrames(1);
+            }
+            return condition();
         }
 
         /// <summary>Runs one typed command (click, type, key, tapcell, ...), as the host reads it.</summary>
