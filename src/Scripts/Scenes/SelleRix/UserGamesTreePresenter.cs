@@ -793,9 +793,9 @@ namespace Assets.Scripts.Scenes.SelleRix
 
                 RequestTreeRefresh?.Invoke();
                 if (list != null)
-                    onListLoadedCallback?.Invoke(list, "clipboard");
+                    onListLoadedCallback?.Invoke(list, null);
                 else
-                    onLoadedCallback?.Invoke(game, "clipboard");
+                    onLoadedCallback?.Invoke(game, null);
                 ShowMessage?.Invoke(HexLocalization.Get("msg.pasted_successfully"));
             }
             catch (Exception error)

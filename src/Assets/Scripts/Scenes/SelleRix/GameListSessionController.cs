@@ -292,7 +292,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             }
             else if (solvedGame != null)
             {
-                list.MarkSolved(currentIndex, solvedGame.sol);
+                list.MarkSolved(currentIndex, disp.GameControllerSCR.MyGameLogic.CollectStateCellsFromPlayField());
             }
 
             TryAutosave();
