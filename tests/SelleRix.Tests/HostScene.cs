@@ -11,11 +11,12 @@ namespace SelleRix.Tests
     /// <summary>For tests of the jobs: the host's scene and its typed commands, as a player runs them.</summary>
     public static class HostScene
     {
-        /// <summary>What the host does at start; the init methods read gserver_api.txt, so the stand-in's address is set again.</summary>
-        public static DispatcherScript Start()
+        /// <summary>What the host does at start (url: its --url, the page address); the init methods read gserver_api.txt, so the stand-in's address is set again.</summary>
+        public static DispatcherScript Start(string url = "")
         {
             string baseUrl = GServerAPIConfig.BaseUrl;
             Player.Reset();
+            Player.SetAbsoluteUrl(url);
             Player.RunInitializeOnLoadMethods(typeof(DispatcherScript).Assembly);
             GServerAPIConfig.ResetForTests(baseUrl);
             return SceneBuilder.Build();

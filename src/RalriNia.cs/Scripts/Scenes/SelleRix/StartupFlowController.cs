@@ -27,6 +27,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         private TextMeshProUGUI betaExpiryBodyLabel;
         private bool betaExpiryResolved;
         private bool uiBuilt;
+        private bool tutorialCutShort;
         private DialogLayoutMetrics dialogMetrics;
 
         public BrandCurtainOverlay BrandCurtain => brandCurtain;
@@ -123,6 +124,8 @@ namespace Assets.Scripts.Scenes.SelleRix
                 while (disp.TutorialSession != null && disp.TutorialSession.IsRunning)
                     yield return null;
 
+                // Ended without finishing by a player's load, new game or creator: that choice has started its own game.
+                tutorialCutShort = disp.TutorialSession == null && TutorialService.ShouldShowAtStartup();
                 TutorialService.MarkCompleted();
             }
 
@@ -333,7 +336,8 @@ namespace Assets.Scripts.Scenes.SelleRix
             else if (!GameDeepLinkLoader.TryConsumePendingList(disp))
                 GameDeepLinkLoader.TryConsumePendingGame(disp);
             ApplyLoadedAudioSettings(disp.GameAudioSCR, disp.MyUserConf?.MyGameSettings);
-            disp.SetMainStateGameMode(MainStateType.NewGame, ResolveStartupPlayGameMode(disp.GameMode));
+            if (!tutorialCutShort)
+                disp.SetMainStateGameMode(MainStateType.NewGame, ResolveStartupPlayGameMode(disp.GameMode));
             disp.MarkStartupComplete();
         }
 
