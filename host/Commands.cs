@@ -90,7 +90,7 @@ namespace SelleRix.Host
             else if (p.Length >= 2 && (cmd == "click" || cmd == "type" || cmd == "choose" || cmd == "slide"))
             {
                 GameObject go = GameObject.Find(p[1]);
-                if (go == null) Missing(p[1], o);
+                if (go == null || !Shown(go)) Missing(p[1], o);
                 else UiAction(cmd, go, p, line, o);
             }
             else
@@ -169,6 +169,7 @@ namespace SelleRix.Host
             {
                 GameObject go = t.gameObject;
                 string name = go.name;
+                if (!Shown(go)) continue;
                 foreach (Component c in go.GetComponents<Component>())
                 {
                     Behaviour b = c as Behaviour;
@@ -180,10 +181,17 @@ namespace SelleRix.Host
                         string text = ((TMP_Text)c).text;
                         if (!string.IsNullOrWhiteSpace(text)) o.WriteLine("text " + name + ": " + OneLine(text));
                     }
+                    else if (c is Canvas) o.WriteLine("canvas " + name);
                     else if (c is Button) o.WriteLine("button " + name + off);
                     else if (c is Toggle) o.WriteLine("toggle " + name + ": " + (((Toggle)c).isOn ? "on" : "off") + off);
                     else if (c is TMP_InputField) o.WriteLine("input " + name + ": " + OneLine(((TMP_InputField)c).text) + off);
                     else if (c is Slider) o.WriteLine("slider " + name + ": " + ((Slider)c).value.ToString(CultureInfo.InvariantCulture) + off);
+                    else if (c is AudioSource)
+                    {
+                        AudioSource a = (AudioSource)c;
+                        o.WriteLine("audio " + name + ": volume " + a.volume.ToString("0.##", CultureInfo.InvariantCulture) + (a.isPlaying ? " playing " + a.clip.name : "")
+                            + (a.lastOneShotClip != null ? " last one-shot " + a.lastOneShotClip.name + " x" + a.lastOneShotVolumeScale.ToString("0.##", CultureInfo.InvariantCulture) : ""));
+                    }
                     else if (c is TMP_Dropdown)
                     {
                         TMP_Dropdown d = (TMP_Dropdown)c;
@@ -205,6 +213,7 @@ namespace SelleRix.Host
             int cols = field.HpArr.GetColumnCount();
             int rows = 0;
             for (int x = 0; x < cols; x++) rows = Math.Max(rows, field.HpArr.GetRowCount(x));
+            GameObject lens = GameObject.Find("FocusLens");
             string[,] cells = new string[cols, rows];
             int[] width = new int[cols];
             for (int x = 0; x < cols; x++)
@@ -214,10 +223,11 @@ namespace SelleRix.Host
                     HexaScript h = field.HpArr.IndexExists(x, y) ? field.HpArr.GetObj(x, y) : null;
                     string text = h == null ? "" : (h.Text.Length > 0 ? h.Text : (h.Purpose.Length > 0 ? h.Purpose : "."));
                     cells[x, y] = h == null || !h.gameObject.activeInHierarchy ? "-" : OneLine(text).Replace(' ', '_') + ":" + h.MyState;
+                    if (h != null && lens != null && Math.Abs(lens.transform.position.x - h.transform.position.x) + Math.Abs(lens.transform.position.y - h.transform.position.y) < 0.01f) cells[x, y] += "*";
                     width[x] = Math.Max(width[x], cells[x, y].Length);
                 }
             }
-            o.WriteLine("board " + field.name + " " + cols + "x" + rows + " (tapcell x y; top row first)");
+            o.WriteLine("board " + field.name + " " + cols + "x" + rows + " (tapcell x y; top row first; * focus)");
             for (int y = rows - 1; y >= 0; y--)
             {
                 StringBuilder sb = new StringBuilder("  y" + y.ToString().PadRight(2));
@@ -227,6 +237,17 @@ namespace SelleRix.Host
                 }
                 o.WriteLine(sb.ToString().TrimEnd());
             }
+        }
+
+        /// <summary>False under a disabled Canvas: Unity neither draws nor raycasts it (overlays hide that way).</summary>
+        private static bool Shown(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                Canvas canvas = t.GetComponent<Canvas>();
+                if (canvas != null && !canvas.enabled) return false;
+            }
+            return true;
         }
 
         private static HexaScript Cell(string fieldName, int x, int y)

@@ -110,10 +110,16 @@ namespace UnityEngine
             playing = false;
         }
 
-        /// <summary>A one-shot sound does not change this source's state.</summary>
+        /// <summary>A one-shot sound does not change this source's state; the stand-in keeps the last one for the host's screen.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
+            lastOneShotClip = clip;
+            lastOneShotVolumeScale = volumeScale;
         }
+
+        /// <summary>Stand-in only (not Unity API): the clip and volume scale of the last PlayOneShot.</summary>
+        public AudioClip lastOneShotClip { get; private set; }
+        public float lastOneShotVolumeScale { get; private set; }
     }
 
     public sealed class AudioListener : Behaviour

@@ -2142,6 +2142,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             RecheckEmptyPlayFieldCells();
             ApplyPlayFieldTreatments(skipCascade: true);
             SyncValueOnlyTargetProgressFromField();
+            ctr.MyGameEventContainer.LastMutationWasUndoRedo = false;
         }
 
         private void RecheckEmptyPlayFieldCells()
