@@ -1,4 +1,5 @@
 using System.IO;
+using Assets.Scripts.App;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
 using SelleRix.Host;
@@ -19,6 +20,38 @@ namespace SelleRix.Tests
             Player.RunInitializeOnLoadMethods(typeof(DispatcherScript).Assembly);
             GServerAPIConfig.ResetForTests(baseUrl);
             return SceneBuilder.Build();
+        }
+
+        /// <summary>
+        /// A first start through the prompts (language, agreement, name) to a generated game: the menu's New game
+        /// ends the first-run tutorial. Null when the beta has expired (then the expiry panel is asserted).
+        /// </summary>
+        public static DispatcherScript StartToGeneratedGame()
+        {
+            DispatcherScript disp = Start();
+            if (BetaLicenseService.IsExpired())
+            {
+                Assert.True(WaitFor("BetaExpiryPanel"));
+                return null;
+            }
+            Assert.True(WaitFor("Lang_English"));
+            Run("click Lang_English");
+            Assert.True(WaitFor("device_agreement_agree"));
+            Run("click device_agreement_agree");
+            Assert.True(WaitFor("AnonymousNameInput"));
+            Run("type AnonymousNameInput Tester1");
+            Run("click ConfirmAnonymousName");
+            Assert.True(WaitFor("PlayField"));
+            Run("click MenuButton");
+            Run("click B_NewGame");
+            for (int i = 0; i < 300 && !disp.IsStartupComplete; i++)
+            {
+                Commands.RunFrames(1);
+            }
+            Run("wait 0.2");
+            Assert.Equal(MainStateType.InGame, disp.MainState);
+            Assert.Equal(GameModeType.Hexplayer, disp.GameMode);
+            return disp;
         }
 
         /// <summary>Runs real-time frames until an active object of that name exists (false after 30 s).</summary>

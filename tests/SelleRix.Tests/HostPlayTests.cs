@@ -1,0 +1,202 @@
+using System;
+using Assets.Scripts.Conf;
+using Assets.Scripts.Scenes.SelleRix;
+using Prefabs;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace SelleRix.Tests
+{
+    /// <summary>
+    /// Playing a generated game, the menu and the settings through the host's scene and typed commands, as a player
+    /// does; the game's own solution (`sol`) is typed through the keypad and the keys.
+    /// </summary>
+    public sealed class HostPlayTests : IDisposable
+    {
+        private readonly GServerStandIn server = new GServerStandIn();
+
+        public void Dispose()
+        {
+            server.Dispose();
+        }
+
+        private static HexaScript Cell(string field, int x, int y)
+        {
+            return GameObject.Find(field).GetComponent<FieldScript>().HpArr.GetObj(x, y);
+        }
+
+        /// <summary>Taps the keypad key that shows this text (as the screen prints it).</summary>
+        private static void Keypad(string text)
+        {
+            FieldScript keypad = GameObject.Find("ChoiceField").GetComponent<FieldScript>();
+            for (int x = 0; x < keypad.HpArr.GetColumnCount(); x++)
+            {
+                for (int y = 0; y < keypad.HpArr.GetRowCount(x); y++)
+                {
+                    HexaScript key = keypad.HpArr.GetObj(x, y);
+                    if (key != null && key.gameObject.activeSelf && (key.Text.Length > 0 ? key.Text : key.Purpose) == text)
+                    {
+                        HostScene.Run("tapcell ChoiceField " + x + " " + y);
+                        return;
+                    }
+                }
+            }
+            Assert.Fail("no keypad key " + text);
+        }
+
+        /// <summary>Taps the cell, types the value and confirms, with the keypad or with the keyboard.</summary>
+        private static void Enter(int x, int y, int value, bool keypad)
+        {
+            HostScene.Run("tapcell " + x + " " + y);
+            foreach (char c in value.ToString())
+            {
+                if (keypad) Keypad(c.ToString());
+                else HostScene.Run("key " + (c == '-' ? "Minus" : "Alpha" + c));
+            }
+            if (keypad) Keypad("OK");
+            else HostScene.Run("key Return");
+        }
+
+        [Fact]
+        public void TypingTheSolutionWinsScoresInTheTopBarAndTheEndBarStartsTheNextGame()
+        {
+            DispatcherScript disp = HostScene.StartToGeneratedGame();
+            if (disp == null) return;
+            Game game = disp.GameControllerSCR.MyGameLogic.CurrentGame;
+            int[][] sol = game.sol;
+            int generatorComplexity = game.gv.Value;
+            long scoreBefore = disp.MyUserConf.GetTotalScoreValue();
+
+            for (int i = 0; i < sol.Length; i++)
+            {
+                Enter(sol[i][0], sol[i][1], sol[i][2], i % 2 == 0);
+            }
+
+            Assert.Equal(MainStateType.OuterGame, disp.MainState);
+            // Value and position target: cBest + max(0, cBest - cUser); the game keeps the player's complexity as gv.
+            long score = scoreBefore + 2 * generatorComplexity - game.gv.Value;
+            Assert.Equal(score, disp.MyUserConf.GetTotalScoreValue());
+            string screen = HostScene.Screen();
+            Assert.Contains("text Count: " + score, screen);
+            Assert.Contains("button NewGame", screen);
+
+            HostScene.Run("click NewGame");
+            Assert.Equal(MainStateType.InGame, disp.MainState);
+            Assert.NotSame(game, disp.GameControllerSCR.MyGameLogic.CurrentGame);
+            Assert.DoesNotContain("button NewGame", HostScene.Screen());
+        }
+
+        [Fact]
+        public void MovesAreJudgedAndUndoneAndRedoneByKeysAndKeypad()
+        {
+            DispatcherScript disp = HostScene.StartToGeneratedGame();
+            if (disp == null) return;
+            int[] first = disp.GameControllerSCR.MyGameLogic.CurrentGame.sol[0];
+            HexaScript cell = Cell("PlayField", first[0], first[1]);
+
+            // A cell far from the sources is locked (cells without a base: Disable).
+            Enter(0, 0, 5, false);
+            Assert.Equal("", Cell("PlayField", 0, 0).Text);
+
+            Enter(first[0], first[1], first[2] + 1, true);
+            Assert.Equal(HexaState.Error, cell.MyState);
+            HostScene.Run("key PageUp");
+            Assert.Equal("", cell.Text);
+            Keypad("↷");
+            Assert.Equal(HexaState.Error, cell.MyState);
+            Keypad("↶");
+            Assert.Equal("", cell.Text);
+
+            Enter(first[0], first[1], first[2], false);
+            Assert.Equal(HexaState.SetAndGrounded, cell.MyState);
+            HostScene.Run("key PageUp");
+            HostScene.Run("key PageDown");
+            Assert.Equal(first[2].ToString(), cell.Text);
+            Assert.Equal(HexaState.SetAndGrounded, cell.MyState);
+        }
+
+        [Fact]
+        public void ShowSolutionAfterAnUndoShowsTheWholeSolutionLocked()
+        {
+            DispatcherScript disp = HostScene.StartToGeneratedGame();
+            if (disp == null) return;
+            GameLogic logic = disp.GameControllerSCR.MyGameLogic;
+            int[][] sol = logic.CurrentGame.sol;
+            Enter(sol[0][0], sol[0][1], sol[0][2], true);
+            HostScene.Run("key PageUp");
+
+            HostScene.Run("click MenuButton");
+            HostScene.Run("click B_ShowSolution");
+            Assert.False(disp.MenuControllerGO.activeSelf);
+            Assert.True(logic.IsShowSolutionMode);
+            foreach (int[] c in sol)
+            {
+                Assert.Equal(c[2].ToString(), Cell("PlayField", c[0], c[1]).Text);
+            }
+            HostScene.Run("tapcell " + sol[0][0] + " " + sol[0][1]);
+            HostScene.Run("key Delete");
+            HostScene.Run("key Return");
+            Assert.Equal(sol[0][2].ToString(), Cell("PlayField", sol[0][0], sol[0][1]).Text);
+            HostScene.Run("click MenuButton");
+            Assert.Contains("button B_ShowSolution (disabled)", HostScene.Screen());
+        }
+
+        [Fact]
+        public void SettingsSavedReachTheGameAndTheNextStartCancelledOnesAreRestored()
+        {
+            DispatcherScript disp = HostScene.StartToGeneratedGame();
+            if (disp == null) return;
+            GameSettings settings = disp.MyUserConf.MyGameSettings;
+            AudioSource music = GameObject.Find("BackgroundMusicSource").GetComponent<AudioSource>();
+            AudioSource sfx = GameObject.Find("SfxSource").GetComponent<AudioSource>();
+
+            HostScene.Run("click SettingsButton");
+            Assert.Contains("button SaveButton (disabled)", HostScene.Screen());
+            HostScene.Run("choose GameLevelDropdown 1");
+            HostScene.Run("slide BackgroundMusicVolumeSlider 40");
+            HostScene.Run("slide SoundEffectsVolumeSlider 60");
+            Assert.Equal(0.4f, music.volume, 3);
+            HostScene.Run("click SaveButton");
+            Assert.False(disp.SettingsControllerGO.activeSelf);
+            Assert.Contains("text LevelExpression: L2", HostScene.Screen());
+            HostScene.Run("tapcell 0 0");
+            Assert.Equal(0.6f, sfx.lastOneShotVolumeScale, 3);
+
+            HostScene.Run("click SettingsButton");
+            HostScene.Run("choose NumberRepresentationDropdown 1");
+            HostScene.Run("slide BackgroundMusicVolumeSlider 10");
+            Assert.Equal(0.1f, music.volume, 3);
+            HostScene.Run("click CancelButton");
+            Assert.False(disp.SettingsControllerGO.activeSelf);
+            Assert.Equal(0.4f, music.volume, 3);
+            Assert.Equal(NumberRepresentationPreference.Decimal, settings.NumberRepresentation);
+
+            disp = HostScene.Start();
+            Assert.True(HostScene.WaitFor("PlayField"));
+            HostScene.Run("wait 0.5");
+            Assert.Equal(2, disp.MyUserConf.MyGameSettings.CurrentGameLevel);
+            Assert.Equal(NumberRepresentationPreference.Decimal, disp.MyUserConf.MyGameSettings.NumberRepresentation);
+            Assert.Equal(40, disp.MyUserConf.MyGameSettings.BackgroundMusicVolumePercent);
+        }
+
+        [Fact]
+        public void EscClosesTheMenuAndQuitLetsTheCurtainFallAndEndsTheGame()
+        {
+            DispatcherScript disp = HostScene.StartToGeneratedGame();
+            if (disp == null) return;
+            HostScene.Run("click MenuButton");
+            Assert.True(disp.MenuControllerGO.activeSelf);
+            HostScene.Run("key Escape");
+            Assert.False(disp.MenuControllerGO.activeSelf);
+
+            HostScene.Run("click MenuButton");
+            HostScene.Run("click B_Quit");
+            Assert.False(disp.MenuControllerGO.activeSelf);
+            Assert.NotNull(GameObject.Find("BrandCurtainOverlay"));
+            Assert.False(Player.QuitRequested);
+            HostScene.Run("wait 4");
+            Assert.True(Player.QuitRequested);
+        }
+    }
+}
