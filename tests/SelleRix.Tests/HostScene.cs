@@ -1,4 +1,5 @@
 using System.IO;
+using Assets.Scripts.App;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
 using SelleRix.Host;
@@ -19,6 +20,26 @@ namespace SelleRix.Tests
             Player.RunInitializeOnLoadMethods(typeof(DispatcherScript).Assembly);
             GServerAPIConfig.ResetForTests(baseUrl);
             return SceneBuilder.Build();
+        }
+
+        /// <summary>A first start through the prompts (language, agreement, anonymous name) to the board; null when the beta has expired (then the expiry panel shows).</summary>
+        public static DispatcherScript StartToBoard(string playerName)
+        {
+            DispatcherScript disp = Start();
+            if (BetaLicenseService.IsExpired())
+            {
+                Assert.True(WaitFor("BetaExpiryPanel"));
+                return null;
+            }
+            Assert.True(WaitFor("Lang_English"));
+            Run("click Lang_English");
+            Assert.True(WaitFor("device_agreement_agree"));
+            Run("click device_agreement_agree");
+            Assert.True(WaitFor("AnonymousNameInput"));
+            Run("type AnonymousNameInput " + playerName);
+            Run("click ConfirmAnonymousName");
+            Assert.True(WaitFor("PlayField"));
+            return disp;
         }
 
         /// <summary>Runs real-time frames until an active object of that name exists (false after 30 s).</summary>
