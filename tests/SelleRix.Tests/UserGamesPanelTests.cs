@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Assets.Scripts.App;
 using Assets.Scripts.Conf;
 using Assets.Scripts.Scenes.SelleRix;
 using TMPro;
