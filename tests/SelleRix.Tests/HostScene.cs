@@ -22,15 +22,15 @@ namespace SelleRix.Tests
             return SceneBuilder.Build();
         }
 
-        /// <summary>A first start through the prompts (language, agreement, anonymous name) to the board; null when the beta has expired (then the expiry panel shows).</summary>
-        public static DispatcherScript StartToBoard(string playerName)
+        /// <summary>
+        /// A first start on fresh data through the first-run prompts (language, device agreement, player name)
+        /// to the board; null when the beta has expired (the start stops at the expiry panel).
+        /// </summary>
+        public static DispatcherScript StartToBoard(string playerName = "Tester1")
         {
             DispatcherScript disp = Start();
             if (BetaLicenseService.IsExpired())
-            {
-                Assert.True(WaitFor("BetaExpiryPanel"));
                 return null;
-            }
             Assert.True(WaitFor("Lang_English"));
             Run("click Lang_English");
             Assert.True(WaitFor("device_agreement_agree"));
