@@ -23,25 +23,37 @@ namespace SelleRix.Tests
         }
 
         /// <summary>
-        /// A first start through the prompts (language, agreement, name) to a generated game: the menu's New game
-        /// ends the first-run tutorial. Null when the beta has expired (then the expiry panel is asserted).
+        /// A first start on fresh data through the first-run prompts (language, device agreement, player name)
+        /// to the board; null when the beta has expired (the start stops at the expiry panel).
         /// </summary>
-        public static DispatcherScript StartToGeneratedGame()
+        public static DispatcherScript StartToBoard(string playerName = "Tester1")
         {
             DispatcherScript disp = Start();
             if (BetaLicenseService.IsExpired())
-            {
-                Assert.True(WaitFor("BetaExpiryPanel"));
                 return null;
-            }
             Assert.True(WaitFor("Lang_English"));
             Run("click Lang_English");
             Assert.True(WaitFor("device_agreement_agree"));
             Run("click device_agreement_agree");
             Assert.True(WaitFor("AnonymousNameInput"));
-            Run("type AnonymousNameInput Tester1");
+            Run("type AnonymousNameInput " + playerName);
             Run("click ConfirmAnonymousName");
             Assert.True(WaitFor("PlayField"));
+            return disp;
+        }
+
+        /// <summary>
+        /// StartToBoard, then the menu's New game, which ends the first-run tutorial: a generated game in play.
+        /// Null when the beta has expired (then the expiry panel is asserted).
+        /// </summary>
+        public static DispatcherScript StartToGeneratedGame()
+        {
+            DispatcherScript disp = StartToBoard();
+            if (disp == null)
+            {
+                Assert.True(WaitFor("BetaExpiryPanel"));
+                return null;
+            }
             Run("click MenuButton");
             Run("click B_NewGame");
             for (int i = 0; i < 300 && !disp.IsStartupComplete; i++)
