@@ -25,11 +25,11 @@ namespace SelleRix.Tests
 
         /// <summary>
         /// A first start on fresh data through the first-run prompts (language, device agreement, player name)
-        /// to the board; null when the beta has expired (the start stops at the expiry panel).
+        /// to the board (url: the host's --url); null when the beta has expired (the start stops at the expiry panel).
         /// </summary>
-        public static DispatcherScript StartToBoard(string playerName = "Tester1")
+        public static DispatcherScript StartToBoard(string playerName = "Tester1", string url = "")
         {
-            DispatcherScript disp = Start();
+            DispatcherScript disp = Start(url);
             if (BetaLicenseService.IsExpired())
                 return null;
             Assert.True(WaitFor("Lang_English"));

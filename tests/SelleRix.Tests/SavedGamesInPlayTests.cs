@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.App;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
 using Xunit;
@@ -35,24 +34,13 @@ namespace SelleRix.Tests
             get { return disp.MyUserConf.MyUserGames; }
         }
 
-        /// <summary>A first start through the prompts to the board; false when the beta has expired (then the expiry panel shows).</summary>
+        /// <summary>HostScene.StartToBoard; false when the beta has expired (then the expiry panel shows).</summary>
         private bool StartToBoard(string url)
         {
-            disp = HostScene.Start(url);
-            if (BetaLicenseService.IsExpired())
-            {
+            disp = HostScene.StartToBoard(url: url);
+            if (disp == null)
                 Assert.True(HostScene.WaitFor("BetaExpiryPanel"));
-                return false;
-            }
-            Assert.True(HostScene.WaitFor("Lang_English"));
-            HostScene.Run("click Lang_English");
-            Assert.True(HostScene.WaitFor("device_agreement_agree"));
-            HostScene.Run("click device_agreement_agree");
-            Assert.True(HostScene.WaitFor("AnonymousNameInput"));
-            HostScene.Run("type AnonymousNameInput Tester1");
-            HostScene.Run("click ConfirmAnonymousName");
-            Assert.True(HostScene.WaitFor("PlayField"));
-            return true;
+            return disp != null;
         }
 
         private static void Run(params string[] lines)
