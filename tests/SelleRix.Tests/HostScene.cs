@@ -13,13 +13,14 @@ namespace SelleRix.Tests
     /// <summary>For tests of the jobs: the host's scene and its typed commands, as a player runs them.</summary>
     public static class HostScene
     {
-        /// <summary>What the host does at start; the init methods read gserver_api.txt, so the stand-in's address is set again.</summary>
-        public static DispatcherScript Start()
+        /// <summary>What the host does at start (url: its --url, the page address); the init methods read gserver_api.txt, so the stand-in's address is set again.</summary>
+        public static DispatcherScript Start(string url = "")
         {
             string baseUrl = GServerAPIConfig.BaseUrl;
             Player.Reset();
             // A new start is a new process: the login session is read again from PlayerPrefs.
             typeof(AuthSession).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Player.SetAbsoluteUrl(url);
             Player.RunInitializeOnLoadMethods(typeof(DispatcherScript).Assembly);
             GServerAPIConfig.ResetForTests(baseUrl);
             return SceneBuilder.Build();
@@ -27,11 +28,11 @@ namespace SelleRix.Tests
 
         /// <summary>
         /// A first start on fresh data through the first-run prompts (language, device agreement, player name)
-        /// to the board; null when the beta has expired (the start stops at the expiry panel).
+        /// to the board (url: the host's --url); null when the beta has expired (the start stops at the expiry panel).
         /// </summary>
-        public static DispatcherScript StartToBoard(string playerName = "Tester1")
+        public static DispatcherScript StartToBoard(string playerName = "Tester1", string url = "")
         {
-            DispatcherScript disp = Start();
+            DispatcherScript disp = Start(url);
             if (BetaLicenseService.IsExpired())
                 return null;
             Assert.True(WaitFor("Lang_English"));
@@ -42,6 +43,30 @@ namespace SelleRix.Tests
             Run("type AnonymousNameInput " + playerName);
             Run("click ConfirmAnonymousName");
             Assert.True(WaitFor("PlayField"));
+            return disp;
+        }
+
+        /// <summary>
+        /// StartToBoard, then the menu's New game, which ends the first-run tutorial: a generated game in play.
+        /// Null when the beta has expired (then the expiry panel is asserted).
+        /// </summary>
+        public static DispatcherScript StartToGeneratedGame()
+        {
+            DispatcherScript disp = StartToBoard();
+            if (disp == null)
+            {
+                Assert.True(WaitFor("BetaExpiryPanel"));
+                return null;
+            }
+            Run("click MenuButton");
+            Run("click B_NewGame");
+            for (int i = 0; i < 300 && !disp.IsStartupComplete; i++)
+            {
+                Commands.RunFrames(1);
+            }
+            Run("wait 0.2");
+            Assert.Equal(MainStateType.InGame, disp.MainState);
+            Assert.Equal(GameModeType.Hexplayer, disp.GameMode);
             return disp;
         }
 
