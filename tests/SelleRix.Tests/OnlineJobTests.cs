@@ -155,21 +155,26 @@ namespace SelleRix.Tests
         }
 
         [Fact]
-        public void SolvedGameOfAPlayerWhoStaysLoggedInAcrossARestartIsArchived()
+        public void AnonymousPointsJoinTheAccountAndAPlayerWhoStaysLoggedInHasSolvedGamesArchived()
         {
             State.Register("gus", "gus@example.org", "password123");
             State.VerifyEmail(State.LastVerificationToken("gus@example.org"));
             disp = HostScene.StartToBoard("Gus");
             if (disp == null)
                 return;
+            EndTutorial();
+            SolveANewGame();
+            Assert.True(HostScene.WaitUntil(() => disp.MyUserConf.GetTotalScoreValue() > 0));
+            long anonymousScore = disp.MyUserConf.GetTotalScoreValue();
             LogIn("gus", "password123", stay: true);
+            // The anonymous points are merged into the account.
+            Assert.Equal(anonymousScore, disp.MyUserConf.GetTotalScoreValue());
             disp = HostScene.Start();
             Assert.True(HostScene.WaitUntil(() => HostScene.Screen().Contains("text UserInfo: gus")));
-            EndTutorial();
 
             Game game = SolveANewGame();
-            Assert.True(HostScene.WaitUntil(() => State.Archive.Count == 1));
-            ArchiveEntry entry = State.Archive.Values.Single();
+            Assert.True(HostScene.WaitUntil(() => State.Archive.Count == 2));
+            ArchiveEntry entry = State.Archive[GamePayload.ComputeGameId(new Game { t = game.t, s = game.s })];
             Assert.Equal(GamePayload.ComputeGameId(new Game { t = game.t, s = game.s }), entry.GameId);
             Assert.Equal(game.s, JObject.Parse(entry.Task)["s"].ToObject<int[][]>());
             Assert.Equal(1, entry.PlayCount);

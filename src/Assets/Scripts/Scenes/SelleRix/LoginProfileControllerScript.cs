@@ -673,6 +673,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             }
 
             disp.MyUserConf.SaveLocalSnapshot();
+            yield return MergeAnonymousIntoAccountRoutine();
 
             if (AuthSession.Instance.PendingLocalImport)
             {
@@ -698,7 +699,6 @@ namespace Assets.Scripts.Scenes.SelleRix
                 }
             }
 
-            yield return MergeAnonymousIntoAccountRoutine();
             yield return disp.ShowAccountAgreementIfNeeded();
             ApplyLocalizedLabels();
             RefreshView();
