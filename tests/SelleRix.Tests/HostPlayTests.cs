@@ -26,38 +26,6 @@ namespace SelleRix.Tests
             return GameObject.Find(field).GetComponent<FieldScript>().HpArr.GetObj(x, y);
         }
 
-        /// <summary>Taps the keypad key that shows this text (as the screen prints it).</summary>
-        private static void Keypad(string text)
-        {
-            FieldScript keypad = GameObject.Find("ChoiceField").GetComponent<FieldScript>();
-            for (int x = 0; x < keypad.HpArr.GetColumnCount(); x++)
-            {
-                for (int y = 0; y < keypad.HpArr.GetRowCount(x); y++)
-                {
-                    HexaScript key = keypad.HpArr.GetObj(x, y);
-                    if (key != null && key.gameObject.activeSelf && (key.Text.Length > 0 ? key.Text : key.Purpose) == text)
-                    {
-                        HostScene.Run("tapcell ChoiceField " + x + " " + y);
-                        return;
-                    }
-                }
-            }
-            Assert.Fail("no keypad key " + text);
-        }
-
-        /// <summary>Taps the cell, types the value and confirms, with the keypad or with the keyboard.</summary>
-        private static void Enter(int x, int y, int value, bool keypad)
-        {
-            HostScene.Run("tapcell " + x + " " + y);
-            foreach (char c in value.ToString())
-            {
-                if (keypad) Keypad(c.ToString());
-                else HostScene.Run("key " + (c == '-' ? "Minus" : "Alpha" + c));
-            }
-            if (keypad) Keypad("OK");
-            else HostScene.Run("key Return");
-        }
-
         [Fact]
         public void TypingTheSolutionWinsScoresInTheTopBarAndTheEndBarStartsTheNextGame()
         {
@@ -70,7 +38,7 @@ namespace SelleRix.Tests
 
             for (int i = 0; i < sol.Length; i++)
             {
-                Enter(sol[i][0], sol[i][1], sol[i][2], i % 2 == 0);
+                HostScene.Enter(sol[i][0], sol[i][1], sol[i][2], i % 2 == 0);
             }
 
             Assert.Equal(MainStateType.OuterGame, disp.MainState);
@@ -96,19 +64,19 @@ namespace SelleRix.Tests
             HexaScript cell = Cell("PlayField", first[0], first[1]);
 
             // A cell far from the sources is locked (cells without a base: Disable).
-            Enter(0, 0, 5, false);
+            HostScene.Enter(0, 0, 5, false);
             Assert.Equal("", Cell("PlayField", 0, 0).Text);
 
-            Enter(first[0], first[1], first[2] + 1, true);
+            HostScene.Enter(first[0], first[1], first[2] + 1, true);
             Assert.Equal(HexaState.Error, cell.MyState);
             HostScene.Run("key PageUp");
             Assert.Equal("", cell.Text);
-            Keypad("↷");
+            HostScene.Keypad("↷");
             Assert.Equal(HexaState.Error, cell.MyState);
-            Keypad("↶");
+            HostScene.Keypad("↶");
             Assert.Equal("", cell.Text);
 
-            Enter(first[0], first[1], first[2], false);
+            HostScene.Enter(first[0], first[1], first[2], false);
             Assert.Equal(HexaState.SetAndGrounded, cell.MyState);
             HostScene.Run("key PageUp");
             HostScene.Run("key PageDown");
@@ -123,7 +91,7 @@ namespace SelleRix.Tests
             if (disp == null) return;
             GameLogic logic = disp.GameControllerSCR.MyGameLogic;
             int[][] sol = logic.CurrentGame.sol;
-            Enter(sol[0][0], sol[0][1], sol[0][2], true);
+            HostScene.Enter(sol[0][0], sol[0][1], sol[0][2], true);
             HostScene.Run("key PageUp");
 
             HostScene.Run("click MenuButton");

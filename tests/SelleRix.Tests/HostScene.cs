@@ -3,6 +3,7 @@ using System.Reflection;
 using Assets.Scripts.App;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
+using Prefabs;
 using SelleRix.Host;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -94,6 +95,38 @@ namespace SelleRix.Tests
         public static void Run(string line)
         {
             Assert.True(Commands.Run(line, TextWriter.Null));
+        }
+
+        /// <summary>Taps the keypad key that shows this text (as the screen prints it).</summary>
+        public static void Keypad(string text)
+        {
+            FieldScript keypad = GameObject.Find("ChoiceField").GetComponent<FieldScript>();
+            for (int x = 0; x < keypad.HpArr.GetColumnCount(); x++)
+            {
+                for (int y = 0; y < keypad.HpArr.GetRowCount(x); y++)
+                {
+                    HexaScript key = keypad.HpArr.GetObj(x, y);
+                    if (key != null && key.gameObject.activeSelf && (key.Text.Length > 0 ? key.Text : key.Purpose) == text)
+                    {
+                        HostScene.Run("tapcell ChoiceField " + x + " " + y);
+                        return;
+                    }
+                }
+            }
+            Assert.Fail("no keypad key " + text);
+        }
+
+        /// <summary>Taps the cell, types the value and confirms, with the keypad or with the keyboard.</summary>
+        public static void Enter(int x, int y, int value, bool keypad)
+        {
+            HostScene.Run("tapcell " + x + " " + y);
+            foreach (char c in value.ToString())
+            {
+                if (keypad) Keypad(c.ToString());
+                else HostScene.Run("key " + (c == '-' ? "Minus" : "Alpha" + c));
+            }
+            if (keypad) Keypad("OK");
+            else HostScene.Run("key Return");
         }
 
         /// <summary>What the `screen` command prints.</summary>

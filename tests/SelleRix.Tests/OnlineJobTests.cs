@@ -143,7 +143,7 @@ namespace SelleRix.Tests
                 HostScene.Run("wait 1");
                 Assert.DoesNotContain("button Content", HostScene.Screen());
                 foreach (int[] m in moves[seq - 1])
-                    Enter(m[0], m[1], m[2]);
+                    HostScene.Enter(m[0], m[1], m[2], true);
             }
             Assert.True(HostScene.WaitUntil(() => !disp.CompetitionSessionSCR.IsActive && HostScene.Screen().Contains("button Content")), disp.CompetitionSessionSCR.IsActive + HostScene.Screen());
             HostScene.Run("click AwardsBar/Content");
@@ -270,33 +270,8 @@ namespace SelleRix.Tests
             HostScene.Run("click B_NewGame");
             Game game = CurrentGame();
             foreach (int[] cell in game.sol)
-                Enter(cell[0], cell[1], cell[2]);
+                HostScene.Enter(cell[0], cell[1], cell[2], true);
             return game;
-        }
-
-        private static void Enter(int x, int y, int value)
-        {
-            HostScene.Run("tapcell " + x + " " + y);
-            foreach (char c in value.ToString(CultureInfo.InvariantCulture))
-                Key(c.ToString());
-            Key("OK");
-        }
-
-        private static void Key(string label)
-        {
-            FieldScript keypad = GameObject.Find("ChoiceField").GetComponent<FieldScript>();
-            for (int x = 0; x < keypad.HpArr.GetColumnCount(); x++)
-            {
-                for (int y = 0; y < keypad.HpArr.GetRowCount(x); y++)
-                {
-                    if (keypad.HpArr.IndexExists(x, y) && keypad.HpArr.GetObj(x, y).Text == label)
-                    {
-                        HostScene.Run("tapcell ChoiceField " + x + " " + y);
-                        return;
-                    }
-                }
-            }
-            Assert.Fail("no key " + label);
         }
     }
 }
