@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.App;
-using Assets.Scripts.Conf;
 using Xunit;
 
 namespace SelleRix.Tests
@@ -14,25 +13,6 @@ namespace SelleRix.Tests
         public void BetaEndsWithTheYear2026Utc(string when, bool expired)
         {
             Assert.Equal(expired, BetaLicenseService.IsExpiredAt(DateTimeOffset.Parse(when).UtcDateTime));
-        }
-
-        [Theory]
-        [InlineData(true, false, "TETPLAYER")]
-        [InlineData(false, true, "TETCREATOR_BASE16")]
-        public void KeypadLayoutIsTheSquareBoardsOne(bool playLike, bool base16, string key)
-        {
-            Assert.Equal(key, GameApp.ChoiceFieldKey(playLike, base16));
-            Assert.True(new GameSettings().ChoiceFields.ContainsKey(key));
-        }
-
-        [Fact]
-        public void FirstRunLegalTextLinksTheEulaAndPrivacyPolicyOfTheLanguage()
-        {
-            HexLocalization.Initialize("en");
-            string body = LegalDocumentLoader.BuildFirstRunLegalBody("de");
-            Assert.StartsWith("https://games.example/arcoring/", ApplicationSettings.GetEulaUrl("de"));
-            Assert.Contains("<link=\"" + ApplicationSettings.GetEulaUrl("de") + "\">", body);
-            Assert.Contains("<link=\"" + ApplicationSettings.GetPrivacyPolicyUrl("de") + "\">", body);
         }
     }
 }

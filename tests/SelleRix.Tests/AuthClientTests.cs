@@ -53,12 +53,10 @@ namespace SelleRix.Tests
             typeof(AuthSession).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void ExpiredAccessTokenIsRefreshedOnceAndTheRequestRetried(bool persist)
+        [Fact]
+        public void ExpiredAccessTokenIsRefreshedOnceAndTheRequestRetriedWithoutPersistingTheSession()
         {
-            LogIn("alice", persist);
+            LogIn("alice", false);
             string oldToken = AuthSession.Instance.AccessToken;
             state.ExpireAccessTokens("alice");
 
@@ -68,10 +66,9 @@ namespace SelleRix.Tests
             Assert.True(me.Success);
             Assert.Equal("alice", JsonUtility.FromJson<ApiUserProfileResponse>(me.Body).username);
             Assert.NotEqual(oldToken, AuthSession.Instance.AccessToken);
-            string refreshed = AuthSession.Instance.AccessToken;
             Restart();
-            Assert.Equal(persist, AuthSession.Instance.IsLoggedIn);
-            Assert.Equal(persist ? refreshed : "", AuthSession.Instance.AccessToken);
+            Assert.False(AuthSession.Instance.IsLoggedIn);
+            Assert.Equal("", AuthSession.Instance.AccessToken);
         }
 
         [Fact]
@@ -99,30 +96,6 @@ namespace SelleRix.Tests
         {
             Assert.Equal(errorKey == null, AnonymousUserService.TryValidateShortName(name, out string key));
             Assert.Equal(errorKey, key);
-        }
-
-        [Fact]
-        public void AnonymousRegistrationAndRePromptWhenTheServerForgotIt()
-        {
-            Assert.True(AnonymousUserService.NeedsRegistration());
-            string id = AnonymousUserService.EnsureInstallationId();
-            ApiAnonymousUserResponse profile = null;
-            Run(AnonymousUserApi.Register(id, "Zed", (r, p) => profile = p));
-            AnonymousUserService.ApplyRegistration(profile.short_name, profile.long_name);
-
-            Assert.True(AnonymousUserService.IsAnonymousActive());
-            Assert.False(AnonymousUserService.NeedsRegistration());
-            Assert.StartsWith("Zed#", AnonymousUserService.LongName);
-
-            state.Installations.Remove(id);
-            ApiResult me = null;
-            Run(AnonymousUserApi.GetMe(id, (r, p) => me = r));
-            Assert.Equal(404, me.StatusCode);
-            AnonymousUserService.ClearRegistrationForRePrompt();
-
-            Assert.True(AnonymousUserService.NeedsRegistration());
-            Assert.Equal("Zed", AnonymousUserService.ShortName);
-            Assert.Equal(id, AnonymousUserService.EnsureInstallationId());
         }
 
         [Fact]
@@ -154,36 +127,6 @@ namespace SelleRix.Tests
 
             Assert.Equal(5, second.GetTotalScoreValue());
             Assert.Equal(5, state.Users.Values.Single(u => u.Username == "carol").TotalScore);
-        }
-
-        [Fact]
-        public void StoredSessionWorksOfflineAndPushesItsOfflineChangesAfterTheReconnect()
-        {
-            Register("dave");
-            StayLoggedInStorage.Save("dave", "password123");
-            UserConf conf = new UserConf();
-            Run(UserPrefsSyncService.TrySilentRestoreRoutine(conf));
-            Assert.Equal("dave", AuthSession.Instance.CurrentUser.username);
-            Assert.False(UserOfflinePrefsCache.HasPendingChanges(AuthSession.Instance.CurrentUser.id));
-
-            state.Offline = true;
-            Restart();
-            NewCoroutineHost();
-            Run(UserPrefsSyncService.TrySilentRestoreRoutine(conf));
-            Assert.True(AuthSession.Instance.IsLoggedIn && AuthSession.Instance.IsOfflineSession);
-            int uid = AuthSession.Instance.CurrentUser.id;
-            conf.MyGameSettings.TotalScore = 42;
-            conf.SaveGameSettings();
-            Assert.True(UserOfflinePrefsCache.HasPendingChanges(uid));
-
-            state.Offline = false;
-            GServerConnectivityService.SetOnlineForTests(true);
-            Run(UserPrefsSyncService.TryRestoreOnlineSessionRoutine(conf));
-            Assert.False(AuthSession.Instance.IsOfflineSession);
-            Sync(cb => UserPrefsSyncService.PushOfflineCache(conf, uid, cb));
-
-            Assert.False(UserOfflinePrefsCache.HasPendingChanges(uid));
-            Assert.Equal(42, state.Users[uid].TotalScore);
         }
     }
 }

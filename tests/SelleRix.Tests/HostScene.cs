@@ -29,13 +29,17 @@ namespace SelleRix.Tests
 
         /// <summary>
         /// A first start on fresh data through the first-run prompts (language, device agreement, player name)
-        /// to the board (url: the host's --url); null when the beta has expired (the start stops at the expiry panel).
+        /// to the board (url: the host's --url). Once the beta has expired it asserts that the start stops at the
+        /// expiry panel and returns null; the callers end there.
         /// </summary>
         public static DispatcherScript StartToBoard(string playerName = "Tester1", string url = "")
         {
             DispatcherScript disp = Start(url);
             if (BetaLicenseService.IsExpired())
+            {
+                Assert.True(WaitFor("BetaExpiryPanel"));
                 return null;
+            }
             Assert.True(WaitFor("Lang_English"));
             Run("click Lang_English");
             Assert.True(WaitFor("device_agreement_agree"));
@@ -49,16 +53,13 @@ namespace SelleRix.Tests
 
         /// <summary>
         /// StartToBoard, then the menu's New game, which ends the first-run tutorial: a generated game in play.
-        /// Null when the beta has expired (then the expiry panel is asserted).
+        /// Null when the beta has expired (as StartToBoard).
         /// </summary>
         public static DispatcherScript StartToGeneratedGame()
         {
             DispatcherScript disp = StartToBoard();
             if (disp == null)
-            {
-                Assert.True(WaitFor("BetaExpiryPanel"));
                 return null;
-            }
             Run("click MenuButton");
             Run("click B_NewGame");
             for (int i = 0; i < 300 && !disp.IsStartupComplete; i++)

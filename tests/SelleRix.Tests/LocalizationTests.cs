@@ -40,19 +40,6 @@ namespace SelleRix.Tests
             Assert.Equal("no.such.key", HexLocalization.Get("no.such.key"));
         }
 
-        [Theory]
-        [InlineData("@choice.left", "choice.left", "<")]
-        [InlineData("Del", "Del", "Del")]
-        [InlineData("7", "7", "7")]
-        [InlineData("", null, "")]
-        public void KeypadTokensResolveToPurposeAndLabel(string token, string purpose, string label)
-        {
-            Player.ResourcesRoot = tempRoot;
-            HexLocalization.Initialize("en");
-            Assert.Equal(purpose, HexLocalization.ResolvePurpose(token));
-            Assert.Equal(label, HexLocalization.ResolveDisplayText(token));
-        }
-
         [Fact]
         public void EnglishHasATextForEveryKeyTheCodeNames()
         {

@@ -155,6 +155,22 @@ namespace SelleRix.Tests
         }
 
         [Fact]
+        public void LeavingATournamentFromTheMailboxDropsItsCompetition()
+        {
+            disp = HostScene.StartToBoard("Lea");
+            if (disp == null)
+                return;
+            EndTutorial();
+            HostScene.Run("click MailboxButton");
+            Assert.True(HostScene.WaitFor("CompetitionRow_201"));
+            HostScene.Run("click CompetitionRow_201/Action_XX");
+            Assert.True(HostScene.WaitUntil(() => GameObject.Find("CompetitionRow_201") == null));
+            Assert.NotNull(GameObject.Find("CompetitionRow_101"));
+            lock (State.Gate)
+                Assert.Contains(2, State.Players["inst:" + AnonymousUserService.InstallationId].LeftTournaments);
+        }
+
+        [Fact]
         public void AnonymousPointsJoinTheAccountAndAPlayerWhoStaysLoggedInHasSolvedGamesArchived()
         {
             State.Register("gus", "gus@example.org", "password123");

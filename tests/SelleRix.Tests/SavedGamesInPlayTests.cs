@@ -34,12 +34,10 @@ namespace SelleRix.Tests
             get { return disp.MyUserConf.MyUserGames; }
         }
 
-        /// <summary>HostScene.StartToBoard; false when the beta has expired (then the expiry panel shows).</summary>
+        /// <summary>HostScene.StartToBoard; false when the beta has expired.</summary>
         private bool StartToBoard(string url)
         {
             disp = HostScene.StartToBoard(url: url);
-            if (disp == null)
-                Assert.True(HostScene.WaitFor("BetaExpiryPanel"));
             return disp != null;
         }
 
@@ -91,10 +89,11 @@ namespace SelleRix.Tests
         }
 
         [Theory]
-        [InlineData("g", false)]
-        [InlineData("s", false)]
-        [InlineData("s-missing", true)]
-        public void LinkAtStartOpensItsGameInsteadOfTheTutorial(string link, bool normalStart)
+        [InlineData("g", "ReadOnlyLabel: Hello from a link")]
+        [InlineData("s", "ReadOnlyLabel: Hello from a link")]
+        [InlineData("gl", "ReadOnlyLabel: Three warm-up rings")]
+        [InlineData("s-missing", null)]
+        public void LinkAtStartOpensItsGameInsteadOfTheTutorial(string link, string shown)
         {
             string url = GameShareCodec.BuildShareUrl(
                 "{\"msg\":\"Hello from a link\",\"game\":{\"t\":[[4,6,8]],\"s\":[[4,3,2],[4,4,3],[6,3,1]]}}");
@@ -109,14 +108,18 @@ namespace SelleRix.Tests
             {
                 url = prefix + "s=missing";
             }
+            else if (link == "gl")
+            {
+                url = prefix + "gl=starter";
+            }
             if (!StartToBoard(url))
                 return;
-            if (normalStart)
+            if (shown == null)
             {
                 GServerStandIn.RunUntil(() => disp.TutorialSession != null && disp.TutorialSession.IsRunning);
                 return;
             }
-            GServerStandIn.RunUntil(() => HostScene.Screen().Contains("ReadOnlyLabel: Hello from a link"));
+            GServerStandIn.RunUntil(() => HostScene.Screen().Contains(shown));
             Assert.Contains("3:Source", HostScene.Screen());
             Assert.False(disp.TutorialSession != null && disp.TutorialSession.IsRunning);
         }

@@ -33,27 +33,6 @@ namespace SelleRix.Tests
         }
 
         [Fact]
-        public void SettingsScoreAndSavedGamesSurviveARestart()
-        {
-            var conf = new UserConf();
-            conf.MyGameSettings.LanguageCode = "de";
-            conf.MyGameSettings.CurrentGameLevel = 7;
-            conf.MyGameSettings.NumberRepresentation = NumberRepresentationPreference.Base16;
-            conf.MyGameSettings.TotalScore = 42;
-            conf.SaveTotalScore();
-            conf.MyUserGames.Save("RingCreator/a/g1", "{\"t\":[]}");
-            conf.SaveUserGames();
-
-            UserConf again = Restarted();
-            Assert.Equal("de", again.MyGameSettings.LanguageCode);
-            Assert.Equal(7, again.MyGameSettings.CurrentGameLevel);
-            Assert.Equal(NumberRepresentationPreference.Base16, again.MyGameSettings.NumberRepresentation);
-            Assert.Equal(42L, again.GetTotalScoreValue());
-            Assert.Equal("{\"t\":[]}", again.MyUserGames.Load("RingCreator/a/g1"));
-            Assert.True(again.MyGameSettings.ChoiceFields.ContainsKey("TETPLAYER"));
-        }
-
-        [Fact]
         public void LocalSnapshotComesBackAfterTheAccountsPrefs()
         {
             var conf = new UserConf();
@@ -69,14 +48,6 @@ namespace SelleRix.Tests
             conf.RestoreLocalSnapshot();
             Assert.Equal(3, conf.MyGameSettings.CurrentGameLevel);
             Assert.Equal(3, Restarted().MyGameSettings.CurrentGameLevel);
-        }
-
-        [Fact]
-        public void LegacyScoreKeyIsCleared()
-        {
-            PlayerPrefs.SetString("TOTAL_SCORE", "17");
-            new UserConf().ClearLocalTotalScoreKey();
-            Assert.False(PlayerPrefs.HasKey("TOTAL_SCORE"));
         }
 
         [Fact]

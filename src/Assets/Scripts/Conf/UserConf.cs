@@ -1,4 +1,3 @@
-using System;
 using Assets.Scripts.Auth;
 using Assets.Scripts.Scenes.SelleRix;
 using UnityEngine;
@@ -126,15 +125,7 @@ namespace Assets.Scripts.Conf
             {
                 return null;
             }
-            try
-            {
-                return JsonUtility.FromJson<GameSettings>(json);
-            }
-            catch (Exception ex)
-            {
-                Debug.LogWarning("UserConf: stored game settings unreadable; defaults used. " + ex.Message);
-                return null;
-            }
+            return JsonUtility.FromJson<GameSettings>(json);
         }
 
         private static StringStore ParseUserGames(string json)
@@ -143,15 +134,7 @@ namespace Assets.Scripts.Conf
             {
                 return null;
             }
-            try
-            {
-                return JsonUtility.FromJson<StringStore>(json);
-            }
-            catch (Exception ex)
-            {
-                Debug.LogWarning("UserConf: stored games unreadable; empty store used. " + ex.Message);
-                return null;
-            }
+            return JsonUtility.FromJson<StringStore>(json);
         }
     }
 }

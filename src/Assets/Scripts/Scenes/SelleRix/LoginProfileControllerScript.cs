@@ -99,8 +99,6 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         public void OnEnable()
         {
-            if (disp == null)
-                return;
             disp?.GameAudioSCR?.StopSfx();
             BuildUiIfNeeded();
             if (!AuthSession.Instance.IsLoggedIn)

@@ -11,10 +11,6 @@ namespace Assets.Scripts.Scenes.SelleRix.Tutorial
     /// </summary>
     public sealed class TutorialCommandMachine
     {
-        // At most this many commands run in one call, so a loop without waits cannot hang a frame;
-        // the rest runs on the next Tick.
-        private const int MaxStepsPerRun = 10000;
-
         private sealed class Frame
         {
             public List<TutorialCommand> Commands;
@@ -165,16 +161,11 @@ namespace Assets.Scripts.Scenes.SelleRix.Tutorial
 
         private void Run()
         {
-            int steps = 0;
             while (State == TutorialMachineState.Running)
             {
                 if (frames.Count == 0)
                 {
                     State = TutorialMachineState.Finished;
-                    return;
-                }
-                if (steps++ >= MaxStepsPerRun)
-                {
                     return;
                 }
 
