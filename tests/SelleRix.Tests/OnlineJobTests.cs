@@ -118,12 +118,8 @@ namespace SelleRix.Tests
         [Fact]
         public void CompetitionFromTheMailboxIsSolvedToItsAwardAndAnotherIsCancelled()
         {
-            disp = HostScene.StartToBoard("Cora");
-            if (disp == null)
+            if (!StartAtTheMailbox("Cora"))
                 return;
-            EndTutorial();
-            HostScene.Run("click MailboxButton");
-            Assert.True(HostScene.WaitFor("CompetitionRow_201"));
             HostScene.Run("click CompetitionRow_201/Action_X");
             Assert.True(HostScene.WaitUntil(() => GameObject.Find("CompetitionRow_201") == null));
             HostScene.Run("click CompetitionRow_101");
@@ -157,12 +153,8 @@ namespace SelleRix.Tests
         [Fact]
         public void LeavingATournamentFromTheMailboxDropsItsCompetition()
         {
-            disp = HostScene.StartToBoard("Lea");
-            if (disp == null)
+            if (!StartAtTheMailbox("Lea"))
                 return;
-            EndTutorial();
-            HostScene.Run("click MailboxButton");
-            Assert.True(HostScene.WaitFor("CompetitionRow_201"));
             HostScene.Run("click CompetitionRow_201/Action_XX");
             Assert.True(HostScene.WaitUntil(() => GameObject.Find("CompetitionRow_201") == null));
             Assert.NotNull(GameObject.Find("CompetitionRow_101"));
@@ -277,6 +269,18 @@ namespace SelleRix.Tests
             HostScene.Run("click B_NewGame");
             Assert.True(HostScene.WaitUntil(() => HostScene.Screen().Contains("text LevelExpression")));
             HostScene.Run("wait 0.5");
+        }
+
+        /// <summary>A first start to the board, the tutorial ended, the mailbox open with the seeded competitions; false when the beta has expired.</summary>
+        private bool StartAtTheMailbox(string playerName)
+        {
+            disp = HostScene.StartToBoard(playerName);
+            if (disp == null)
+                return false;
+            EndTutorial();
+            HostScene.Run("click MailboxButton");
+            Assert.True(HostScene.WaitFor("CompetitionRow_201"));
+            return true;
         }
 
         /// <summary>Menu → New game, then the game's own solution typed cell by cell on the board and the keypad.</summary>
