@@ -1,7 +1,7 @@
 // Plain stand-in for the game's g-server, not the real server: its whole state, in memory.
-// Accounts (PBKDF2 password hashes, expiring access tokens, rotating refresh tokens, e-mail verification
-// tokens printed on the console instead of mailed), anonymous installations, per-player competition
-// progress and collectibles, the archive of solved games, short links and stored prefs.
+// Accounts (passwords kept as given, expiring access tokens, refresh tokens valid until logout or account
+// deletion, e-mail verification tokens printed on the console instead of mailed), anonymous installations,
+// per-player competition progress and collectibles, the archive of solved games, short links and stored prefs.
 // Every operation runs under Gate; the HTTP side (GServerApp) holds it while calling in.
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
@@ -32,8 +32,7 @@ public sealed class User
     public string Email;
     public string PendingEmail;
     public bool EmailVerified;
-    public byte[] PasswordSalt;
-    public byte[] PasswordHash;
+    public string Password;
     public string TermsVersion;
     public string TermsAcceptedAt;
     public bool NewsletterOptIn;
@@ -56,14 +55,8 @@ public sealed class Installation
 public sealed class AccessToken
 {
     public int UserId;
-    public string SessionId;
+    public string RefreshToken;
     public DateTime ExpiresAt;
-}
-
-public sealed class RefreshSession
-{
-    public int UserId;
-    public string SessionId;
 }
 
 /// <summary>A "mail" the server would send; it is printed on the console instead.</summary>
@@ -117,7 +110,7 @@ public sealed class GServerState
 
     public readonly Dictionary<int, User> Users = new();
     public readonly Dictionary<string, AccessToken> AccessTokens = new();
-    public readonly Dictionary<string, RefreshSession> RefreshTokens = new();
+    public readonly Dictionary<string, int> RefreshTokens = new();  // refresh token → user id
     public readonly Dictionary<string, PendingVerification> Verifications = new();
     public readonly List<Mail> Mails = new();
     public readonly Dictionary<string, Installation> Installations = new();
@@ -157,8 +150,6 @@ public sealed class GServerState
 
     public object Register(string username, string email, string password)
     {
-        username = username.Trim();
-        email = email.Trim();
         var errors = new List<(string, string[], string)>();
         if (username.Length < 3)
             errors.Add(("string_too_short", new[] { "body", "username" }, "String should have at least 3 characters"));
@@ -173,15 +164,7 @@ public sealed class GServerState
         if (Users.Values.Any(u => Same(u.Email, email) || Same(u.PendingEmail, email)))
             throw new ApiError(400, "Email already registered");
 
-        byte[] salt = RandomNumberGenerator.GetBytes(16);
-        var user = new User
-        {
-            Id = nextUserId++,
-            Username = username,
-            Email = email,
-            PasswordSalt = salt,
-            PasswordHash = Hash(password, salt),
-        };
+        var user = new User { Id = nextUserId++, Username = username, Email = email, Password = password };
         Users[user.Id] = user;
         SendVerification(user, email, false);
         return new { message = "Registered. Check your e-mail for the verification token." };
@@ -189,34 +172,33 @@ public sealed class GServerState
 
     public object Login(string login, string password)
     {
-        User u = FindByLogin(login.Trim());
-        if (u == null || !CryptographicOperations.FixedTimeEquals(Hash(password, u.PasswordSalt), u.PasswordHash))
+        User u = FindByLogin(login);
+        if (u == null || u.Password != password)
             throw new ApiError(401, "Invalid login or password");
         if (!u.EmailVerified)
             throw new ApiError(403, "EMAIL_NOT_VERIFIED");
-        return NewSession(u.Id);
+        return Issue(u.Id, Token());
     }
 
+    /// <summary>A new access token; the refresh token stays valid until logout or account deletion.</summary>
     public object Refresh(string refreshToken)
     {
-        if (string.IsNullOrEmpty(refreshToken) || !RefreshTokens.Remove(refreshToken, out RefreshSession session))
+        if (!RefreshTokens.TryGetValue(refreshToken, out int userId))
             throw new ApiError(401, "Invalid refresh token");
-        return Issue(session);
+        return Issue(userId, refreshToken);
     }
 
     public object Logout(string refreshToken)
     {
-        if (!string.IsNullOrEmpty(refreshToken) && RefreshTokens.Remove(refreshToken, out RefreshSession session))
-        {
-            foreach (var key in AccessTokens.Where(t => t.Value.SessionId == session.SessionId).Select(t => t.Key).ToList())
-                AccessTokens.Remove(key);
-        }
+        RefreshTokens.Remove(refreshToken);
+        foreach (var key in AccessTokens.Where(t => t.Value.RefreshToken == refreshToken).Select(t => t.Key).ToList())
+            AccessTokens.Remove(key);
         return new { message = "Logged out" };
     }
 
     public object VerifyEmail(string token)
     {
-        if (!Verifications.Remove(token.Trim(), out PendingVerification v) || !Users.TryGetValue(v.UserId, out User u))
+        if (!Verifications.Remove(token, out PendingVerification v) || !Users.TryGetValue(v.UserId, out User u))
             throw new ApiError(400, "Invalid or expired verification token");
         if (v.EmailChange)
         {
@@ -231,7 +213,6 @@ public sealed class GServerState
 
     public object ResendVerification(string email)
     {
-        email = email.Trim();
         User pending = Users.Values.FirstOrDefault(u => Same(u.PendingEmail, email));
         if (pending != null)
         {
@@ -273,39 +254,24 @@ public sealed class GServerState
         newsletter_opt_in = u.NewsletterOptIn,
     };
 
+    /// <summary>The client sends both fields. A new e-mail waits as pending_email until its token is verified.</summary>
     public object UpdateProfile(User u, string username, string email)
     {
-        username = username?.Trim() ?? "";
-        email = email?.Trim() ?? "";
-        var errors = new List<(string, string[], string)>();
-        if (username.Length > 0 && username.Length < 3)
-            errors.Add(("string_too_short", new[] { "body", "username" }, "String should have at least 3 characters"));
-        if (email.Length > 0 && !LooksLikeEmail(email))
-            errors.Add(("value_error", new[] { "body", "email" }, "value is not a valid email address: An email address must have an @-sign."));
-        if (errors.Count > 0)
-            throw ApiError.Validation(errors.ToArray());
-        if (username.Length > 0 && !Same(username, u.Username))
-        {
-            if (Users.Values.Any(o => o.Id != u.Id && Same(o.Username, username)))
-                throw new ApiError(400, "Username already taken");
-        }
-        bool emailChange = email.Length > 0 && !Same(email, u.Email);
+        if (!LooksLikeEmail(email))
+            throw ApiError.Validation(("value_error", new[] { "body", "email" }, "value is not a valid email address: An email address must have an @-sign."));
+        if (Users.Values.Any(o => o.Id != u.Id && Same(o.Username, username)))
+            throw new ApiError(400, "Username already taken");
+        bool emailChange = !Same(email, u.Email);
         if (emailChange && Users.Values.Any(o => o.Id != u.Id && (Same(o.Email, email) || Same(o.PendingEmail, email))))
             throw new ApiError(400, "Email already registered");
 
-        if (username.Length > 0)
-            u.Username = username;
-        if (emailChange)
-        {
-            if (!Same(email, u.PendingEmail))
-            {
-                u.PendingEmail = email;
-                SendVerification(u, email, true);
-            }
-        }
-        else if (email.Length > 0)
-        {
+        u.Username = username;
+        if (!emailChange)
             u.PendingEmail = null; // back to the current address: the pending change is dropped
+        else if (!Same(email, u.PendingEmail))
+        {
+            u.PendingEmail = email;
+            SendVerification(u, email, true);
         }
         return Profile(u);
     }
@@ -315,7 +281,7 @@ public sealed class GServerState
         Users.Remove(u.Id);
         foreach (var key in AccessTokens.Where(t => t.Value.UserId == u.Id).Select(t => t.Key).ToList())
             AccessTokens.Remove(key);
-        foreach (var key in RefreshTokens.Where(t => t.Value.UserId == u.Id).Select(t => t.Key).ToList())
+        foreach (var key in RefreshTokens.Where(t => t.Value == u.Id).Select(t => t.Key).ToList())
             RefreshTokens.Remove(key);
         foreach (var key in Verifications.Where(t => t.Value.UserId == u.Id).Select(t => t.Key).ToList())
             Verifications.Remove(key);
@@ -325,9 +291,7 @@ public sealed class GServerState
 
     public object AcceptTerms(User u, string termsVersion, bool newsletterOptIn)
     {
-        if (string.IsNullOrWhiteSpace(termsVersion))
-            throw ApiError.Validation(("string_too_short", new[] { "body", "terms_version" }, "String should have at least 1 character"));
-        u.TermsVersion = termsVersion.Trim();
+        u.TermsVersion = termsVersion;
         u.TermsAcceptedAt = Iso(DateTime.UtcNow);
         u.NewsletterOptIn = newsletterOptIn;
         return Profile(u);
@@ -373,27 +337,16 @@ public sealed class GServerState
         last_activity_at = Iso(i.LastActivityAt),
     };
 
-    /// <summary>Registers an installation or renames it. The long name is "short#NNNN": a 4-digit suffix kept
-    /// per installation, drawn anew only when another installation already has that long name.</summary>
+    /// <summary>Registers an installation or renames it (the client checks the name; it sends it untrimmed).
+    /// The long name is "short#NNNN" with a 4-digit suffix drawn once per installation.</summary>
     public object RegisterAnonymous(string installationId, string shortName)
     {
-        installationId = installationId.Trim();
-        shortName = shortName.Trim();
-        if (installationId.Length == 0)
-            throw ApiError.Validation(("string_too_short", new[] { "body", "installation_id" }, "String should have at least 1 character"));
-        if (shortName.Length == 0)
-            throw ApiError.Validation(("string_too_short", new[] { "body", "short_name" }, "String should have at least 1 character"));
-        if (shortName.Length > 20)
-            throw ApiError.Validation(("string_too_long", new[] { "body", "short_name" }, "String should have at most 20 characters"));
-
         if (!Installations.TryGetValue(installationId, out Installation inst))
         {
             inst = new Installation { InstallationId = installationId, Suffix = RandomNumberGenerator.GetInt32(1000, 10000) };
             Installations[installationId] = inst;
         }
-        inst.ShortName = shortName;
-        while (Installations.Values.Any(o => o != inst && o.LongName == inst.LongName))
-            inst.Suffix = RandomNumberGenerator.GetInt32(1000, 10000);
+        inst.ShortName = shortName.Trim();
         inst.LastActivityAt = DateTime.UtcNow;
         return AnonymousResponse(inst);
     }
@@ -450,7 +403,7 @@ public sealed class GServerState
             var period = Seed.PeriodOf(c, now);
             TournamentSeed t = Seed.TournamentOf(c);
             player.Progress.TryGetValue(c.Id + "|" + period.Key, out CompetitionProgress p);
-            if (now < period.Start || now >= period.End || player.LeftTournaments.Contains(t.Id) || (p != null && (p.Completed || p.Cancelled)))
+            if (player.LeftTournaments.Contains(t.Id) || (p != null && (p.Completed || p.Cancelled)))
                 continue;
             items.Add(new
             {
@@ -493,14 +446,13 @@ public sealed class GServerState
 
     /// <summary>Takes the answer to task <paramref name="seq"/> (the next one), advances; after the last task the
     /// competition is completed and its prize is added to the player's collectibles.</summary>
-    public object SolveCompetitionGame(string playerKey, int competitionId, int seq, JsonNode solution)
+    public object SolveCompetitionGame(string playerKey, int competitionId, int seq)
     {
         var (c, _, progress) = Playable(playerKey, competitionId);
         if (progress == null)
             throw new ApiError(409, "Competition not started");
         if (seq != progress.NextSeq)
             throw new ApiError(409, "Expected solution for game " + progress.NextSeq);
-        CheckSolution(c.Games[seq - 1].Task, solution?["sol"] as JsonArray);
 
         progress.NextSeq++;
         string awarded = null;
@@ -547,19 +499,15 @@ public sealed class GServerState
     }
 
     /// <summary>The competition in its current period with the player's progress (null before start);
-    /// 404/409 when it is unknown, outside its period, left, cancelled or completed.</summary>
+    /// 404/409 when it is unknown, left, cancelled or completed.</summary>
     private (CompetitionSeed, string, CompetitionProgress) Playable(string playerKey, int competitionId)
     {
         CompetitionSeed c = Seed.Competitions.FirstOrDefault(x => x.Id == competitionId)
             ?? throw new ApiError(404, "Competition not found");
-        DateTime now = DateTime.UtcNow;
-        var period = Seed.PeriodOf(c, now);
-        if (now < period.Start || now >= period.End)
-            throw new ApiError(409, "Competition is not running");
         PlayerData player = PlayerOf(playerKey);
         if (player.LeftTournaments.Contains(c.TournamentId))
             throw new ApiError(409, "You left this tournament");
-        string key = c.Id + "|" + period.Key;
+        string key = c.Id + "|" + Seed.PeriodOf(c, DateTime.UtcNow).Key;
         player.Progress.TryGetValue(key, out CompetitionProgress p);
         if (p != null && p.Cancelled)
             throw new ApiError(409, "Competition cancelled");
@@ -577,21 +525,6 @@ public sealed class GServerState
             game_id = g.GameId ?? "competition-" + c.Id + "-" + seq,
             task = new { t = g.Task.T, s = g.Task.S },
         };
-    }
-
-    /// <summary>A solution is a non-empty list of [x, y, v] cells that leaves the sources' values as given.</summary>
-    private static void CheckSolution(TaskSeed task, JsonArray sol)
-    {
-        if (sol == null || sol.Count == 0)
-            throw ApiError.Validation(("too_short", new[] { "body", "solution", "sol" }, "A solution needs at least one cell"));
-        foreach (JsonNode row in sol)
-        {
-            if (row is not JsonArray r || r.Count != 3 || r.Any(n => n is not JsonValue v || !v.TryGetValue(out int _)))
-                throw ApiError.Validation(("list_type", new[] { "body", "solution", "sol" }, "Each cell must be [x, y, v] of integers"));
-            int x = (int)r[0], y = (int)r[1], v = (int)r[2];
-            if (task.S.Any(s => s[0] == x && s[1] == y && s[2] != v))
-                throw new ApiError(400, "Solution overwrites a source cell");
-        }
     }
 
     public object Collectibles(string playerKey)
@@ -612,13 +545,8 @@ public sealed class GServerState
     // ---------- archive, short links ----------
 
     /// <summary>Counts a solve of a game: play count, average solution value, and the best (lowest) value as the game's value.</summary>
-    public object ArchiveSolve(string gameId, JsonObject task, int solutionValue)
+    public object ArchiveSolve(string gameId, JsonNode task, int solutionValue)
     {
-        if (string.IsNullOrWhiteSpace(gameId))
-            throw ApiError.Validation(("string_too_short", new[] { "body", "game_id" }, "String should have at least 1 character"));
-        if (task?["t"] is not JsonArray || task["s"] is not JsonArray)
-            throw ApiError.Validation(("missing", new[] { "body", "task" }, "Field required"));
-        solutionValue = Math.Max(0, solutionValue);
         bool updated = !Archive.TryGetValue(gameId, out ArchiveEntry e);
         if (updated)
             Archive[gameId] = e = new ArchiveEntry { GameId = gameId, Task = task.ToJsonString(), GameValue = solutionValue };
@@ -640,17 +568,11 @@ public sealed class GServerState
         };
     }
 
-    /// <summary>Short id for a target (the same target keeps its id).</summary>
     public object CreateShortLink(string target)
     {
-        target = target.Trim();
-        if (target.Length == 0)
-            throw ApiError.Validation(("string_too_short", new[] { "body", "target" }, "String should have at least 1 character"));
-        string id = ShortLinks.FirstOrDefault(kv => kv.Value == target).Key;
-        while (id == null || (ShortLinks.ContainsKey(id) && ShortLinks[id] != target))
-            id = RandomNumberGenerator.GetString("ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz23456789", 8);
+        string id = Token().Substring(0, 8);
         ShortLinks[id] = target;
-        return new { short_id = id, target };
+        return new { short_id = id };
     }
 
     public object GetShortLink(string shortId)
@@ -662,14 +584,11 @@ public sealed class GServerState
 
     // ---------- helpers ----------
 
-    private object NewSession(int userId)
-        => Issue(new RefreshSession { UserId = userId, SessionId = Token() });
-
-    private object Issue(RefreshSession session)
+    private object Issue(int userId, string refresh)
     {
-        string access = Token(), refresh = Token();
-        AccessTokens[access] = new AccessToken { UserId = session.UserId, SessionId = session.SessionId, ExpiresAt = DateTime.UtcNow + AccessTokenLifetime };
-        RefreshTokens[refresh] = session;
+        string access = Token();
+        AccessTokens[access] = new AccessToken { UserId = userId, RefreshToken = refresh, ExpiresAt = DateTime.UtcNow + AccessTokenLifetime };
+        RefreshTokens[refresh] = userId;
         return new { access_token = access, refresh_token = refresh, token_type = "bearer" };
     }
 
@@ -694,9 +613,6 @@ public sealed class GServerState
 
     private User FindByLogin(string login)
         => Users.Values.FirstOrDefault(u => Same(u.Username, login) || Same(u.Email, login));
-
-    private static byte[] Hash(string password, byte[] salt)
-        => Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
 
     private static string Token()
         => Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).TrimEnd('=').Replace('+', '-').Replace('/', '_');

@@ -4,10 +4,8 @@
 // unless --urls says otherwise; --AccessTokenSeconds N sets the access-token lifetime (default 900).
 // Typing "offline" on its console drops every connection (as an unreachable server would) while the state
 // stays; "online" answers again.
-using System.IO.Compression;
 using System.Text;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http.Json;
 
 namespace GServer;
@@ -60,17 +58,19 @@ public static class GServerApp
         return app;
     }
 
+    /// <summary>Every collectible's image: one blank white 64x64 PNG.</summary>
+    private static readonly byte[] BlankPng = Convert.FromBase64String(
+        "iVBORw0KGgoAAAANSUhEUgAAAEAAAABACAYAAACqaXHeAAAAYElEQVR42u3QAQ0AAAwCIPuX1hzfIQLpcxEgQIAAAQIECBAgQIAAAQIECBAgQIAAAQIECBAgQIAAAQIECBAgQIAAAQIECBAgQIAAAQIECBAgQIAAAQIECBAgQIAAAQLuG0bQw7Ko2TvAAAAAAElFTkSuQmCC");
+
     public static GServerState StateOf(WebApplication app) => app.Services.GetRequiredService<GServerState>();
 
     private static void Map(WebApplication app, GServerState s)
     {
         app.MapGet("/health", () => Results.Json(new { status = "ok" }));
         app.MapGet("/static/collectibles/{file}", (string file) =>
-        {
-            string code = file.EndsWith(".png") ? file[..^4] : null;
-            CollectibleSeed c = s.Seed.Collectibles.FirstOrDefault(x => string.Equals(x.Code, code, StringComparison.OrdinalIgnoreCase));
-            return c == null ? Results.Json(new { detail = "Not Found" }, statusCode: 404) : Results.Bytes(BlankPng(c.Code), "image/png");
-        });
+            s.Seed.Collectibles.Any(c => c.Code + ".png" == file)
+                ? Results.Bytes(BlankPng, "image/png")
+                : Results.Json(new { detail = "Not Found" }, statusCode: 404));
 
         RouteGroupBuilder api = app.MapGroup("/api/v1");
 
@@ -78,11 +78,11 @@ public static class GServerApp
         On(api, "POST", "/auth/register", s, c => c.S.Register(c.Str("username"), c.Str("email"), c.Str("password")), 201);
         On(api, "POST", "/auth/login", s, c => c.S.Login(c.Str("login"), c.Str("password")));
         On(api, "POST", "/auth/refresh", s, c => c.S.Refresh(c.Str("refresh_token")));
-        On(api, "POST", "/auth/logout", s, c => c.S.Logout(c.Str("refresh_token", required: false)));
+        On(api, "POST", "/auth/logout", s, c => c.S.Logout(c.Str("refresh_token")));
         On(api, "POST", "/auth/verify-email", s, c => c.S.VerifyEmail(c.Str("token")));
         On(api, "POST", "/auth/resend-verification", s, c => c.S.ResendVerification(c.Str("email")));
         On(api, "GET", "/users/me", s, c => c.S.Profile(c.User()));
-        On(api, "PATCH", "/users/me", s, c => c.S.UpdateProfile(c.User(), c.Str("username", required: false), c.Str("email", required: false)));
+        On(api, "PATCH", "/users/me", s, c => c.S.UpdateProfile(c.User(), c.Str("username"), c.Str("email")));
         On(api, "DELETE", "/users/me", s, c => c.S.DeleteUser(c.User()));
 
         // Paths of the clients the first commit lacks (GUIDE): prefs, terms, short links, hosted lists
@@ -128,7 +128,7 @@ public static class GServerApp
         On(api, "POST", "/competitions/{competition_id}/games/{seq}/solve", s, c =>
         {
             c.App();
-            return c.S.SolveCompetitionGame(c.Player(), c.IntRoute("competition_id"), c.IntRoute("seq"), c.Body["solution"]);
+            return c.S.SolveCompetitionGame(c.Player(), c.IntRoute("competition_id"), c.IntRoute("seq"));
         });
         On(api, "POST", "/competitions/{competition_id}/cancel", s, c =>
         {
@@ -147,20 +147,14 @@ public static class GServerApp
         {
             c.App();
             c.OptionalUser();
-            return c.S.ArchiveSolve(c.Str("game_id"), c.Body["task"] as JsonObject, (int)c.Long("solution_value"));
+            return c.S.ArchiveSolve(c.Str("game_id"), c.Body["task"], (int)c.Long("solution_value"));
         });
 
-        // E §2a: tutorial programs from data/tutorials/<name>.json (a <name>.<lang>.json is preferred when present)
+        // E §2a: tutorial programs from data/tutorials/<name>.json
         On(api, "GET", "/tutorials/{name}", s, c =>
         {
             c.App();
-            string name = c.Route("name");
-            string lang = c.Http.Request.Query["lang"].ToString().ToLowerInvariant();
-            if (!Regex.IsMatch(name, "^[A-Za-z0-9_-]+$"))
-                throw new ApiError(404, "Tutorial not found");
-            string file = Path.Combine(c.S.Seed.TutorialsDir, name + "." + lang + ".json");
-            if (!Regex.IsMatch(lang, "^[a-z-]+$") || !File.Exists(file))
-                file = Path.Combine(c.S.Seed.TutorialsDir, name + ".json");
+            string file = Path.Combine(c.S.Seed.TutorialsDir, c.Route("name") + ".json");
             if (!File.Exists(file))
                 throw new ApiError(404, "Tutorial not found");
             return Results.Text(File.ReadAllText(file), "application/json", Encoding.UTF8);
@@ -184,22 +178,11 @@ public static class GServerApp
     private static async Task<JsonObject> ReadBody(HttpRequest request)
     {
         string text = await new StreamReader(request.Body, Encoding.UTF8).ReadToEndAsync();
-        if (string.IsNullOrWhiteSpace(text))
-            return new JsonObject();
-        JsonNode node;
-        try
-        {
-            node = JsonNode.Parse(text);
-        }
-        catch (System.Text.Json.JsonException)
-        {
-            throw ApiError.Validation(("json_invalid", new[] { "body" }, "JSON decode error"));
-        }
-        return node as JsonObject
-            ?? throw ApiError.Validation(("model_attributes_type", new[] { "body" }, "Input should be a valid dictionary or object"));
+        return string.IsNullOrWhiteSpace(text) ? new JsonObject() : (JsonObject)JsonNode.Parse(text);
     }
 
-    /// <summary>One request: its body, route and query values, and who calls.</summary>
+    /// <summary>One request: its body, route and query values, and who calls. The client sends every field it
+    /// needs with its type, so the values are read as they come.</summary>
     private sealed class Call
     {
         public HttpContext Http;
@@ -208,15 +191,9 @@ public static class GServerApp
 
         public string Route(string name) => Http.Request.RouteValues[name]?.ToString() ?? "";
 
-        public int IntRoute(string name) => int.TryParse(Route(name), out int v)
-            ? v
-            : throw ApiError.Validation(("int_parsing", new[] { "path", name }, "Input should be a valid integer, unable to parse string as an integer"));
+        public int IntRoute(string name) => int.Parse(Route(name));
 
-        public string Query(string name)
-        {
-            string v = Http.Request.Query[name].ToString();
-            return string.IsNullOrEmpty(v) ? throw Missing("query", name) : v;
-        }
+        public string Query(string name) => Http.Request.Query[name].ToString();
 
         /// <summary>Every game path carries ?app=arcoring.</summary>
         public void App()
@@ -225,28 +202,11 @@ public static class GServerApp
                 throw new ApiError(404, "Unknown app");
         }
 
-        public string Str(string name, bool required = true)
-        {
-            JsonNode n = Body[name];
-            if (n == null)
-                return required ? throw Missing("body", name) : null;
-            if (n is JsonValue v && v.TryGetValue(out string str))
-                return str;
-            throw ApiError.Validation(("string_type", new[] { "body", name }, "Input should be a valid string"));
-        }
+        public string Str(string name) => (string)Body[name];
 
-        public long Long(string name)
-        {
-            JsonNode n = Body[name] ?? throw Missing("body", name);
-            if (n is JsonValue v && v.TryGetValue(out long l))
-                return l;
-            throw ApiError.Validation(("int_type", new[] { "body", name }, "Input should be a valid integer"));
-        }
+        public long Long(string name) => (long)Body[name];
 
-        public bool Bool(string name)
-            => Body[name] is JsonValue v && v.TryGetValue(out bool b)
-                ? b
-                : throw ApiError.Validation(("bool_type", new[] { "body", name }, "Input should be a valid boolean"));
+        public bool Bool(string name) => (bool)Body[name];
 
         private string Bearer()
         {
@@ -263,65 +223,8 @@ public static class GServerApp
         {
             if (Bearer() != null)
                 return "user:" + User().Id;
-            string inst = Http.Request.Query["installation_id"].ToString();
-            if (string.IsNullOrEmpty(inst))
-                throw new ApiError(401, "Not authenticated");
-            return "inst:" + S.InstallationById(inst).InstallationId;
+            return "inst:" + S.InstallationById(Query("installation_id")).InstallationId;
         }
-
-        private static ApiError Missing(string where, string name)
-            => ApiError.Validation(("missing", new[] { where, name }, "Field required"));
-    }
-
-    /// <summary>A 64x64 PNG in one plain colour taken from the code (no image files in the repository).</summary>
-    private static byte[] BlankPng(string code)
-    {
-        const int size = 64;
-        int hash = 0;
-        foreach (char ch in code)
-            hash = hash * 31 + ch;
-        byte r = (byte)(96 + (hash & 0x7F)), g = (byte)(96 + ((hash >> 7) & 0x7F)), b = (byte)(96 + ((hash >> 14) & 0x7F));
-        var raw = new MemoryStream();
-        for (int y = 0; y < size; y++)
-        {
-            raw.WriteByte(0); // filter: none
-            for (int x = 0; x < size; x++)
-                raw.Write(new[] { r, g, b });
-        }
-        var zipped = new MemoryStream();
-        using (var z = new ZLibStream(zipped, CompressionLevel.Optimal, leaveOpen: true))
-            z.Write(raw.ToArray());
-
-        var png = new MemoryStream();
-        png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
-        byte[] header = new byte[13];
-        header[3] = size; header[7] = size; header[8] = 8; header[9] = 2; // 8-bit RGB
-        Chunk(png, "IHDR", header);
-        Chunk(png, "IDAT", zipped.ToArray());
-        Chunk(png, "IEND", Array.Empty<byte>());
-        return png.ToArray();
-    }
-
-    private static void Chunk(Stream png, string type, byte[] data)
-    {
-        byte[] typeAndData = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-        png.Write(BigEndian((uint)data.Length));
-        png.Write(typeAndData);
-        png.Write(BigEndian(Crc32(typeAndData)));
-    }
-
-    private static byte[] BigEndian(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
-
-    private static uint Crc32(byte[] data)
-    {
-        uint crc = 0xFFFFFFFF;
-        foreach (byte d in data)
-        {
-            crc ^= d;
-            for (int k = 0; k < 8; k++)
-                crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-        }
-        return ~crc;
     }
 }
 

@@ -21,10 +21,6 @@ public sealed class CompetitionSeed
     public int ComplexityLevel;
     public string PrizeCollectibleCode;
     public int PrizeQuantity = 1;
-    // Optional fixed period; without it the period is the current day/week/month of the tournament.
-    public string PeriodKey;
-    public DateTime? StartsAt;
-    public DateTime? EndsAt;
     public List<CompetitionGameSeed> Games = new();
 }
 
@@ -74,47 +70,23 @@ public sealed class SeedData
         seed.Tournaments = comps.Tournaments;
         seed.Competitions = comps.Competitions;
         seed.Collectibles = JsonSerializer.Deserialize<List<CollectibleSeed>>(File.ReadAllText(Path.Combine(dataDir, "collectibles.json")), Json);
-        foreach (var c in seed.Competitions)
-        {
-            if (seed.Tournaments.All(t => t.Id != c.TournamentId) || c.Games.Count == 0 || c.Games.Any(g => !ValidTask(g.Task.T, g.Task.S)))
-                throw new InvalidDataException("competitions.json: competition " + c.Id + " is not valid");
-        }
         string listDir = Path.Combine(dataDir, "game_lists");
         if (Directory.Exists(listDir))
         {
             foreach (string file in Directory.GetFiles(listDir, "*.json"))
             {
                 JsonNode list = JsonNode.Parse(File.ReadAllText(file), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
-                if (!ValidGameList(list))
-                    throw new InvalidDataException("game list " + file + " is not a classic game list of 1-30 games");
                 seed.GameLists[Path.GetFileNameWithoutExtension(file)] = list.ToJsonString();
             }
         }
         return seed;
     }
 
-    // Rows are [x, y, v] on a board of 10 columns.
-    private static bool ValidTask(int[][] t, int[][] s)
-    {
-        bool Row(int[] r) => r != null && r.Length == 3 && r[0] >= 0 && r[0] < 10 && r[1] >= 0;
-        return t != null && t.Length > 0 && t.All(Row) && s != null && s.Length > 0 && s.All(Row);
-    }
-
-    private static bool ValidGameList(JsonNode root)
-    {
-        if (root is not JsonObject o || (string)o["schema"] != "arcoring.gamelist" || o["games"] is not JsonArray games)
-            return false;
-        return games.Count >= 1 && games.Count <= 30
-            && games.All(g => g?["t"] is JsonArray t && t.Count > 0 && g["s"] is JsonArray);
-    }
-
     public TournamentSeed TournamentOf(CompetitionSeed c) => Tournaments.First(t => t.Id == c.TournamentId);
 
-    /// <summary>The competition's current period: fixed in the seed, else today / this ISO week / this month (UTC).</summary>
+    /// <summary>The competition's current period: today / this ISO week / this month (UTC) of its tournament.</summary>
     public (DateTime Start, DateTime End, string Key) PeriodOf(CompetitionSeed c, DateTime nowUtc)
     {
-        if (c.StartsAt.HasValue && c.EndsAt.HasValue)
-            return (c.StartsAt.Value.ToUniversalTime(), c.EndsAt.Value.ToUniversalTime(), c.PeriodKey ?? "");
         DateTime today = nowUtc.Date;
         switch (TournamentOf(c).PeriodKind)
         {

@@ -155,7 +155,7 @@ namespace SelleRix.Tests
         }
 
         [Fact]
-        public void AnonymousPointsJoinTheAccountAndAPlayerWhoStaysLoggedInHasSolvedGamesArchived()
+        public void AnonymousPointsJoinTheAccountAndAPlayerWhoStaysLoggedInThroughARestartHasGamesArchivedLogsOutAndDeletesTheAccount()
         {
             State.Register("gus", "gus@example.org", "password123");
             State.VerifyEmail(State.LastVerificationToken("gus@example.org"));
@@ -169,6 +169,10 @@ namespace SelleRix.Tests
             LogIn("gus", "password123", stay: true);
             // The anonymous points are merged into the account.
             Assert.Equal(anonymousScore, disp.MyUserConf.GetTotalScoreValue());
+            // Access tokens live a second (as with --AccessTokenSeconds): the one stored has expired by the next start,
+            // and the one refreshed there has expired again when the start's two competition requests both refresh.
+            State.AccessTokenLifetime = TimeSpan.FromSeconds(1);
+            Assert.True(State.ExpireAccessTokens("gus") > 0);
             disp = HostScene.Start();
             Assert.True(HostScene.WaitUntil(() => HostScene.Screen().Contains("text UserInfo: gus")));
 
@@ -178,6 +182,22 @@ namespace SelleRix.Tests
             Assert.Equal(GamePayload.ComputeGameId(new Game { t = game.t, s = game.s }), entry.GameId);
             Assert.Equal(game.s, JObject.Parse(entry.Task)["s"].ToObject<int[][]>());
             Assert.Equal(1, entry.PlayCount);
+
+            HostScene.Run("click LoginProfileButton");
+            Assert.True(HostScene.WaitFor("auth_logout"));
+            HostScene.Run("click auth_logout");
+            Assert.True(HostScene.WaitUntil(() => Status() == HexLocalization.Get("auth.status_logged_out")));
+            Assert.False(AuthSession.Instance.IsLoggedIn);
+            Assert.Empty(State.RefreshTokens);
+            Assert.Empty(State.AccessTokens);
+
+            LogIn("gus", "password123");
+            HostScene.Run("click auth_delete_account");
+            Act("click Yes");
+            Assert.Equal(HexLocalization.Get("auth.status_account_deleted"), Status());
+            Assert.False(AuthSession.Instance.IsLoggedIn);
+            Assert.Empty(State.Users);
+            Assert.Empty(State.RefreshTokens);
         }
 
         [Theory]
