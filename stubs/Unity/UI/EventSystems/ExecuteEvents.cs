@@ -4,66 +4,23 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-    /// <summary>Sends an event to the handlers on a GameObject (active and enabled components only), as Unity does.</summary>
+    /// <summary>Calls an event's handlers: the active, enabled components of an object that implement it.</summary>
     public static class ExecuteEvents
     {
-        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+        public delegate void EventFunction<T>(T handler, BaseEventData eventData);
 
-        public static T ValidateEventData<T>(BaseEventData data) where T : class
-        {
-            if ((data as T) == null)
-                throw new ArgumentException(string.Format("Invalid type: {0} passed to event expecting {1}", data.GetType(), typeof(T)));
-            return data as T;
-        }
-
-        public static readonly EventFunction<IPointerEnterHandler> pointerEnterHandler =
-            (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IPointerExitHandler> pointerExitHandler =
-            (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IPointerDownHandler> pointerDownHandler =
-            (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IPointerUpHandler> pointerUpHandler =
-            (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IPointerClickHandler> pointerClickHandler =
-            (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IBeginDragHandler> beginDragHandler =
-            (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IDragHandler> dragHandler =
-            (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IEndDragHandler> endDragHandler =
-            (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IDropHandler> dropHandler =
-            (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IScrollHandler> scrollHandler =
-            (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
-        public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
+        public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick((PointerEventData)d);
         public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
 
-        private static void GetEventList<T>(GameObject go, List<IEventSystemHandler> results) where T : IEventSystemHandler
-        {
-            if (go == null || !go.activeInHierarchy)
-                return;
-            foreach (Component component in go.GetComponents<Component>())
-            {
-                if (!(component is T))
-                    continue;
-                Behaviour behaviour = component as Behaviour;
-                if (behaviour != null && !behaviour.isActiveAndEnabled)
-                    continue;
-                results.Add((IEventSystemHandler)component);
-            }
-        }
-
+        /// <summary>Calls every handler on target (an exception is logged, as the engine does); false if none.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
-            var handlers = new List<IEventSystemHandler>();
-            GetEventList<T>(target, handlers);
-            foreach (IEventSystemHandler handler in handlers)
+            List<T> handlers = Handlers<T>(target);
+            foreach (T h in handlers)
             {
                 try
                 {
-                    functor((T)handler, eventData);
+                    functor(h, eventData);
                 }
                 catch (Exception e)
                 {
@@ -73,32 +30,37 @@ namespace UnityEngine.EventSystems
             return handlers.Count > 0;
         }
 
-        /// <summary>Executes on the first GameObject from root up the parents that can handle the event; returns it.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
+        /// <summary>Executes on the first object from root up its parents that handles the event; returns it.</summary>
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+            GameObject handler = Handler<T>(root);
+            Execute(handler, eventData, functor);
+            return handler;
+        }
+
+        /// <summary>The first object from go up its parents that handles the event, or null.</summary>
+        internal static GameObject Handler<T>(GameObject go) where T : IEventSystemHandler
+        {
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
             {
-                if (Execute(t.gameObject, eventData, callbackFunction))
+                if (Handlers<T>(t.gameObject).Count > 0)
                     return t.gameObject;
             }
             return null;
         }
 
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
+        private static List<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
         {
-            var handlers = new List<IEventSystemHandler>();
-            GetEventList<T>(go, handlers);
-            return handlers.Count > 0;
-        }
-
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+            List<T> list = new List<T>();
+            if (go == null || !go.activeInHierarchy)
+                return list;
+            foreach (Component c in go.GetComponents<Component>())
             {
-                if (CanHandleEvent<T>(t.gameObject))
-                    return t.gameObject;
+                Behaviour b = c as Behaviour;
+                if (c is T && (b == null || b.isActiveAndEnabled))
+                    list.Add((T)(object)c);
             }
-            return null;
+            return list;
         }
     }
 }

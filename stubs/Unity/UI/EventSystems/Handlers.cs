@@ -21,8 +21,6 @@ namespace UnityEngine.EventSystems
 
     public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
 
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
 
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }

@@ -4,198 +4,110 @@ using System.Collections.Generic;
 namespace UnityEngine.EventSystems
 {
     /// <summary>
-    /// Turns the legacy Input mouse (position, left button, wheel) into pointer events each frame:
-    /// enter/exit, down/up/click, begin/drag/drop/end drag, scroll; selection on press.
-    /// Keyboard navigation events (move/submit/cancel axes) are not sent.
+    /// Turns the mouse (Input: position, left button) into pointer events each frame, on the layout of the last
+    /// frame. Press: a press on something that cannot be selected deselects; pointer down goes to the first
+    /// handler up from the hit object. Held and moved 10 px from the press: a drag of the first drag handler up
+    /// from the pressed spot (the pressed object, if another, gets its pointer up then and no click). Release:
+    /// pointer up, a click when released over the pressed object, then drop and end of a drag. Enter/exit: as
+    /// the pointer comes onto and leaves the hit object and its parents.
     /// </summary>
-    public class StandaloneInputModule : BaseInputModule
+    public class StandaloneInputModule : UIBehaviour
     {
-        private const float DragThreshold = 10f;
-        private const float DoubleClickTime = 0.3f;
+        private const float DragDistance = 10f;
 
-        [System.NonSerialized] private PointerEventData m_Mouse;
-        [System.NonSerialized] private readonly List<GameObject> m_Hovered = new List<GameObject>();
-        [System.NonSerialized] private Vector2 m_LastPosition;
+        [System.NonSerialized] private readonly PointerEventData pointer = new PointerEventData(null);
+        [System.NonSerialized] private List<GameObject> hovered = new List<GameObject>();
+        [System.NonSerialized] private GameObject pressed;
+        [System.NonSerialized] private GameObject dragged;
+        [System.NonSerialized] private bool dragging;
+        [System.NonSerialized] private Vector2 pressPosition;
+        [System.NonSerialized] private Vector2 lastPosition;
 
-        public override void ActivateModule()
+        internal void Process(EventSystem system)
         {
-            m_Mouse = null;
+            pointer.position = Input.mousePosition;
+            List<RaycastResult> hits = new List<RaycastResult>();
+            system.RaycastWithCurrentLayout(pointer, hits);
+            GameObject hit = hits.Count > 0 ? hits[0].gameObject : null;
+
+            if (Input.GetMouseButtonDown(0))
+                Press(system, hit);
+            if (Input.GetMouseButtonUp(0))
+                Release(hit);
+            Hover(hit);
+            if (dragged != null && pointer.position != lastPosition)
+                Drag();
+            lastPosition = pointer.position;
         }
 
-        public override void DeactivateModule()
+        private void Press(EventSystem system, GameObject hit)
         {
-            if (m_Mouse != null)
-                HandlePointerExitAndEnter(m_Mouse, null);
-            m_Mouse = null;
+            if (ExecuteEvents.Handler<ISelectHandler>(hit) != system.currentSelectedGameObject)
+                system.SetSelectedGameObject(null, pointer);
+            pressed = ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(hit, pointer, (h, d) => h.OnPointerDown(pointer))
+                ?? ExecuteEvents.Handler<IPointerClickHandler>(hit);
+            dragged = ExecuteEvents.Handler<IDragHandler>(hit);
+            dragging = false;
+            pressPosition = pointer.position;
         }
 
-        public override void Process()
+        private void Release(GameObject hit)
         {
-            if (eventSystem == null)
+            ExecuteEvents.Execute<IPointerUpHandler>(pressed, pointer, (h, d) => h.OnPointerUp(pointer));
+            if (pressed != null && pressed == ExecuteEvents.Handler<IPointerClickHandler>(hit))
+                ExecuteEvents.Execute(pressed, pointer, ExecuteEvents.pointerClickHandler);
+            if (dragging)
+            {
+                ExecuteEvents.ExecuteHierarchy<IDropHandler>(hit, pointer, (h, d) => h.OnDrop(pointer));
+                ExecuteEvents.Execute<IEndDragHandler>(dragged, pointer, (h, d) => h.OnEndDrag(pointer));
+            }
+            pressed = null;
+            dragged = null;
+            dragging = false;
+        }
+
+        private void Drag()
+        {
+            if (!dragging && (pointer.position - pressPosition).magnitude >= DragDistance)
+            {
+                ExecuteEvents.Execute<IBeginDragHandler>(dragged, pointer, (h, d) => h.OnBeginDrag(pointer));
+                dragging = true;
+            }
+            if (!dragging)
                 return;
-
-            bool created = m_Mouse == null;
-            if (created)
-                m_Mouse = new PointerEventData(eventSystem);
-
-            Vector2 pos = Input.mousePosition;
-            m_Mouse.delta = created ? Vector2.zero : pos - m_LastPosition;
-            m_Mouse.position = pos;
-            m_LastPosition = pos;
-            m_Mouse.scrollDelta = Input.mouseScrollDelta;
-            m_Mouse.button = PointerEventData.InputButton.Left;
-
-            var hits = new List<RaycastResult>();
-            eventSystem.RaycastWithCurrentLayout(m_Mouse, hits);
-            m_Mouse.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : new RaycastResult();
-
-            ProcessPress(m_Mouse, Input.GetMouseButtonDown(0), Input.GetMouseButtonUp(0));
-            HandlePointerExitAndEnter(m_Mouse, m_Mouse.pointerCurrentRaycast.gameObject);
-            ProcessDrag(m_Mouse);
-
-            if (m_Mouse.scrollDelta.sqrMagnitude > 0f)
+            if (pressed != dragged)
             {
-                GameObject scrollHandler = ExecuteEvents.GetEventHandler<IScrollHandler>(m_Mouse.pointerCurrentRaycast.gameObject);
-                ExecuteEvents.ExecuteHierarchy(scrollHandler, m_Mouse, ExecuteEvents.scrollHandler);
+                ExecuteEvents.Execute<IPointerUpHandler>(pressed, pointer, (h, d) => h.OnPointerUp(pointer));
+                pressed = null;
             }
+            ExecuteEvents.Execute<IDragHandler>(dragged, pointer, (h, d) => h.OnDrag(pointer));
         }
 
-        private void ProcessPress(PointerEventData data, bool pressed, bool released)
+        /// <summary>Exit for the objects the pointer left, then enter for those it came onto (each child first).</summary>
+        private void Hover(GameObject hit)
         {
-            GameObject currentOverGo = data.pointerCurrentRaycast.gameObject;
-
-            if (pressed)
+            List<GameObject> now = new List<GameObject>();
+            for (Transform t = hit != null ? hit.transform : null; t != null; t = t.parent)
+                now.Add(t.gameObject);
+            foreach (GameObject go in hovered)
             {
-                data.eligibleForClick = true;
-                data.delta = Vector2.zero;
-                data.dragging = false;
-                data.useDragThreshold = true;
-                data.pressPosition = data.position;
-
-                GameObject selectHandlerGo = ExecuteEvents.GetEventHandler<ISelectHandler>(currentOverGo);
-                if (selectHandlerGo != eventSystem.currentSelectedGameObject)
-                    eventSystem.SetSelectedGameObject(null, data);
-
-                GameObject newPressed = ExecuteEvents.ExecuteHierarchy(currentOverGo, data, ExecuteEvents.pointerDownHandler);
-                if (newPressed == null)
-                    newPressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(currentOverGo);
-
-                float time = Time.unscaledTime;
-                if (newPressed == data.lastPress && time - data.clickTime < DoubleClickTime)
-                    ++data.clickCount;
-                else
-                    data.clickCount = 1;
-                data.clickTime = time;
-
-                data.pointerPress = newPressed;
-                data.rawPointerPress = currentOverGo;
-
-                data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(currentOverGo);
+                if (!now.Contains(go))
+                    ExecuteEvents.Execute<IPointerExitHandler>(go, pointer, (h, d) => h.OnPointerExit(pointer));
             }
-
-            if (released)
+            foreach (GameObject go in now)
             {
-                ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-
-                GameObject pointerClickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(currentOverGo);
-                if (data.pointerPress == pointerClickHandler && data.eligibleForClick)
-                    ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
-
-                data.eligibleForClick = false;
-                data.pointerPress = null;
-                data.rawPointerPress = null;
-
-                if (data.pointerDrag != null && data.dragging)
-                    ExecuteEvents.ExecuteHierarchy(currentOverGo, data, ExecuteEvents.dropHandler);
-                if (data.pointerDrag != null && data.dragging)
-                    ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
-
-                data.dragging = false;
-                data.pointerDrag = null;
-
-                if (currentOverGo != data.pointerEnter)
-                {
-                    HandlePointerExitAndEnter(data, null);
-                    HandlePointerExitAndEnter(data, currentOverGo);
-                }
+                if (!hovered.Contains(go))
+                    ExecuteEvents.Execute<IPointerEnterHandler>(go, pointer, (h, d) => h.OnPointerEnter(pointer));
             }
+            hovered = now;
         }
 
-        private static void ProcessDrag(PointerEventData data)
+        protected override void OnDisable()
         {
-            if (data.pointerDrag == null || data.delta.sqrMagnitude <= 0f)
-                return;
-
-            if (!data.dragging && (!data.useDragThreshold
-                || (data.pressPosition - data.position).sqrMagnitude >= DragThreshold * DragThreshold))
-            {
-                ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
-                data.dragging = true;
-            }
-
-            if (data.dragging)
-            {
-                if (data.pointerPress != data.pointerDrag)
-                {
-                    ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-                    data.eligibleForClick = false;
-                    data.pointerPress = null;
-                    data.rawPointerPress = null;
-                }
-                ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
-            }
-        }
-
-        private static GameObject FindCommonRoot(GameObject g1, GameObject g2)
-        {
-            if (g1 == null || g2 == null)
-                return null;
-            for (Transform t1 = g1.transform; t1 != null; t1 = t1.parent)
-            {
-                for (Transform t2 = g2.transform; t2 != null; t2 = t2.parent)
-                {
-                    if (t1 == t2)
-                        return t1.gameObject;
-                }
-            }
-            return null;
-        }
-
-        private void HandlePointerExitAndEnter(PointerEventData data, GameObject newEnterTarget)
-        {
-            if (newEnterTarget == null || data.pointerEnter == null)
-            {
-                foreach (GameObject hovered in m_Hovered.ToArray())
-                    ExecuteEvents.Execute(hovered, data, ExecuteEvents.pointerExitHandler);
-                m_Hovered.Clear();
-                if (newEnterTarget == null)
-                {
-                    data.pointerEnter = null;
-                    return;
-                }
-            }
-
-            if (data.pointerEnter == newEnterTarget)
-                return;
-
-            GameObject commonRoot = FindCommonRoot(data.pointerEnter, newEnterTarget);
-            if (data.pointerEnter != null)
-            {
-                for (Transform t = data.pointerEnter.transform; t != null; t = t.parent)
-                {
-                    if (commonRoot != null && commonRoot.transform == t)
-                        break;
-                    ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
-                    m_Hovered.Remove(t.gameObject);
-                }
-            }
-
-            data.pointerEnter = newEnterTarget;
-            for (Transform t = newEnterTarget.transform; t != null && t.gameObject != commonRoot; t = t.parent)
-            {
-                ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
-                m_Hovered.Add(t.gameObject);
-            }
+            Hover(null);
+            pressed = null;
+            dragged = null;
+            dragging = false;
         }
     }
 }

@@ -3,34 +3,34 @@ namespace TMPro
 {
     public enum TextAlignmentOptions
     {
-        TopLeft = 0x101,
-        Top = 0x102,
-        Left = 0x201,
-        Center = 0x202,
-        Right = 0x204,
-        MidlineLeft = 0x2001,
-        Midline = 0x2002
+        TopLeft,
+        Top,
+        Left,
+        Center,
+        Right,
+        MidlineLeft,
+        Midline
     }
 
     [System.Flags]
     public enum FontStyles
     {
-        Normal = 0x0,
-        Bold = 0x1,
-        Italic = 0x2,
-        Underline = 0x4,
-        Strikethrough = 0x40
+        Normal = 0,
+        Bold = 1,
+        Italic = 2,
+        Underline = 4,
+        Strikethrough = 8
     }
 
     public enum TextOverflowModes
     {
-        Overflow = 0,
-        Ellipsis = 1
+        Overflow,
+        Ellipsis
     }
 
     public enum TextWrappingModes
     {
-        NoWrap = 0,
-        Normal = 1
+        NoWrap,
+        Normal
     }
 }

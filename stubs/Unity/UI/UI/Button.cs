@@ -5,37 +5,23 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Raises onClick on a left click or a submit, only when active and interactable.</summary>
+    /// <summary>Raises onClick on a click or a submit, only when active and interactable.</summary>
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
-        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
+        public void OnPointerClick(PointerEventData eventData)
         {
-            get { return m_OnClick; }
-            set { m_OnClick = value; }
+            OnSubmit(eventData);
         }
 
-        private void Press()
+        public void OnSubmit(BaseEventData eventData)
         {
-            if (!IsActive() || !IsInteractable())
-                return;
-            m_OnClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Press();
+            if (Usable)
+                onClick.Invoke();
         }
     }
 }

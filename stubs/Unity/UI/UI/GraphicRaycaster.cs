@@ -9,18 +9,30 @@ namespace UnityEngine.UI
     /// raycaster) whose rect holds the screen point; depth = hierarchy order, later siblings on top.
     /// </summary>
     [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : BaseRaycaster
+    public class GraphicRaycaster : UIBehaviour
     {
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        internal static readonly List<GraphicRaycaster> enabledRaycasters = new List<GraphicRaycaster>();
+
+        protected override void OnEnable()
+        {
+            enabledRaycasters.Add(this);
+        }
+
+        protected override void OnDisable()
+        {
+            enabledRaycasters.Remove(this);
+        }
+
+        internal void Raycast(PointerEventData eventData, List<RaycastResult> hits)
         {
             Canvas canvas = GetComponent<Canvas>();
             if (canvas == null || !canvas.isActiveAndEnabled)
                 return;
             int depth = 0;
-            Collect(transform, true, eventData, resultAppendList, ref depth);
+            Collect(transform, true, eventData.position, hits, ref depth);
         }
 
-        private void Collect(Transform t, bool isRoot, PointerEventData eventData, List<RaycastResult> results, ref int depth)
+        private static void Collect(Transform t, bool isRoot, Vector2 point, List<RaycastResult> hits, ref int depth)
         {
             if (!t.gameObject.activeInHierarchy)
                 return;
@@ -34,25 +46,19 @@ namespace UnityEngine.UI
             foreach (Graphic graphic in t.GetComponents<Graphic>())
             {
                 depth++;
-                if (!graphic.isActiveAndEnabled || !graphic.raycastTarget)
-                    continue;
-                RectTransform rt = graphic.rectTransform;
-                if (rt == null || !RectTransformUtility.RectangleContainsScreenPoint(rt, eventData.position, null))
-                    continue;
-                if (!graphic.Raycast(eventData.position, null))
+                if (!graphic.isActiveAndEnabled || !graphic.raycastTarget
+                    || !RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, point, null) || !graphic.Raycast(point, null))
                     continue;
                 Canvas graphicCanvas = graphic.canvas;
-                results.Add(new RaycastResult
+                hits.Add(new RaycastResult
                 {
                     gameObject = graphic.gameObject,
-                    module = this,
-                    index = results.Count,
                     depth = depth,
                     sortingOrder = graphicCanvas != null ? graphicCanvas.sortingOrder : 0
                 });
             }
             for (int i = 0; i < t.childCount; i++)
-                Collect(t.GetChild(i), false, eventData, results, ref depth);
+                Collect(t.GetChild(i), false, point, hits, ref depth);
         }
     }
 }

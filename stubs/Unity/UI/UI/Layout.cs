@@ -1,468 +1,261 @@
 // Plain stand-in for Unity's UI (not Unity): only the members the game calls.
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Sizes an object offers to a layout group (min, preferred, flexible; negative = none).</summary>
-    public interface ILayoutElement
-    {
-        float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
-        int layoutPriority { get; }
-    }
-
+    /// <summary>Sizes an object asks of the group it sits in; a negative value is not set.</summary>
     [RequireComponent(typeof(RectTransform))]
-    public class LayoutElement : UIBehaviour, ILayoutElement
+    public class LayoutElement : UIBehaviour
     {
-        [SerializeField] private float m_MinWidth = -1;
-        [SerializeField] private float m_MinHeight = -1;
-        [SerializeField] private float m_PreferredWidth = -1;
-        [SerializeField] private float m_PreferredHeight = -1;
-        [SerializeField] private float m_FlexibleWidth = -1;
-        [SerializeField] private float m_FlexibleHeight = -1;
-
-        public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
-        public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
-        public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
-        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
-        public virtual int layoutPriority => 1;
+        public float minWidth { get; set; } = -1;
+        public float minHeight { get; set; } = -1;
+        public float preferredWidth { get; set; } = -1;
+        public float preferredHeight { get; set; } = -1;
+        public float flexibleWidth { get; set; } = -1;
+        public float flexibleHeight { get; set; } = -1;
     }
 
-    /// <summary>Reads the layout sizes of an object from its ILayoutElement components, as Unity's LayoutUtility.</summary>
-    internal static class LayoutSizes
+    /// <summary>What an object needs along one axis: at least Min, Preferred if there is room, a Flexible share of the rest.</summary>
+    internal struct LayoutNeed
     {
-        private static float GetProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue)
+        public float Min, Preferred, Flexible;
+
+        /// <summary>
+        /// From its LayoutElement where set, else from its content (a layout group's children, a text's size);
+        /// axis 0 is the width, 1 the height.
+        /// </summary>
+        public static LayoutNeed Of(RectTransform rt, int axis)
         {
-            if (rect == null)
-                return 0;
-            float min = defaultValue;
-            int maxPriority = int.MinValue;
-            foreach (Component component in rect.GetComponents<Component>())
+            LayoutNeed need = new LayoutNeed();
+            LayoutGroup group = rt.GetComponent<LayoutGroup>();
+            TMP_Text text = rt.GetComponent<TMP_Text>();
+            if (group != null && group.isActiveAndEnabled)
+                need = group.Content(axis);
+            else if (text != null && text.isActiveAndEnabled)
+                need.Preferred = axis == 0 ? text.preferredWidth : text.preferredHeight;
+            LayoutElement e = rt.GetComponent<LayoutElement>();
+            if (e != null && e.isActiveAndEnabled)
             {
-                ILayoutElement layoutComp = component as ILayoutElement;
-                if (layoutComp == null)
-                    continue;
-                Behaviour behaviour = component as Behaviour;
-                if (behaviour != null && !behaviour.isActiveAndEnabled)
-                    continue;
-                int priority = layoutComp.layoutPriority;
-                if (priority < maxPriority)
-                    continue;
-                float prop = property(layoutComp);
-                if (prop < 0)
-                    continue;
-                if (priority > maxPriority)
-                {
-                    min = prop;
-                    maxPriority = priority;
-                }
-                else if (prop > min)
-                {
-                    min = prop;
-                }
+                float min = axis == 0 ? e.minWidth : e.minHeight;
+                float preferred = axis == 0 ? e.preferredWidth : e.preferredHeight;
+                float flexible = axis == 0 ? e.flexibleWidth : e.flexibleHeight;
+                if (min >= 0) need.Min = min;
+                if (preferred >= 0) need.Preferred = preferred;
+                if (flexible >= 0) need.Flexible = flexible;
             }
-            return min;
-        }
-
-        /// <summary>Min, preferred and flexible size along an axis (cached during a layout pass).</summary>
-        public static Vector3 GetSizes(RectTransform rect, int axis)
-        {
-            Vector3 sizes;
-            var cache = LayoutRebuilder.s_SizeCache;
-            if (cache != null && cache.TryGetValue((rect, axis), out sizes))
-                return sizes;
-            float min = axis == 0 ? GetProperty(rect, e => e.minWidth, 0) : GetProperty(rect, e => e.minHeight, 0);
-            float preferred = axis == 0 ? GetProperty(rect, e => e.preferredWidth, 0) : GetProperty(rect, e => e.preferredHeight, 0);
-            float flexible = axis == 0 ? GetProperty(rect, e => e.flexibleWidth, 0) : GetProperty(rect, e => e.flexibleHeight, 0);
-            sizes = new Vector3(min, Mathf.Max(min, preferred), flexible);
-            if (cache != null)
-                cache[(rect, axis)] = sizes;
-            return sizes;
-        }
-
-        public static float GetMinSize(RectTransform rect, int axis)
-        {
-            return GetSizes(rect, axis).x;
-        }
-
-        public static float GetPreferredSize(RectTransform rect, int axis)
-        {
-            return GetSizes(rect, axis).y;
+            need.Preferred = Mathf.Max(need.Min, need.Preferred);
+            return need;
         }
     }
 
-    /// <summary>Places its active children inside its rect; sizes computed on demand.</summary>
+    /// <summary>
+    /// Places its active children one after another (vertical: top down; horizontal: left to right) inside its
+    /// padding, spacing apart, and anchors them at its top left corner. Along its axis each child gets its
+    /// preferred size; room left over goes to the flexible children in proportion, or, with none, moves the row
+    /// by the alignment; too little room takes from each child's preferred-minus-min in proportion. Across, a
+    /// child gets the inner size if flexible, else its preferred size up to the inner size, placed by the
+    /// alignment. Where the group does not control a child's size, the child keeps it inside its cell.
+    /// </summary>
     [RequireComponent(typeof(RectTransform))]
-    public abstract class LayoutGroup : UIBehaviour, ILayoutElement
+    public abstract class LayoutGroup : UIBehaviour
     {
-        [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+        public RectOffset padding { get; set; } = new RectOffset();
+        public TextAnchor childAlignment { get; set; }
+        public float spacing { get; set; }
+        public bool childControlWidth { get; set; } = true;
+        public bool childControlHeight { get; set; } = true;
+        public bool childForceExpandWidth { get; set; } = true;
+        public bool childForceExpandHeight { get; set; } = true;
+        public bool reverseArrangement { get; set; }
 
-        public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-        public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
+        /// <summary>0: children side by side; 1: stacked.</summary>
+        internal abstract int Axis { get; }
 
-        protected RectTransform rectTransform => transform as RectTransform;
-
-        protected List<RectTransform> rectChildren
+        private List<RectTransform> Children()
         {
-            get
+            List<RectTransform> list = new List<RectTransform>();
+            foreach (Transform t in transform)
             {
-                var list = new List<RectTransform>();
-                Transform t = transform;
-                for (int i = 0; i < t.childCount; i++)
-                {
-                    RectTransform rect = t.GetChild(i) as RectTransform;
-                    if (rect == null || !rect.gameObject.activeInHierarchy)
-                        continue;
-                    list.Add(rect);
-                }
-                return list;
+                if (t is RectTransform && t.gameObject.activeInHierarchy)
+                    list.Add((RectTransform)t);
             }
+            if (reverseArrangement)
+                list.Reverse();
+            return list;
         }
 
-        internal abstract void CalcAlongAxis(int axis, out float totalMin, out float totalPreferred, out float totalFlexible);
-
-        internal abstract void SetLayoutAlongAxis(int axis);
-
-        private float Total(int axis, int which)
+        private LayoutNeed ChildNeed(RectTransform child, int axis)
         {
-            Vector3 totals = CachedTotals(axis);
-            return which == 0 ? totals.x : which == 1 ? totals.y : totals.z;
-        }
-
-        /// <summary>Min, preferred and flexible totals; computed once per layout pass (as Unity's input pass).</summary>
-        internal Vector3 CachedTotals(int axis)
-        {
-            Vector3 totals;
-            if (LayoutRebuilder.s_PassCache != null && LayoutRebuilder.s_PassCache.TryGetValue((this, axis), out totals))
-                return totals;
-            float min, preferred, flexible;
-            CalcAlongAxis(axis, out min, out preferred, out flexible);
-            totals = new Vector3(min, preferred, flexible);
-            if (LayoutRebuilder.s_PassCache != null)
-                LayoutRebuilder.s_PassCache[(this, axis)] = totals;
-            return totals;
-        }
-
-        public virtual float minWidth => Total(0, 0);
-        public virtual float preferredWidth => Total(0, 1);
-        public virtual float flexibleWidth => Total(0, 2);
-        public virtual float minHeight => Total(1, 0);
-        public virtual float preferredHeight => Total(1, 1);
-        public virtual float flexibleHeight => Total(1, 2);
-        public virtual int layoutPriority => 0;
-
-        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
-        {
-            float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
-            float availableSpace = rectTransform.rect.size[axis];
-            float surplusSpace = availableSpace - requiredSpace;
-            float alignmentOnAxis = GetAlignmentOnAxis(axis);
-            return (axis == 0 ? padding.left : padding.top) + surplusSpace * alignmentOnAxis;
-        }
-
-        protected float GetAlignmentOnAxis(int axis)
-        {
-            if (axis == 0)
-                return ((int)childAlignment % 3) * 0.5f;
-            return ((int)childAlignment / 3) * 0.5f;
-        }
-
-        protected static void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
-        {
-            if (rect == null)
-                return;
-            rect.anchorMin = new Vector2(0f, 1f);
-            rect.anchorMax = new Vector2(0f, 1f);
-            Vector2 sizeDelta = rect.sizeDelta;
-            sizeDelta[axis] = size;
-            rect.sizeDelta = sizeDelta;
-            SetChildAlongAxis(rect, axis, pos);
-        }
-
-        protected static void SetChildAlongAxis(RectTransform rect, int axis, float pos)
-        {
-            if (rect == null)
-                return;
-            rect.anchorMin = new Vector2(0f, 1f);
-            rect.anchorMax = new Vector2(0f, 1f);
-            float size = rect.sizeDelta[axis];
-            Vector2 anchoredPosition = rect.anchoredPosition;
-            anchoredPosition[axis] = axis == 0
-                ? pos + size * rect.pivot[axis]
-                : -pos - size * (1f - rect.pivot[axis]);
-            rect.anchoredPosition = anchoredPosition;
-        }
-    }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        [SerializeField] protected float m_Spacing;
-        [SerializeField] protected bool m_ChildForceExpandWidth = true;
-        [SerializeField] protected bool m_ChildForceExpandHeight = true;
-        [SerializeField] protected bool m_ChildControlWidth = true;
-        [SerializeField] protected bool m_ChildControlHeight = true;
-        [SerializeField] protected bool m_ReverseArrangement;
-
-        public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-        public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; } }
-
-        internal abstract bool IsVertical { get; }
-
-        private void GetChildSizes(RectTransform child, int axis, bool controlSize, bool childForceExpand,
-            out float min, out float preferred, out float flexible)
-        {
-            if (!controlSize)
+            LayoutNeed need;
+            if (axis == 0 ? childControlWidth : childControlHeight)
             {
-                min = child.sizeDelta[axis];
-                preferred = min;
-                flexible = 0;
+                need = LayoutNeed.Of(child, axis);
             }
             else
             {
-                Vector3 sizes = LayoutSizes.GetSizes(child, axis);
-                min = sizes.x;
-                preferred = sizes.y;
-                flexible = sizes.z;
+                need = new LayoutNeed();
+                need.Min = need.Preferred = child.sizeDelta[axis];
             }
-            if (childForceExpand)
-                flexible = Mathf.Max(flexible, 1);
+            if (axis == 0 ? childForceExpandWidth : childForceExpandHeight)
+                need.Flexible = Mathf.Max(need.Flexible, 1);
+            return need;
         }
 
-        internal override void CalcAlongAxis(int axis, out float totalMin, out float totalPreferred, out float totalFlexible)
+        /// <summary>The children's needs summed along the axis (with spacing) or the largest across, plus padding.</summary>
+        internal LayoutNeed Content(int axis)
         {
-            float combinedPadding = axis == 0 ? padding.horizontal : padding.vertical;
-            bool controlSize = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
-            bool childForceExpandSize = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-
-            totalMin = combinedPadding;
-            totalPreferred = combinedPadding;
-            totalFlexible = 0;
-
-            bool alongOtherAxis = IsVertical ^ (axis == 1);
-            List<RectTransform> children = rectChildren;
+            LayoutNeed sum = new LayoutNeed();
+            List<RectTransform> children = Children();
             foreach (RectTransform child in children)
             {
-                float min, preferred, flexible;
-                GetChildSizes(child, axis, controlSize, childForceExpandSize, out min, out preferred, out flexible);
-                if (alongOtherAxis)
+                LayoutNeed c = ChildNeed(child, axis);
+                if (axis == Axis)
                 {
-                    totalMin = Mathf.Max(min + combinedPadding, totalMin);
-                    totalPreferred = Mathf.Max(preferred + combinedPadding, totalPreferred);
-                    totalFlexible = Mathf.Max(flexible, totalFlexible);
+                    sum.Min += c.Min;
+                    sum.Preferred += c.Preferred;
+                    sum.Flexible += c.Flexible;
                 }
                 else
                 {
-                    totalMin += min + spacing;
-                    totalPreferred += preferred + spacing;
-                    totalFlexible += flexible;
+                    sum.Min = Mathf.Max(sum.Min, c.Min);
+                    sum.Preferred = Mathf.Max(sum.Preferred, c.Preferred);
+                    sum.Flexible = Mathf.Max(sum.Flexible, c.Flexible);
                 }
             }
-
-            if (!alongOtherAxis && children.Count > 0)
-            {
-                totalMin -= spacing;
-                totalPreferred -= spacing;
-            }
-            totalPreferred = Mathf.Max(totalMin, totalPreferred);
+            float pad = axis == 0 ? padding.horizontal : padding.vertical;
+            float gaps = axis == Axis && children.Count > 1 ? spacing * (children.Count - 1) : 0;
+            sum.Min += pad + gaps;
+            sum.Preferred += pad + gaps;
+            return sum;
         }
 
-        internal override void SetLayoutAlongAxis(int axis)
+        internal void Arrange(int axis)
         {
-            float size = rectTransform.rect.size[axis];
-            bool controlSize = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
-            bool childForceExpandSize = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-            float alignmentOnAxis = GetAlignmentOnAxis(axis);
-
-            bool alongOtherAxis = IsVertical ^ (axis == 1);
-            List<RectTransform> children = rectChildren;
-            int startIndex = m_ReverseArrangement ? children.Count - 1 : 0;
-            int endIndex = m_ReverseArrangement ? 0 : children.Count;
-            int increment = m_ReverseArrangement ? -1 : 1;
-
-            if (alongOtherAxis)
+            RectTransform rt = (RectTransform)transform;
+            float inner = rt.rect.size[axis] - (axis == 0 ? padding.horizontal : padding.vertical);
+            float start = axis == 0 ? padding.left : padding.top;
+            float align = (axis == 0 ? (int)childAlignment % 3 : (int)childAlignment / 3) * 0.5f;
+            bool control = axis == 0 ? childControlWidth : childControlHeight;
+            List<RectTransform> children = Children();
+            if (axis != Axis)
             {
-                float innerSize = size - (axis == 0 ? padding.horizontal : padding.vertical);
-                for (int i = startIndex; m_ReverseArrangement ? i >= endIndex : i < endIndex; i += increment)
+                foreach (RectTransform child in children)
                 {
-                    RectTransform child = children[i];
-                    float min, preferred, flexible;
-                    GetChildSizes(child, axis, controlSize, childForceExpandSize, out min, out preferred, out flexible);
-                    float requiredSpace = Mathf.Clamp(innerSize, min, flexible > 0 ? size : preferred);
-                    float startOffset = GetStartOffset(axis, requiredSpace);
-                    if (controlSize)
-                    {
-                        SetChildAlongAxis(child, axis, startOffset, requiredSpace);
-                    }
-                    else
-                    {
-                        float offsetInCell = (requiredSpace - child.sizeDelta[axis]) * alignmentOnAxis;
-                        SetChildAlongAxis(child, axis, startOffset + offsetInCell);
-                    }
+                    LayoutNeed c = ChildNeed(child, axis);
+                    float cell = Mathf.Max(c.Min, c.Flexible > 0 ? inner : Mathf.Min(inner, c.Preferred));
+                    Place(child, axis, start + (inner - cell) * align, cell, control, align);
                 }
+                return;
             }
-            else
+            LayoutNeed total = Content(axis);
+            float free = inner - (total.Preferred - (axis == 0 ? padding.horizontal : padding.vertical));
+            float shrink = 0, grow = 0;
+            if (free < 0 && total.Preferred > total.Min)
+                shrink = Mathf.Min(1, -free / (total.Preferred - total.Min));
+            else if (free > 0 && total.Flexible > 0)
+                grow = free / total.Flexible;
+            else if (free > 0)
+                start += free * align;
+            foreach (RectTransform child in children)
             {
-                Vector3 totals = CachedTotals(axis);
-                float totalMin = totals.x, totalPreferred = totals.y, totalFlexible = totals.z;
-                float pos = axis == 0 ? padding.left : padding.top;
-                float itemFlexibleMultiplier = 0;
-                float surplusSpace = size - totalPreferred;
-
-                if (surplusSpace > 0)
-                {
-                    if (totalFlexible == 0)
-                        pos = GetStartOffset(axis, totalPreferred - (axis == 0 ? padding.horizontal : padding.vertical));
-                    else if (totalFlexible > 0)
-                        itemFlexibleMultiplier = surplusSpace / totalFlexible;
-                }
-
-                float minMaxLerp = 0;
-                if (totalMin != totalPreferred)
-                    minMaxLerp = Mathf.Clamp01((size - totalMin) / (totalPreferred - totalMin));
-
-                for (int i = startIndex; m_ReverseArrangement ? i >= endIndex : i < endIndex; i += increment)
-                {
-                    RectTransform child = children[i];
-                    float min, preferred, flexible;
-                    GetChildSizes(child, axis, controlSize, childForceExpandSize, out min, out preferred, out flexible);
-                    float childSize = Mathf.Lerp(min, preferred, minMaxLerp);
-                    childSize += flexible * itemFlexibleMultiplier;
-                    if (controlSize)
-                    {
-                        SetChildAlongAxis(child, axis, pos, childSize);
-                    }
-                    else
-                    {
-                        float offsetInCell = (childSize - child.sizeDelta[axis]) * alignmentOnAxis;
-                        SetChildAlongAxis(child, axis, pos + offsetInCell);
-                    }
-                    pos += childSize + spacing;
-                }
+                LayoutNeed c = ChildNeed(child, axis);
+                float cell = c.Preferred - (c.Preferred - c.Min) * shrink + c.Flexible * grow;
+                Place(child, axis, start, cell, control, align);
+                start += cell + spacing;
             }
+        }
+
+        /// <summary>Puts the child in the cell that starts at 'at' (from the left or the top) and is 'cell' long.</summary>
+        private static void Place(RectTransform child, int axis, float at, float cell, bool control, float align)
+        {
+            child.anchorMin = child.anchorMax = new Vector2(0f, 1f);
+            Vector2 size = child.sizeDelta;
+            if (control)
+                size[axis] = cell;
+            child.sizeDelta = size;
+            at += (cell - size[axis]) * align;
+            Vector2 pos = child.anchoredPosition;
+            pos[axis] = axis == 0 ? at + size.x * child.pivot.x : -at - size.y * (1f - child.pivot.y);
+            child.anchoredPosition = pos;
         }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    public class HorizontalLayoutGroup : LayoutGroup
     {
-        internal override bool IsVertical => false;
+        internal override int Axis => 0;
     }
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    public class VerticalLayoutGroup : LayoutGroup
     {
-        internal override bool IsVertical => true;
+        internal override int Axis => 1;
     }
 
-    /// <summary>Sets its own size to its preferred (or min) layout size.</summary>
+    /// <summary>Sizes its own object to its preferred size (see LayoutNeed) on the axes set to PreferredSize.</summary>
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode
         {
             Unconstrained,
-            MinSize,
             PreferredSize
         }
 
-        [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
-        [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
+        public FitMode horizontalFit { get; set; }
+        public FitMode verticalFit { get; set; }
 
-        public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
-        public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
-
-        internal void SetLayoutAlongAxis(int axis)
+        internal void Fit(int axis)
         {
-            RectTransform rect = transform as RectTransform;
-            FitMode fitting = axis == 0 ? m_HorizontalFit : m_VerticalFit;
-            if (rect == null || fitting == FitMode.Unconstrained)
-                return;
-            float size = fitting == FitMode.MinSize
-                ? LayoutSizes.GetMinSize(rect, axis)
-                : LayoutSizes.GetPreferredSize(rect, axis);
-            rect.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, size);
+            if ((axis == 0 ? horizontalFit : verticalFit) == FitMode.PreferredSize)
+                ((RectTransform)transform).SetSizeWithCurrentAnchors((RectTransform.Axis)axis, LayoutNeed.Of((RectTransform)transform, axis).Preferred);
         }
     }
 
     /// <summary>
-    /// Runs the layout pass: over a subtree, fitters then groups, parents before children, widths before heights.
-    /// Unity does it before drawing each frame; here once a frame after LateUpdate (Player.LateFrame) and on
-    /// demand (raycasts, ForceUpdateCanvases, ForceRebuildLayoutImmediate).
+    /// The layout pass over a tree: widths, then heights (a text's height follows its width), each from the top
+    /// down, fitter before group on each object. Run twice, so that a size a fitter sets below a group that
+    /// does not size its children reaches that group. Done once a frame after LateUpdate (Canvas), before
+    /// raycasts, and when the game asks.
     /// </summary>
     public static class LayoutRebuilder
     {
-        /// <summary>Group totals of the running pass (one axis); null outside a pass.</summary>
-        internal static Dictionary<(LayoutGroup, int), Vector3> s_PassCache;
-
-        /// <summary>Element sizes of the running pass; null outside a pass.</summary>
-        internal static Dictionary<(RectTransform, int), Vector3> s_SizeCache;
-
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
-            if (layoutRoot == null)
-                return;
-            Rebuild(layoutRoot);
+            if (layoutRoot != null)
+                Rebuild(layoutRoot);
         }
 
         internal static void RebuildAll()
         {
             foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>())
             {
-                if (canvas == null || !canvas.isActiveAndEnabled || !canvas.isRootCanvas)
-                    continue;
-                canvas.DriveRootRect();
-                Rebuild(canvas.transform);
+                if (canvas.isActiveAndEnabled && canvas.isRootCanvas)
+                {
+                    canvas.DriveRootRect();
+                    Rebuild(canvas.transform);
+                }
             }
         }
 
         private static void Rebuild(Transform root)
         {
-            // Two rounds so that sizes set by fitters below a group reach the group.
-            for (int round = 0; round < 2; round++)
-            {
-                for (int axis = 0; axis < 2; axis++)
-                {
-                    s_PassCache = new Dictionary<(LayoutGroup, int), Vector3>();
-                    s_SizeCache = new Dictionary<(RectTransform, int), Vector3>();
-                    try
-                    {
-                        SetLayout(root, axis);
-                    }
-                    finally
-                    {
-                        s_PassCache = null;
-                        s_SizeCache = null;
-                    }
-                }
-            }
+            for (int i = 0; i < 4; i++)
+                Arrange(root, i % 2);
         }
 
-        private static void SetLayout(Transform t, int axis)
+        private static void Arrange(Transform t, int axis)
         {
             if (!t.gameObject.activeInHierarchy)
                 return;
-            foreach (ContentSizeFitter fitter in t.GetComponents<ContentSizeFitter>())
-            {
-                if (fitter.isActiveAndEnabled)
-                    fitter.SetLayoutAlongAxis(axis);
-            }
-            foreach (LayoutGroup group in t.GetComponents<LayoutGroup>())
-            {
-                if (group.isActiveAndEnabled)
-                    group.SetLayoutAlongAxis(axis);
-            }
-            for (int i = 0; i < t.childCount; i++)
-                SetLayout(t.GetChild(i), axis);
+            ContentSizeFitter fitter = t.GetComponent<ContentSizeFitter>();
+            if (fitter != null && fitter.isActiveAndEnabled)
+                fitter.Fit(axis);
+            LayoutGroup group = t.GetComponent<LayoutGroup>();
+            if (group != null && group.isActiveAndEnabled)
+                group.Arrange(axis);
+            foreach (Transform child in t)
+                Arrange(child, axis);
         }
     }
 }

@@ -7,13 +7,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour
     {
-        [SerializeField] private bool m_ShowMaskGraphic = true;
-
-        public bool showMaskGraphic
-        {
-            get { return m_ShowMaskGraphic; }
-            set { m_ShowMaskGraphic = value; }
-        }
+        public bool showMaskGraphic { get; set; } = true;
     }
 
     /// <summary>Clips raycasts (and, in Unity, drawing) to its rect.</summary>
@@ -22,29 +16,10 @@ namespace UnityEngine.UI
     {
     }
 
-    public abstract class BaseMeshEffect : UIBehaviour
+    /// <summary>An outline around a Graphic (kept as set; nothing is drawn).</summary>
+    public class Outline : UIBehaviour
     {
-    }
-
-    public class Shadow : BaseMeshEffect
-    {
-        [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-
-        public Color effectColor
-        {
-            get { return m_EffectColor; }
-            set { m_EffectColor = value; }
-        }
-
-        public Vector2 effectDistance
-        {
-            get { return m_EffectDistance; }
-            set { m_EffectDistance = value; }
-        }
-    }
-
-    public class Outline : Shadow
-    {
+        public Color effectColor { get; set; }
+        public Vector2 effectDistance { get; set; }
     }
 }

@@ -1,259 +1,131 @@
 // Plain stand-in for Unity's UI (not Unity): only the members the game calls.
-using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     /// <summary>
-    /// Moves its content inside its viewport: normalized positions, drags and wheel scrolls (clamped unless
-    /// unrestricted), linked scrollbars. No inertia or elastic animation.
+    /// Shows its content through its viewport. The position on an axis is 0..1: 0 shows the content's left or
+    /// bottom end, 1 its right or top end; content that fits is kept at the left and top. A drag moves the
+    /// content with the pointer on the axes that are on, kept inside the view. Movement type, inertia, velocity
+    /// and the linked scrollbar are kept as set (no animation, nothing drawn).
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         public enum MovementType
         {
-            Unrestricted,
-            Elastic,
             Clamped
         }
 
         public enum ScrollbarVisibility
         {
-            Permanent,
-            AutoHide,
-            AutoHideAndExpandViewport
+            Permanent
         }
 
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2> { }
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+        public MovementType movementType { get; set; }
+        public bool inertia { get; set; } = true;
+        public float scrollSensitivity { get; set; } = 1;
+        public Vector2 velocity { get; set; }
+        public Scrollbar verticalScrollbar { get; set; }
+        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
 
-        [SerializeField] private RectTransform m_Content;
-        [SerializeField] private bool m_Horizontal = true;
-        [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_ScrollSensitivity = 1.0f;
-        [SerializeField] private RectTransform m_Viewport;
-        [SerializeField] private Scrollbar m_VerticalScrollbar;
-        [SerializeField] private ScrollbarVisibility m_VerticalScrollbarVisibility;
-        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-
-        [System.NonSerialized] private Vector2 m_Velocity;
-        [System.NonSerialized] private bool m_Dragging;
-        [System.NonSerialized] private Vector2 m_PointerStartLocalCursor;
-        [System.NonSerialized] private Vector2 m_ContentStartPosition;
-
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-        public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
-        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-        public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-
-        public Scrollbar verticalScrollbar
-        {
-            get { return m_VerticalScrollbar; }
-            set { m_VerticalScrollbar = value; UpdateScrollbars(); }
-        }
-
-        public ScrollbarVisibility verticalScrollbarVisibility
-        {
-            get { return m_VerticalScrollbarVisibility; }
-            set { m_VerticalScrollbarVisibility = value; }
-        }
-
-        protected RectTransform viewRect
-        {
-            get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; }
-        }
-
-        /// <summary>Content and view rects in the view's local space.</summary>
-        private bool GetBounds(out Rect view, out Rect contentRect)
-        {
-            view = default(Rect);
-            contentRect = default(Rect);
-            if (m_Content == null)
-                return false;
-            view = viewRect.rect;
-            Vector3[] corners = new Vector3[4];
-            m_Content.GetWorldCorners(corners);
-            Vector3 min = viewRect.InverseTransformPoint(corners[0]);
-            Vector3 max = viewRect.InverseTransformPoint(corners[2]);
-            contentRect = new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
-            return true;
-        }
-
-        public Vector2 normalizedPosition
-        {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-            set
-            {
-                SetNormalizedPosition(value.x, 0);
-                SetNormalizedPosition(value.y, 1);
-            }
-        }
+        [System.NonSerialized] private Vector2 lastPointer;
+        [System.NonSerialized] private bool dragging;
 
         public float horizontalNormalizedPosition
         {
-            get { return GetNormalizedPosition(0); }
-            set { SetNormalizedPosition(value, 0); }
+            get { return Position(0); }
+            set { MoveTo(0, value); }
         }
 
         public float verticalNormalizedPosition
         {
-            get { return GetNormalizedPosition(1); }
-            set { SetNormalizedPosition(value, 1); }
+            get { return Position(1); }
+            set { MoveTo(1, value); }
         }
 
-        private float GetNormalizedPosition(int axis)
+        public void StopMovement()
         {
-            Rect view, contentRect;
-            if (!GetBounds(out view, out contentRect))
+            velocity = Vector2.zero;
+        }
+
+        private RectTransform View => viewport != null ? viewport : (RectTransform)transform;
+
+        /// <summary>The content's lower end on the axis and its length beyond the view's, in the view's space.</summary>
+        private float ContentStart(int axis, out float hidden)
+        {
+            Vector3[] corners = new Vector3[4];
+            content.GetWorldCorners(corners);
+            float low = View.InverseTransformPoint(corners[0])[axis];
+            float high = View.InverseTransformPoint(corners[2])[axis];
+            hidden = high - low - View.rect.size[axis];
+            return low;
+        }
+
+        private float Position(int axis)
+        {
+            if (content == null)
                 return 0;
-            float contentSize = contentRect.size[axis];
-            float viewSize = view.size[axis];
-            float viewMin = view.min[axis];
-            float contentMin = contentRect.min[axis];
-            if (contentSize <= viewSize || Mathf.Approximately(contentSize, viewSize))
-                return viewMin > contentMin ? 1 : 0;
-            return (viewMin - contentMin) / (contentSize - viewSize);
+            float hidden;
+            float start = ContentStart(axis, out hidden);
+            if (hidden <= 0)
+                return axis == 1 ? 1 : 0;
+            return (View.rect.min[axis] - start) / hidden;
         }
 
-        protected virtual void SetNormalizedPosition(float value, int axis)
+        private void MoveTo(int axis, float position)
         {
-            Rect view, contentRect;
-            if (!GetBounds(out view, out contentRect))
+            if (content == null)
                 return;
-            if (m_MovementType != MovementType.Unrestricted)
-                value = Mathf.Clamp01(value);
-            float hiddenLength = contentRect.size[axis] - view.size[axis];
-            float contentBoundsMinPosition = view.min[axis] - value * hiddenLength;
-            float delta = contentBoundsMinPosition - contentRect.min[axis];
-            if (Mathf.Abs(delta) > 0.01f)
+            float hidden;
+            float start = ContentStart(axis, out hidden);
+            if (hidden <= 0)
+                position = axis == 1 ? 1 : 0;
+            float shift = View.rect.min[axis] - Mathf.Clamp01(position) * hidden - start;
+            if (Mathf.Abs(shift) > 0.01f)
             {
-                Vector2 anchoredPosition = m_Content.anchoredPosition;
-                anchoredPosition[axis] += delta;
-                m_Content.anchoredPosition = anchoredPosition;
-                m_Velocity[axis] = 0;
-                OnContentMoved();
+                Vector2 at = content.anchoredPosition;
+                at[axis] += shift;
+                content.anchoredPosition = at;
             }
         }
 
-        /// <summary>Offset that keeps the content inside the view (Clamped / Elastic at rest).</summary>
-        private Vector2 CalculateOffset(Vector2 delta)
+        private Vector2 Pointer(PointerEventData eventData)
         {
-            Vector2 offset = Vector2.zero;
-            if (m_MovementType == MovementType.Unrestricted)
-                return offset;
-            Rect view, contentRect;
-            if (!GetBounds(out view, out contentRect))
-                return offset;
-            Vector2 min = contentRect.min + delta;
-            Vector2 max = contentRect.max + delta;
+            Vector2 local;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(View, eventData.position, null, out local);
+            return local;
+        }
+
+        public void OnBeginDrag(PointerEventData eventData)
+        {
+            dragging = isActiveAndEnabled;
+            lastPointer = Pointer(eventData);
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (!dragging || content == null)
+                return;
+            Vector2 pointer = Pointer(eventData);
+            Vector2 moved = pointer - lastPointer;
+            lastPointer = pointer;
             for (int axis = 0; axis < 2; axis++)
             {
-                if (axis == 0 ? !m_Horizontal : !m_Vertical)
-                    continue;
-                float maxOffset = view.max[axis] - max[axis];
-                float minOffset = view.min[axis] - min[axis];
-                if (minOffset < -0.001f)
-                    offset[axis] = minOffset;
-                else if (maxOffset > 0.001f)
-                    offset[axis] = maxOffset;
-                if (contentRect.size[axis] <= view.size[axis])
-                {
-                    // Content smaller than the view: keep it at the top (vertical) / left (horizontal).
-                    offset[axis] = axis == 1 ? view.max[axis] - max[axis] : view.min[axis] - min[axis];
-                }
+                float hidden;
+                float start = ContentStart(axis, out hidden);
+                if (axis == 0 ? horizontal : vertical)
+                    MoveTo(axis, hidden > 0 ? (View.rect.min[axis] - start - moved[axis]) / hidden : 0);
             }
-            return offset;
         }
 
-        private void MoveContentBy(Vector2 delta)
+        public void OnEndDrag(PointerEventData eventData)
         {
-            if (m_Content == null)
-                return;
-            if (!m_Horizontal)
-                delta.x = 0;
-            if (!m_Vertical)
-                delta.y = 0;
-            delta += CalculateOffset(delta);
-            if (delta.sqrMagnitude < 0.0001f)
-                return;
-            m_Content.anchoredPosition = m_Content.anchoredPosition + delta;
-            OnContentMoved();
-        }
-
-        private void OnContentMoved()
-        {
-            UpdateScrollbars();
-            m_OnValueChanged.Invoke(normalizedPosition);
-        }
-
-        private void UpdateScrollbars()
-        {
-            if (m_VerticalScrollbar != null)
-                m_VerticalScrollbar.SetValueWithoutNotify(verticalNormalizedPosition);
-        }
-
-        public virtual void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
-        }
-
-        public virtual void OnScroll(PointerEventData data)
-        {
-            if (!IsActive())
-                return;
-            Vector2 delta = data.scrollDelta;
-            delta.y *= -1;
-            if (m_Vertical && !m_Horizontal)
-            {
-                if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y))
-                    delta.y = delta.x;
-                delta.x = 0;
-            }
-            if (m_Horizontal && !m_Vertical)
-            {
-                if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x))
-                    delta.x = delta.y;
-                delta.y = 0;
-            }
-            MoveContentBy(delta * m_ScrollSensitivity);
-        }
-
-        public virtual void OnBeginDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive())
-                return;
-            m_PointerStartLocalCursor = Vector2.zero;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out m_PointerStartLocalCursor);
-            m_ContentStartPosition = m_Content != null ? m_Content.anchoredPosition : Vector2.zero;
-            m_Dragging = true;
-        }
-
-        public virtual void OnEndDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            m_Dragging = false;
-        }
-
-        public virtual void OnDrag(PointerEventData eventData)
-        {
-            if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null)
-                return;
-            Vector2 localCursor;
-            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out localCursor))
-                return;
-            Vector2 pointerDelta = localCursor - m_PointerStartLocalCursor;
-            Vector2 target = m_ContentStartPosition + pointerDelta;
-            MoveContentBy(target - m_Content.anchoredPosition);
+            dragging = false;
         }
     }
 }

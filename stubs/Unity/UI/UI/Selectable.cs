@@ -4,105 +4,49 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    /// <summary>A control's tints (kept as set; nothing is drawn).</summary>
     [Serializable]
     public struct ColorBlock
     {
-        public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-
-        internal static ColorBlock defaultColorBlock
-        {
-            get
-            {
-                var block = new ColorBlock();
-                block.normalColor = new Color(1f, 1f, 1f, 1f);
-                block.highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f);
-                block.pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f);
-                block.selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f);
-                block.disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5f);
-                return block;
-            }
-        }
+        public Color normalColor;
+        public Color highlightedColor;
+        public Color pressedColor;
+        public Color selectedColor;
+        public Color disabledColor;
     }
 
-    /// <summary>Base of the interactive controls: interactable (also through CanvasGroups), selection.</summary>
+    /// <summary>Base of the controls: a press selects it when it is interactable.</summary>
     public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition
         {
-            None,
-            ColorTint,
-            SpriteSwap,
-            Animation
+            None
         }
 
-        [SerializeField] private Transition m_Transition = Transition.ColorTint;
-        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private Graphic m_TargetGraphic;
+        public Transition transition { get; set; }
+        public ColorBlock colors { get; set; }
+        public Graphic targetGraphic { get; set; }
 
-        public Transition transition
-        {
-            get { return m_Transition; }
-            set { m_Transition = value; }
-        }
+        private bool interactableFlag = true;
 
-        public ColorBlock colors
-        {
-            get { return m_Colors; }
-            set { m_Colors = value; }
-        }
-
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
-        }
-
+        /// <summary>Made not interactable while selected, it is deselected.</summary>
         public bool interactable
         {
-            get { return m_Interactable; }
+            get { return interactableFlag; }
             set
             {
-                if (m_Interactable == value)
-                    return;
-                m_Interactable = value;
-                if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+                interactableFlag = value;
+                if (!value && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
                     EventSystem.current.SetSelectedGameObject(null);
             }
         }
 
-        /// <summary>Interactable itself and allowed by every enabled CanvasGroup above.</summary>
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable)
-                return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                {
-                    if (group.enabled && !group.interactable)
-                        return false;
-                }
-            }
-            return true;
-        }
+        /// <summary>Active, enabled and interactable: it takes clicks and submits.</summary>
+        internal bool Usable => isActiveAndEnabled && interactableFlag;
 
-        public virtual void Select()
+        public void OnPointerDown(PointerEventData eventData)
         {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting)
-                return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            if (IsInteractable() && EventSystem.current != null)
+            if (interactableFlag && EventSystem.current != null)
                 EventSystem.current.SetSelectedGameObject(gameObject, eventData);
         }
 

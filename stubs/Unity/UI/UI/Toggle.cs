@@ -5,56 +5,41 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>On/off control: a click or submit flips it (respecting its group) and raises onValueChanged.</summary>
+    /// <summary>
+    /// On/off: a click or submit flips it (when active and interactable) and raises onValueChanged. In an active
+    /// group, turning one on turns the others off, and the one that is on stays on.
+    /// </summary>
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
         public Graphic graphic;
-
-        [SerializeField] private ToggleGroup m_Group;
-        [SerializeField] private bool m_IsOn;
-
         public ToggleEvent onValueChanged = new ToggleEvent();
+
+        private ToggleGroup groupValue;
+        internal bool on;
 
         public ToggleGroup group
         {
-            get { return m_Group; }
+            get { return groupValue; }
             set
             {
-                SetToggleGroup(value, true);
+                if (groupValue != null)
+                    groupValue.toggles.Remove(this);
+                groupValue = value;
+                if (value == null)
+                    return;
+                value.toggles.Add(this);
+                if (on && Grouped)
+                    value.TurnOffAllBut(this, true);
             }
-        }
-
-        protected override void OnEnable()
-        {
-            base.OnEnable();
-            SetToggleGroup(m_Group, false);
-        }
-
-        protected override void OnDisable()
-        {
-            SetToggleGroup(null, false);
-            base.OnDisable();
-        }
-
-        private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
-        {
-            if (m_Group != null)
-                m_Group.UnregisterToggle(this);
-            if (setMemberValue)
-                m_Group = newGroup;
-            if (newGroup != null && IsActive())
-                newGroup.RegisterToggle(this);
-            if (newGroup != null && isOn && IsActive())
-                newGroup.NotifyToggleOn(this);
         }
 
         public bool isOn
         {
-            get { return m_IsOn; }
-            set { Set(value); }
+            get { return on; }
+            set { Set(value, true); }
         }
 
         public void SetIsOnWithoutNotify(bool value)
@@ -62,40 +47,28 @@ namespace UnityEngine.UI
             Set(value, false);
         }
 
-        private void Set(bool value, bool sendCallback = true)
+        private bool Grouped => groupValue != null && groupValue.isActiveAndEnabled && isActiveAndEnabled;
+
+        private void Set(bool value, bool notify)
         {
-            if (m_IsOn == value)
+            if (on == value || (!value && Grouped))
                 return;
-            m_IsOn = value;
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
-            {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.m_AllowSwitchOff))
-                {
-                    m_IsOn = true;
-                    m_Group.NotifyToggleOn(this, sendCallback);
-                }
-            }
-            if (sendCallback)
-                onValueChanged.Invoke(m_IsOn);
+            on = value;
+            if (value && Grouped)
+                groupValue.TurnOffAllBut(this, notify);
+            if (notify)
+                onValueChanged.Invoke(value);
         }
 
-        private void InternalToggle()
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (!IsActive() || !IsInteractable())
-                return;
-            isOn = !isOn;
+            OnSubmit(eventData);
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnSubmit(BaseEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            InternalToggle();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            InternalToggle();
+            if (Usable)
+                isOn = !isOn;
         }
     }
 }

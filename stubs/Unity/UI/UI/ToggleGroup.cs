@@ -4,40 +4,21 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Keeps at most one of its toggles on.</summary>
+    /// <summary>The toggles that set it as their group; at most one of the active ones is on (see Toggle).</summary>
     public class ToggleGroup : UIBehaviour
     {
-        [SerializeField] internal bool m_AllowSwitchOff;
+        [System.NonSerialized] internal readonly List<Toggle> toggles = new List<Toggle>();
 
-        [System.NonSerialized] protected readonly List<Toggle> m_Toggles = new List<Toggle>();
-
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        internal void TurnOffAllBut(Toggle keep, bool notify)
         {
-            foreach (Toggle other in m_Toggles.ToArray())
+            foreach (Toggle t in toggles.ToArray())
             {
-                if (other == toggle)
+                if (t == keep || !t.on || !t.isActiveAndEnabled)
                     continue;
-                if (sendCallback)
-                    other.isOn = false;
-                else
-                    other.SetIsOnWithoutNotify(false);
+                t.on = false;
+                if (notify)
+                    t.onValueChanged.Invoke(false);
             }
-        }
-
-        public void UnregisterToggle(Toggle toggle)
-        {
-            m_Toggles.Remove(toggle);
-        }
-
-        public void RegisterToggle(Toggle toggle)
-        {
-            if (!m_Toggles.Contains(toggle))
-                m_Toggles.Add(toggle);
-        }
-
-        public bool AnyTogglesOn()
-        {
-            return m_Toggles.Find(x => x.isOn) != null;
         }
     }
 }
