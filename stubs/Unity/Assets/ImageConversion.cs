@@ -6,8 +6,8 @@ using System.IO.Compression;
 namespace UnityEngine
 {
     /// <summary>
-    /// PNG in and out: 8-bit non-interlaced PNG (grey, grey+alpha, RGB, RGBA, palette) is decoded; other images
-    /// (16-bit, interlaced, JPEG) only give their size from the header, with blank pixels. EncodeToPNG writes RGBA.
+    /// PNG in and out: LoadImage reads 8-bit RGB and RGBA PNG (the game's placeholder art, the server's pictures,
+    /// its own QR images); anything else is refused. EncodeToPNG writes 8-bit RGBA.
     /// </summary>
     public static class ImageConversion
     {
@@ -15,147 +15,62 @@ namespace UnityEngine
 
         public static bool LoadImage(Texture2D tex, byte[] data)
         {
-            if (tex == null || data == null || data.Length < 24) return false;
-            for (int i = 0; i < 8; i++)
-            {
-                if (data[i] != Signature[i]) return LoadJpegSize(tex, data);
-            }
-            int width = 0;
-            int height = 0;
-            int bitDepth = 0;
-            int colorType = 0;
-            int interlace = 0;
-            byte[] palette = null;
-            byte[] paletteAlpha = null;
+            if (tex == null || data == null || data.Length < 33 || ReadInt(data, 0) != ReadInt(Signature, 0) || ReadInt(data, 4) != ReadInt(Signature, 4))
+                return false;
+            // IHDR comes first: width, height, bit depth, colour type (2 RGB, 6 RGBA), ..., interlace.
+            int width = ReadInt(data, 16);
+            int height = ReadInt(data, 20);
+            int channels = data[24] != 8 || data[28] != 0 ? 0 : data[25] == 2 ? 3 : data[25] == 6 ? 4 : 0;
+            if (width <= 0 || height <= 0 || channels == 0)
+                return false;
             MemoryStream idat = new MemoryStream();
-            int pos = 8;
-            while (pos + 8 <= data.Length)
+            for (int pos = 8; pos + 8 <= data.Length;)
             {
                 int len = ReadInt(data, pos);
-                string type = System.Text.Encoding.ASCII.GetString(data, pos + 4, 4);
-                int start = pos + 8;
-                if (len < 0 || start + len > data.Length) break;
-                if (type == "IHDR")
-                {
-                    width = ReadInt(data, start);
-                    height = ReadInt(data, start + 4);
-                    bitDepth = data[start + 8];
-                    colorType = data[start + 9];
-                    interlace = data[start + 12];
-                }
-                else if (type == "PLTE")
-                {
-                    palette = new byte[len];
-                    Array.Copy(data, start, palette, 0, len);
-                }
-                else if (type == "tRNS")
-                {
-                    paletteAlpha = new byte[len];
-                    Array.Copy(data, start, paletteAlpha, 0, len);
-                }
-                else if (type == "IDAT")
-                {
-                    idat.Write(data, start, len);
-                }
-                else if (type == "IEND")
-                {
+                if (len < 0 || pos + 8 + len > data.Length)
                     break;
-                }
-                pos = start + len + 4;
+                if (data[pos + 4] == 'I' && data[pos + 5] == 'D' && data[pos + 6] == 'A' && data[pos + 7] == 'T')
+                    idat.Write(data, pos + 8, len);
+                pos += 12 + len;
             }
-            if (width <= 0 || height <= 0) return false;
-            tex.Resize(width, height);
-            if (bitDepth != 8 || interlace != 0) return true;
-            int channels = colorType == 0 ? 1 : colorType == 2 ? 3 : colorType == 3 ? 1 : colorType == 4 ? 2 : colorType == 6 ? 4 : 0;
-            if (channels == 0) return true;
-            byte[] raw;
+            int stride = width * channels;
+            byte[] raw = new byte[(stride + 1) * height];
             try
             {
                 idat.Position = 0;
                 using (ZLibStream z = new ZLibStream(idat, CompressionMode.Decompress))
-                using (MemoryStream outStream = new MemoryStream())
-                {
-                    z.CopyTo(outStream);
-                    raw = outStream.ToArray();
-                }
+                    z.ReadExactly(raw, 0, raw.Length);
             }
-            catch (InvalidDataException)
+            catch (Exception e) when (e is InvalidDataException || e is EndOfStreamException)
             {
-                return true;
+                return false;
             }
-            int stride = width * channels;
-            if (raw.Length < (stride + 1) * height) return true;
+            tex.Resize(width, height);
+            // Each row: a filter byte, then the bytes, each told relative to the one on its left (a), above (b), above left (c).
             byte[] prev = new byte[stride];
             byte[] cur = new byte[stride];
             for (int y = 0; y < height; y++)
             {
-                int rowStart = y * (stride + 1);
-                int filter = raw[rowStart];
+                int row = y * (stride + 1);
                 for (int x = 0; x < stride; x++)
                 {
                     int a = x >= channels ? cur[x - channels] : 0;
                     int b = prev[x];
                     int c = x >= channels ? prev[x - channels] : 0;
-                    int v = raw[rowStart + 1 + x];
-                    switch (filter)
-                    {
-                        case 1: v += a; break;
-                        case 2: v += b; break;
-                        case 3: v += (a + b) / 2; break;
-                        case 4: v += Paeth(a, b, c); break;
-                    }
-                    cur[x] = (byte)v;
+                    int filter = raw[row];
+                    int guess = filter == 1 ? a : filter == 2 ? b : filter == 3 ? (a + b) / 2 : filter == 4 ? Paeth(a, b, c) : 0;
+                    cur[x] = (byte)(raw[row + 1 + x] + guess);
                 }
-                int ty = height - 1 - y;
                 for (int x = 0; x < width; x++)
                 {
                     int i = x * channels;
-                    Color32 col;
-                    switch (colorType)
-                    {
-                        case 0: col = new Color32(cur[i], cur[i], cur[i], 255); break;
-                        case 2: col = new Color32(cur[i], cur[i + 1], cur[i + 2], 255); break;
-                        case 3:
-                            int p = cur[i];
-                            col = palette != null && p * 3 + 2 < palette.Length
-                                ? new Color32(palette[p * 3], palette[p * 3 + 1], palette[p * 3 + 2], paletteAlpha != null && p < paletteAlpha.Length ? paletteAlpha[p] : (byte)255)
-                                : new Color32(0, 0, 0, 255);
-                            break;
-                        case 4: col = new Color32(cur[i], cur[i], cur[i], cur[i + 1]); break;
-                        default: col = new Color32(cur[i], cur[i + 1], cur[i + 2], cur[i + 3]); break;
-                    }
-                    tex.pixels[ty * width + x] = col;
+                    tex.pixels[(height - 1 - y) * width + x] = new Color32(cur[i], cur[i + 1], cur[i + 2], channels == 4 ? cur[i + 3] : (byte)255);
                 }
                 byte[] t = prev;
                 prev = cur;
                 cur = t;
             }
             return true;
-        }
-
-        private static bool LoadJpegSize(Texture2D tex, byte[] data)
-        {
-            if (data[0] != 0xFF || data[1] != 0xD8) return false;
-            int pos = 2;
-            while (pos + 9 < data.Length)
-            {
-                if (data[pos] != 0xFF)
-                {
-                    pos++;
-                    continue;
-                }
-                int marker = data[pos + 1];
-                int len = (data[pos + 2] << 8) | data[pos + 3];
-                if (marker >= 0xC0 && marker <= 0xC3)
-                {
-                    int height = (data[pos + 5] << 8) | data[pos + 6];
-                    int width = (data[pos + 7] << 8) | data[pos + 8];
-                    tex.Resize(width, height);
-                    return true;
-                }
-                pos += 2 + len;
-            }
-            return false;
         }
 
         private static int Paeth(int a, int b, int c)

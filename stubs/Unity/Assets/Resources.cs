@@ -8,13 +8,13 @@ namespace UnityEngine
     /// <summary>
     /// Assets from the resources folder (default: src/Assets/Resources, found upwards from the current directory
     /// and from the program's folder): TextAsset from .txt/.json (also .bytes/.csv/.xml), Sprite and Texture2D from
-    /// .png/.jpg, AudioClip from .wav; GameObject prefabs from the host's registry (Player.RegisterPrefab).
+    /// .png, AudioClip from .wav; GameObject prefabs from the host's registry (Player.RegisterPrefab).
     /// A missing asset gives null, as in Unity. Loaded assets are cached per path and type.
     /// </summary>
     public static class Resources
     {
         private static readonly string[] TextExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml" };
-        private static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg" };
+        private static readonly string[] ImageExtensions = { ".png" };
         private static readonly string[] AudioExtensions = { ".wav" };
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         private static string root;
