@@ -82,6 +82,13 @@ namespace SelleRix.Tests
             HostScene.Run("key PageDown");
             Assert.Equal(first[2].ToString(), cell.Text);
             Assert.Equal(HexaState.SetAndGrounded, cell.MyState);
+
+            // A value typed over it, then two undos: the right value, then the cell empty as before the first move.
+            HostScene.Enter(first[0], first[1], first[2] + 2, false);
+            HostScene.Run("key PageUp");
+            Assert.Equal(first[2].ToString(), cell.Text);
+            HostScene.Run("key PageUp");
+            Assert.Equal("", cell.Text);
         }
 
         [Fact]

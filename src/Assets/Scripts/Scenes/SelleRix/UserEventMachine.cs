@@ -334,11 +334,13 @@ namespace Assets.Scripts.Scenes.SelleRix {
                     if (CanEditFocusedPlayFieldCell() && gec.AfterLastEventIndex > 0) {
                         gec.UndoGameEvent();
                         DoFocusPlayFieldCell(gec.CurrentGameEvent.PlayFieldObj);
+                        RememberFocusedCellBaselineFromCell();
                     }
                 } else if (ClickedRedo(ue.ClickedCell)) {
                     if (CanEditFocusedPlayFieldCell() && gec.AfterLastEventIndex < gec.GameEventStack.Count) {
                         gec.RedoGameEvent();
                         DoFocusPlayFieldCell(gec.CurrentGameEvent.PlayFieldObj);
+                        RememberFocusedCellBaselineFromCell();
                     }
                 } else if (ClickedDel(ue.ClickedCell)) { // turn display to empty
                     if (CanEditFocusedPlayFieldCell() && (!focusedPfCell.IsReadOnly() || gCtr.Disp.GameMode == GameModeType.Hexcreator)) {
