@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.App;
 using Assets.Scripts.Conf;
 using Assets.Scripts.Scenes.SelleRix;
 using Prefabs;
@@ -153,6 +154,26 @@ namespace SelleRix.Tests
             Assert.Equal(2, disp.MyUserConf.MyGameSettings.CurrentGameLevel);
             Assert.Equal(NumberRepresentationPreference.Decimal, disp.MyUserConf.MyGameSettings.NumberRepresentation);
             Assert.Equal(40, disp.MyUserConf.MyGameSettings.BackgroundMusicVolumePercent);
+        }
+
+        [Fact]
+        public void AboutOpenedAfterALanguageChangeInSettingsIsInTheNewLanguage()
+        {
+            DispatcherScript disp = HostScene.StartToGeneratedGame();
+            if (disp == null) return;
+            HostScene.Run("click SettingsButton");
+            HostScene.Run("choose LanguageDropdown 1");
+            HostScene.Run("click SaveButton");
+            Assert.Equal("de", HexLocalization.CurrentLanguageCode);
+
+            HostScene.Run("click MenuButton");
+            HostScene.Run("click B_About");
+            string screen = HostScene.Screen();
+            Assert.Contains("text Title: " + HexLocalization.Format("about.title", "name", "ARCORING"), screen);
+            Assert.Contains(HexLocalization.Format("about.version_line", "version", BuildInfo.VersionLabel), screen);
+            Assert.Contains(HexLocalization.Get("about.section.license"), screen);
+            Assert.Contains(HexLocalization.Get("about.license.type_value"), screen);
+            Assert.Contains("button panel_close" + Environment.NewLine + "text Label: " + HexLocalization.Get("panel.close"), screen);
         }
 
         [Fact]

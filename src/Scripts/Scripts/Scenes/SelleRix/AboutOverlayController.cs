@@ -126,8 +126,8 @@ namespace Assets.Scripts.Scenes.SelleRix
             ApplyOverlayLayout();
             if (aboutPanel != null)
                 LayoutRebuilder.ForceRebuildLayoutImmediate(aboutPanel);
-            RefreshLocalizedLabels();
             overlayRoot.SetActive(true);
+            RefreshLocalizedLabels();
             inputScope?.Activate();
         }
 
