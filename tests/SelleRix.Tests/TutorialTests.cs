@@ -158,7 +158,8 @@ namespace SelleRix.Tests
         [Fact]
         public void TutorialUnavailablePanelShowsWhenTheServerIsDown()
         {
-            disp = HostScene.StartToBoard("Tutor2");
+            // A game played first: the start-up is complete, so only the tutorial session can lead on after Ok.
+            disp = HostScene.StartToGeneratedGame();
             if (disp == null)
                 return;
             server.State.Offline = true;
@@ -168,6 +169,12 @@ namespace SelleRix.Tests
             Assert.Contains("The tutorial is not available", HostScene.Screen());
             HostScene.Run("click Ok");
             Assert.Null(GameObject.Find("TutorialUnavailable"));
+            HostScene.Run("wait 0.2");
+            Assert.Equal(MainStateType.InGame, disp.MainState);
+            Assert.Equal(GameModeType.Hexplayer, disp.GameMode);
+            int[] first = disp.GameControllerSCR.MyGameLogic.CurrentGame.sol[0];
+            HostScene.Enter(first[0], first[1], first[2], false);
+            Assert.Equal(HexaState.SetAndGrounded, Cell(first[0], first[1]).MyState);
         }
     }
 }

@@ -80,6 +80,9 @@ namespace Assets.Scripts.Scenes.SelleRix.Tutorial
                 while (active && unavailablePanel != null && unavailablePanel.activeSelf)
                     yield return null;
                 active = false;
+                // Ok after the start-up leads on to a normal game; a menu choice that stopped the session started its own.
+                if (disp != null && disp.IsStartupComplete && disp.TutorialSession == this)
+                    disp.SetMainStateGameMode(MainStateType.NewGame, GameModeType.Hexplayer);
                 yield break;
             }
 
