@@ -25,7 +25,7 @@ namespace Assets.Scripts.Conf
 
         public void LoadGameSettings()
         {
-            MyGameSettings = ParseGameSettings(PlayerPrefs.GetString(GameSettingsKey, "")) ?? new GameSettings();
+            MyGameSettings = Parse<GameSettings>(PlayerPrefs.GetString(GameSettingsKey, "")) ?? new GameSettings();
         }
 
         public void SaveGameSettings()
@@ -37,7 +37,7 @@ namespace Assets.Scripts.Conf
 
         public void LoadUserGames()
         {
-            MyUserGames = ParseUserGames(PlayerPrefs.GetString(UserGamesKey, "")) ?? new StringStore();
+            MyUserGames = Parse<StringStore>(PlayerPrefs.GetString(UserGamesKey, "")) ?? new StringStore();
         }
 
         public void SaveUserGames()
@@ -93,12 +93,12 @@ namespace Assets.Scripts.Conf
         /// <summary>Takes the account's prefs from the server (JSON of the settings and of the games store) and saves them locally.</summary>
         public void ApplyServerPrefs(string gameSettings, string userGames, long totalScore)
         {
-            GameSettings settings = ParseGameSettings(gameSettings);
+            GameSettings settings = Parse<GameSettings>(gameSettings);
             if (settings != null)
             {
                 MyGameSettings = settings;
             }
-            StringStore games = ParseUserGames(userGames);
+            StringStore games = Parse<StringStore>(userGames);
             if (games != null)
             {
                 MyUserGames = games;
@@ -119,22 +119,14 @@ namespace Assets.Scripts.Conf
             UserOfflinePrefsCache.RecordIfOffline(this);
         }
 
-        private static GameSettings ParseGameSettings(string json)
+        /// <summary>Stored or pulled JSON; null when there is none.</summary>
+        private static T Parse<T>(string json) where T : class
         {
             if (string.IsNullOrWhiteSpace(json))
             {
                 return null;
             }
-            return JsonUtility.FromJson<GameSettings>(json);
-        }
-
-        private static StringStore ParseUserGames(string json)
-        {
-            if (string.IsNullOrWhiteSpace(json))
-            {
-                return null;
-            }
-            return JsonUtility.FromJson<StringStore>(json);
+            return JsonUtility.FromJson<T>(json);
         }
     }
 }
