@@ -119,8 +119,8 @@ namespace SelleRix.Tests
                 GServerStandIn.RunUntil(() => disp.TutorialSession != null && disp.TutorialSession.IsRunning);
                 return;
             }
-            GServerStandIn.RunUntil(() => HostScene.Screen().Contains(shown));
-            Assert.Contains("3:Source", HostScene.Screen());
+            // A hosted list arrives over HTTP at any frame: its label may show before its game is on the board.
+            GServerStandIn.RunUntil(() => HostScene.Screen().Contains(shown) && HostScene.Screen().Contains("3:Source"));
             Assert.False(disp.TutorialSession != null && disp.TutorialSession.IsRunning);
         }
 
