@@ -360,19 +360,27 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return false;
             }
 
-            Dictionary<string, object> root = MyJsonUtil.FromJson(raw);
-            if (root == null)
+            try
             {
+                Dictionary<string, object> root = MyJsonUtil.FromJson(raw);
+                if (root == null)
+                {
+                    return false;
+                }
+
+                if (!IsPayload(root))
+                {
+                    return false;
+                }
+
+                payload = FromDict(root);
+                return true;
+            }
+            catch (Exception)
+            {
+                payload = null;
                 return false;
             }
-
-            if (!IsPayload(root))
-            {
-                return false;
-            }
-
-            payload = FromDict(root);
-            return true;
         }
 
         public static bool IsGameSchema(string schema)
