@@ -121,6 +121,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return;
             }
             bar.SetAsLastSibling();
+            List<Transform> overlays = new List<Transform>();
             for (int i = 0; i < canvasRt.childCount; i++)
             {
                 Transform child = canvasRt.GetChild(i);
@@ -131,8 +132,12 @@ namespace Assets.Scripts.Scenes.SelleRix
                 string n = child.name;
                 if (n == "UiOverlayRoot" || n == "AwardsGalleryRoot" || n == "CompetitionMailboxRoot")
                 {
-                    child.SetAsLastSibling();
+                    overlays.Add(child);
                 }
+            }
+            foreach (Transform overlay in overlays)
+            {
+                overlay.SetAsLastSibling();
             }
         }
 
