@@ -57,6 +57,24 @@ namespace SelleRix.Tests
         }
 
         [Fact]
+        public void TheNextTargetStillWinsAfterAPathCellOfAReachedTargetIsDeleted()
+        {
+            // Two targets: 8 above the sources 2 and 3 (with 5 between), then 9 = 8 + 1 along the row.
+            string url = GameShareCodec.BuildShareUrl(
+                "{\"msg\":\"two targets\",\"game\":{\"t\":[[4,6,8],[6,6,9]],\"s\":[[4,3,2],[4,4,3],[5,6,1]]}}");
+            DispatcherScript disp = HostScene.StartToBoard("Tester1", url);
+            if (disp == null) return;
+            HostScene.Enter(4, 5, 5, false);
+            HostScene.Enter(4, 6, 8, false);
+            Assert.Equal(HexaState.TargetAchieved, Cell("PlayField", 4, 6).MyState);
+            HostScene.Run("tapcell 4 5");
+            HostScene.Run("key Delete");
+            HostScene.Run("key Return");
+            HostScene.Enter(6, 6, 9, false);
+            Assert.Equal(MainStateType.OuterGame, disp.MainState);
+        }
+
+        [Fact]
         public void MovesAreJudgedAndUndoneAndRedoneByKeysAndKeypad()
         {
             DispatcherScript disp = HostScene.StartToGeneratedGame();

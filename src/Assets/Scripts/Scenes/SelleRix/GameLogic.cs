@@ -769,7 +769,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 newLevelSet.Clear();
                 debugLogAllSets("Level " + newLevelNr + " processed", fixedCells, lastLevelSet, newLevelSet, candidateSet);
                 newLevelNr++;
-            } while (lastLevelSet.Count > 0 || candidateSet.Count > 0);
+            } while (lastLevelSet.Count > 0 && candidateSet.Count > 0);
             return;
         }
         /// <summary>
