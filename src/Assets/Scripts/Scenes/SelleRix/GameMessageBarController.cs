@@ -789,8 +789,6 @@ namespace Assets.Scripts.Scenes.SelleRix
                 gameListStatusOverride,
                 ResolveEditableOrPlayMessage(game));
 
-            gameObject.SetActive(true);
-
             suppressCallback = true;
             if (inputField != null)
             {
@@ -828,7 +826,9 @@ namespace Assets.Scripts.Scenes.SelleRix
             suppressCallback = false;
             RefreshMessageFit();
             pendingFitRefresh = true;
-            transform.SetAsLastSibling();
+            AwardsBarController.PlaceBelowOverlays(
+                transform,
+                transform.parent as RectTransform);
         }
 
         private void RefreshProgressDropdown(
