@@ -64,6 +64,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         public void Update()
         {
+            keyDown = KeyCode.None;
             pinchActive = false;
             pinchScaleFactor = 1f;
             panDeltaScreen = Vector3.zero;
