@@ -44,6 +44,12 @@ namespace SelleRix.Tests
             HostScene.Run("click VerifyForm/auth_back_to_login");
             LogIn("erin", "wrong-password");
             Assert.Equal(HexLocalization.Format("auth.error_login_failed", "detail", "Invalid login or password"), Status());
+            // Back while the server still holds the login: the account screen takes the next login.
+            lock (State.Gate)
+            {
+                HostScene.Run("click auth_login");
+                HostScene.Run("click auth_back");
+            }
             LogIn("erin", "password123");
             Assert.Equal(HexLocalization.Get("auth.status_logged_in"), Status());
 

@@ -115,6 +115,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         {
             HideConfirmDialog();
             inputScope?.Deactivate();
+            busy = false;
         }
 
         private void Update()
