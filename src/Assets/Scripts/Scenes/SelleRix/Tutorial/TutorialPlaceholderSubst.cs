@@ -265,9 +265,18 @@ namespace Assets.Scripts.Scenes.SelleRix.Tutorial
         private static JObject CloneNumber(JObject node)
         {
             string token = node.IsFractional
-                ? node.DoubleValue.ToString(CultureInfo.InvariantCulture)
+                ? FractionalToken(node.DoubleValue)
                 : node.LongValue.ToString(CultureInfo.InvariantCulture);
             return JSONDecoder.Decode(token);
+        }
+
+        private static string FractionalToken(double value)
+        {
+            string s = value.ToString("R", CultureInfo.InvariantCulture);
+            if (s.IndexOf('.') >= 0)
+                return s;
+            int e = s.IndexOfAny(new[] { 'E', 'e' });
+            return e < 0 ? s + ".0" : s.Substring(0, e) + ".0" + s.Substring(e);
         }
 
         private static JObject GetArgClone(IReadOnlyList<JObject> args, int oneBasedIndex)
