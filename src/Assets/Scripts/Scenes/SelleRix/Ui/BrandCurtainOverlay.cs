@@ -32,7 +32,7 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
         private bool built;
         private bool startButtonClicked;
 
-        public bool IsVisible => curtainRt != null && curtainRt.gameObject.activeSelf;
+        public bool IsVisible => curtainRt != null && gameObject.activeSelf && curtainRt.gameObject.activeSelf;
         public bool WasStartButtonClicked => startButtonClicked;
         public Button StartGameButton => startGameButton;
 
