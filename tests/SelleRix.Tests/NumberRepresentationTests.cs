@@ -10,6 +10,7 @@ namespace SelleRix.Tests
         [InlineData("10", -42, "-42")]
         [InlineData("2", -5, "-101")]
         [InlineData("16", 255, "ff")]
+        [InlineData("4", 4095, "333333")]
         [InlineData("2C6", -1, "111111")]
         [InlineData("4C4", -128, "2000")]
         [InlineData("8C4", -2048, "4000")]

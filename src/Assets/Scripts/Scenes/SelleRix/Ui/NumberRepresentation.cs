@@ -41,7 +41,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             Register(new Spec(CodeDecimal, 10, true, 0, 0, false, -99999, 999999));
             Register(new Spec("2", 2, true, 0, 0, false, -31, 63));
             Register(new Spec("2C6", 2, false, 6, 6, false, -32, 31));
-            Register(new Spec("4", 4, true, 0, 0, false, -1023, 2047));
+            Register(new Spec("4", 4, true, 0, 0, false, -1023, 4095));
             Register(new Spec("4C4", 4, false, 4, 8, false, -128, 127));
             Register(new Spec("8", 8, true, 0, 0, false, -32767, 262143));
             Register(new Spec("8C4", 8, false, 4, 12, false, -2048, 2047));
