@@ -29,6 +29,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         private Button noButton;
         private bool resolved;
         private bool accepted;
+        private bool busy;
 
         /* ##### Properties ##### */
 
@@ -59,6 +60,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         {
             EnsureBuilt();
             resolved = false;
+            busy = false;
             accepted = false;
             ApplyOverlayLayout();
             RefreshLocalizedLabels();
@@ -103,6 +105,12 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private void OnYes()
         {
+            if (busy)
+            {
+                return;
+            }
+
+            busy = true;
             coroutineHost.StartCoroutine(YesRoutine());
         }
 
@@ -129,6 +137,12 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private void OnNo()
         {
+            if (busy)
+            {
+                return;
+            }
+
+            busy = true;
             coroutineHost.StartCoroutine(NoRoutine());
         }
 
