@@ -244,6 +244,9 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
                     {
                         messageLabel.fontSize = metrics.BodyFontSize;
                     }
+
+                    ApplyMetricsRecursive(child, metrics);
+                    continue;
                 }
 
                 Button buttonComponent = child.GetComponent<Button>();
