@@ -90,6 +90,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         private readonly ScrollRect scrollRect;
         private readonly HashSet<string> expandedFolders = new HashSet<string> { "RingCreator" };
         private string selectedPath;
+        private bool revealSelection;
         private StringStore currentStore;
 
         public IUserGamesDragHost DragHost;
@@ -205,6 +206,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         {
             selectedPath = row.Node.FullPath;
             SelectionChanged?.Invoke(row.Node);
+            revealSelection = true;
             Rebuild(currentStore);
         }
 
@@ -221,6 +223,9 @@ namespace Assets.Scripts.Scenes.SelleRix
         public void Rebuild(StringStore store)
         {
             currentStore = store;
+            bool reveal = revealSelection;
+            revealSelection = false;
+            float prevScrollTop = ScrollTopOffset();
             ClearRows();
             if (store == null || content == null)
                 return;
@@ -233,9 +238,18 @@ namespace Assets.Scripts.Scenes.SelleRix
                 : MobileUiFontScale.FontSizeFromControlHeight(rowHeight);
             var rows = UserGamesTreeFlatRows.Build(store, expandedFolders);
             float rowsHeightSum = 0f;
-            foreach (var row in rows)
+            int selectedIndex = -1;
+            float selectedSumBefore = 0f, selectedHeight = 0f;
+            for (int i = 0; i < rows.Count; i++)
             {
-                rowsHeightSum += CreateRow(row, rowHeight, fontSize);
+                float h = CreateRow(rows[i], rowHeight, fontSize);
+                if (reveal && rows[i].Node.FullPath == selectedPath)
+                {
+                    selectedIndex = i;
+                    selectedSumBefore = rowsHeightSum;
+                    selectedHeight = h;
+                }
+                rowsHeightSum += h;
             }
 
             var group = content.GetComponent<VerticalLayoutGroup>();
@@ -252,7 +266,37 @@ namespace Assets.Scripts.Scenes.SelleRix
 
             LayoutRebuilder.ForceRebuildLayoutImmediate(content);
             Canvas.ForceUpdateCanvases();
-            if (scrollRect != null) scrollRect.verticalNormalizedPosition = 1f;
+            if (scrollRect != null)
+            {
+                float selTop = selectedIndex >= 0 ? ScrollEndPadding + selectedSumBefore + spacing * selectedIndex : -1f;
+                RestoreScroll(prevScrollTop, content.rect.height, selTop, selectedHeight);
+            }
+        }
+
+        private float ViewportHeight()
+        {
+            var vp = scrollRect.viewport != null ? scrollRect.viewport : scrollRect.transform as RectTransform;
+            return vp != null ? vp.rect.height : 0f;
+        }
+
+        private float ScrollTopOffset()
+        {
+            if (scrollRect == null || content == null) return 0f;
+            float range = content.rect.height - ViewportHeight();
+            return range > 0f ? (1f - scrollRect.verticalNormalizedPosition) * range : 0f;
+        }
+
+        private void RestoreScroll(float scrollTop, float contentH, float selTop, float selH)
+        {
+            float viewH = ViewportHeight();
+            float range = contentH - viewH;
+            if (range <= 0f) { scrollRect.verticalNormalizedPosition = 1f; return; }
+            if (selTop >= 0f)
+            {
+                if (selTop < scrollTop) scrollTop = selTop;
+                else if (selTop + selH > scrollTop + viewH) scrollTop = selTop + selH - viewH;
+            }
+            scrollRect.verticalNormalizedPosition = 1f - Mathf.Clamp(scrollTop, 0f, range) / range;
         }
 
         /// <summary>
