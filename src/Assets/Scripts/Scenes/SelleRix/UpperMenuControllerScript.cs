@@ -206,7 +206,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private void EnsureMailboxIcon(GameObject upperPanelGO)
         {
-            var existing = upperPanelGO.transform.Find("MailboxButton");
+            var existing = HierarchyUtil.FindByNameInHierarchy(gameObject, "MailboxButton")?.transform;
             if (existing != null)
             {
                 mailboxIcon = existing.GetComponent<Image>();
@@ -249,7 +249,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private void EnsureGameManagerIcon(GameObject upperPanelGO)
         {
-            var existing = upperPanelGO.transform.Find("GameManagerButton");
+            var existing = HierarchyUtil.FindByNameInHierarchy(gameObject, "GameManagerButton")?.transform;
             if (existing != null)
             {
                 gameManagerIcon = existing.GetComponent<Image>();
