@@ -108,6 +108,16 @@ namespace SelleRix.Tests
             Assert.Equal(first[2].ToString(), cell.Text);
             HostScene.Run("key PageUp");
             Assert.Equal("", cell.Text);
+
+            // Two moves, each confirmed by tapping the cell itself: the undo gives back the first, not the empty cell.
+            foreach (int value in new[] { first[2] + 1, first[2] })
+            {
+                foreach (char c in value.ToString())
+                    HostScene.Run("key " + (c == '-' ? "Minus" : "Alpha" + c));
+                HostScene.Run("tapcell " + first[0] + " " + first[1]);
+            }
+            HostScene.Run("key PageUp");
+            Assert.Equal((first[2] + 1).ToString(), cell.Text);
         }
 
         [Fact]

@@ -343,7 +343,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
                         RememberFocusedCellBaselineFromCell();
                     }
                 } else if (ClickedDel(ue.ClickedCell)) { // turn display to empty
-                    if (CanEditFocusedPlayFieldCell() && (!focusedPfCell.IsReadOnly() || gCtr.Disp.GameMode == GameModeType.Hexcreator)) {
+                    if (CanEditFocusedPlayFieldCell() && focusedPfCell != null && (!focusedPfCell.IsReadOnly() || gCtr.Disp.GameMode == GameModeType.Hexcreator)) {
                         RememberFocusedCellBaselineFromCell();
                         focusedPfCell.Text = "";
                         focusedPfCell.MyState = HexaState.Changing;
@@ -352,7 +352,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
                         PlayClickIfAllowed();
                     }
                 } else if (ClickedDigitOrMinus(ue.ClickedCell)) {
-                    if (CanEditFocusedPlayFieldCell() && (!focusedPfCell.IsReadOnly() || gCtr.Disp.GameMode == GameModeType.Hexcreator) && !ShouldIgnoreDigitInput(ue.ClickedCell) && (!ClickedMinus(ue.ClickedCell) || gset.AllowsNegativeInput())) {
+                    if (CanEditFocusedPlayFieldCell() && focusedPfCell != null && (!focusedPfCell.IsReadOnly() || gCtr.Disp.GameMode == GameModeType.Hexcreator) && !ShouldIgnoreDigitInput(ue.ClickedCell) && (!ClickedMinus(ue.ClickedCell) || gset.AllowsNegativeInput())) {
                         focusedPfCell.Text = ue.ClickedCell.Text;
                         focusedPfCell.Text = correctTextForInteger(
                             focusedPfCell.Text,
@@ -367,7 +367,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
                     PlayClickIfAllowed();
                     gCtr.Disp.UpperMenuControllerSCR.MenuButtonClick();
                 } else if (ClickedTarget(ue.ClickedCell)) {
-                    if (ue.ClickedCell.MyState != HexaState.Disabled && CanEditFocusedPlayFieldCell()) {
+                    if (ue.ClickedCell.MyState != HexaState.Disabled && CanEditFocusedPlayFieldCell() && focusedPfCell != null) {
                         HexaState oldState = focusedPfCell.MyState;
                         if (HexaScript.IsAnyTargetState(oldState)) {
                             focusedPfCell.MyState = HexaState.None;
@@ -381,7 +381,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
                         }
                     }
                 } else if (ClickedSource(ue.ClickedCell)) {
-                    if (CanEditFocusedPlayFieldCell()) {
+                    if (CanEditFocusedPlayFieldCell() && focusedPfCell != null) {
                         HexaState oldState = focusedPfCell.MyState;
                         if (oldState == HexaState.Source) {
                             focusedPfCell.MyState = HexaState.None;
@@ -395,7 +395,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
                         }
                     }
                 } else if (ClickedReset(ue.ClickedCell)) {
-                    if (CanEditFocusedPlayFieldCell() && (focusedPfCell.MyState == HexaState.Source || HexaScript.IsAnyTargetState(focusedPfCell.MyState))) {
+                    if (CanEditFocusedPlayFieldCell() && focusedPfCell != null && (focusedPfCell.MyState == HexaState.Source || HexaScript.IsAnyTargetState(focusedPfCell.MyState))) {
                         HexaState oldState = focusedPfCell.MyState;
                         focusedPfCell.MyState = HexaState.None;
                         gec.FireNewEvent(focusedPfCell, oldState);
@@ -415,6 +415,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
                             ApplyFiniteCommitErrorIfNeeded();
                             gec.FireNewEvent(focusedPfCell, focusedPfCellOldText, focusedPfCellOldState);
                             LeaveChangingState();
+                            RememberFocusedCellBaselineFromCell();
                         }
                         DoFocusPlayFieldCell(ue.ClickedPfCell);
                     }
