@@ -375,7 +375,7 @@ namespace Assets.Scripts.Scenes.SelleRix.Tutorial
 
         public static bool IsKnown(string code)
         {
-            if (string.IsNullOrEmpty(code) || code.Length != 6)
+            if (string.IsNullOrEmpty(code) || (code.Length != 6 && code != FOREACH))
             {
                 return false;
             }
