@@ -1225,7 +1225,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private void DoSave()
         {
-            SaveToFolder(CurrentParentPath, GetNameFieldValue?.Invoke(), GetMsgFieldValue?.Invoke(), SelectedSaveKind);
+            SaveToFolder(CurrentParentPath, GetNameFieldValue?.Invoke(), GetMsgFieldValue?.Invoke(), SelectedSaveKind, SelectedCurrentGameOnly);
         }
 
         private void WriteJsonToFolder(string folderPath, string name, Func<string> jsonFactory)
