@@ -304,7 +304,7 @@ namespace Assets.Scripts.Util.HexagonUtil
                 {
                     foreach (var dataE in dataRow)
                     {
-                        dataE.Destroy();
+                        dataE?.Destroy();
                     }
                 }
             }
