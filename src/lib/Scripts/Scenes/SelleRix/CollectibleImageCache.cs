@@ -56,6 +56,10 @@ namespace Assets.Scripts.Scenes.SelleRix
             {
                 AuthRuntime.CoroutineHost.StartCoroutine(DownloadRoutine(resolved, key));
             }
+            else if (shouldFetch)
+            {
+                Notify(key, placeholder);
+            }
             else if (onReady != null && !shouldFetch && !pending.ContainsKey(key))
             {
                 onReady(placeholder);
