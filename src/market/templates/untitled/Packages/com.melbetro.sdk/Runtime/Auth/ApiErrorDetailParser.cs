@@ -15,7 +15,7 @@ namespace Assets.Scripts.Auth
             RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         private static readonly Regex ValidationEntryRegex = new Regex(
-            "\\{([^{}]*)\\}",
+            "\\{((?:[^{}]|\\{[^{}]*\\})*)\\}",
             RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         private static readonly Regex MsgRegex = new Regex(
