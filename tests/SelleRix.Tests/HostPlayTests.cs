@@ -57,6 +57,24 @@ namespace SelleRix.Tests
         }
 
         [Fact]
+        public void TheNextTargetStillWinsAfterAPathCellOfAReachedTargetIsDeleted()
+        {
+            // Two targets: 8 above the sources 2 and 3 (with 5 between), then 9 = 8 + 1 along the row.
+            string url = GameShareCodec.BuildShareUrl(
+                "{\"msg\":\"two targets\",\"game\":{\"t\":[[4,6,8],[6,6,9]],\"s\":[[4,3,2],[4,4,3],[5,6,1]]}}");
+            DispatcherScript disp = HostScene.StartToBoard("Tester1", url);
+            if (disp == null) return;
+            HostScene.Enter(4, 5, 5, false);
+            HostScene.Enter(4, 6, 8, false);
+            Assert.Equal(HexaState.TargetAchieved, Cell("PlayField", 4, 6).MyState);
+            HostScene.Run("tapcell 4 5");
+            HostScene.Run("key Delete");
+            HostScene.Run("key Return");
+            HostScene.Enter(6, 6, 9, false);
+            Assert.Equal(MainStateType.OuterGame, disp.MainState);
+        }
+
+        [Fact]
         public void MovesAreJudgedAndUndoneAndRedoneByKeysAndKeypad()
         {
             DispatcherScript disp = HostScene.StartToGeneratedGame();
@@ -90,6 +108,16 @@ namespace SelleRix.Tests
             Assert.Equal(first[2].ToString(), cell.Text);
             HostScene.Run("key PageUp");
             Assert.Equal("", cell.Text);
+
+            // Two moves, each confirmed by tapping the cell itself: the undo gives back the first, not the empty cell.
+            foreach (int value in new[] { first[2] + 1, first[2] })
+            {
+                foreach (char c in value.ToString())
+                    HostScene.Run("key " + (c == '-' ? "Minus" : "Alpha" + c));
+                HostScene.Run("tapcell " + first[0] + " " + first[1]);
+            }
+            HostScene.Run("key PageUp");
+            Assert.Equal((first[2] + 1).ToString(), cell.Text);
         }
 
         [Fact]
