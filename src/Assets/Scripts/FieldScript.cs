@@ -103,17 +103,17 @@ public class FieldScript : MonoBehaviour
             hexSquare = Resources.Load<GameObject>("Prefabs/Hexa");
         }
 
-        for (int y = 0; y < hpArr.GetColumnCount(); y++)
+        for (int x = 0; x < hpArr.GetColumnCount(); x++)
         {
-            for (int x = 0; x < hpArr.GetRowCount(y); x++)
+            for (int y = 0; y < hpArr.GetRowCount(x); y++)
             {
-                HexaPoint hp = hpArr.GetPoint(y, x);
-                HexaScript hqs = hpArr.GetObj(y, x);
+                HexaPoint hp = hpArr.GetPoint(x, y);
+                HexaScript hqs = hpArr.GetObj(x, y);
                 if (hqs == null)
                 {
                     GameObject hqo = Instantiate(hexSquare, transform);
                     hqs = hqo.GetComponent<HexaScript>();
-                    hpArr.SetObjByIdx(hqs, y, x);
+                    hpArr.SetObjByIdx(hqs, x, y);
                     hqo.transform.localPosition = new Vector3((float)hp.WorldX, (float)hp.WorldY, 0f);
                     hqo.transform.localScale = new Vector3(slotWidth * hpArr.CommonMult, slotHeight * hpArr.CommonMult, 0f);
                     hqs.MyPoint = hp;
@@ -138,11 +138,11 @@ public class FieldScript : MonoBehaviour
         {
             return;
         }
-        for (int y = 0; y < hpArr.GetColumnCount(); y++)
+        for (int x = 0; x < hpArr.GetColumnCount(); x++)
         {
-            for (int x = 0; x < hpArr.GetRowCount(y); x++)
+            for (int y = 0; y < hpArr.GetRowCount(x); y++)
             {
-                hpArr.GetObj(y, x).Init(ctrScript.Disp.MyUserConf.MyGameSettings);
+                hpArr.GetObj(x, y).Init(ctrScript.Disp.MyUserConf.MyGameSettings);
             }
         }
     }

@@ -538,75 +538,75 @@ namespace Prefabs
         var result = new List<HexaPair>();
 
         // up 
-        HexaScript topObj = hpArr.UpObj(X, Y);
-        if (hasValue(topObj))
+        HexaScript neighbor = hpArr.UpObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.UpObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.UpObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
             obj = hpArr.DownObj(X, Y);
-            if (hasValue(obj)) result.Add(new HexaPair(topObj, obj));
+            if (hasValue(obj)) result.Add(new HexaPair(neighbor, obj));
         }
 
         // down 
-        topObj = hpArr.DownObj(X, Y);
-        if (hasValue(topObj))
+        neighbor = hpArr.DownObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.DownObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.DownObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
         }
 
         // ur 
-        topObj = hpArr.UpRightObj(X, Y);
-        if (hasValue(topObj))
+        neighbor = hpArr.UpRightObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.UpRightObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.UpRightObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
             obj = hpArr.DownLeftObj(X, Y);
-            if (hasValue(obj)) result.Add(new HexaPair(topObj, obj));
+            if (hasValue(obj)) result.Add(new HexaPair(neighbor, obj));
         }
 
         // dl
-        topObj = hpArr.DownLeftObj(X, Y);
-        if (hasValue(topObj))
+        neighbor = hpArr.DownLeftObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.DownLeftObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.DownLeftObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
         }
 
         // ul
-        topObj = hpArr.UpLeftObj(X, Y);
-        if (hasValue(topObj))
+        neighbor = hpArr.UpLeftObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.UpLeftObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.UpLeftObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
             obj = hpArr.DownRightObj(X, Y);
-            if (hasValue(obj)) result.Add(new HexaPair(topObj, obj));
+            if (hasValue(obj)) result.Add(new HexaPair(neighbor, obj));
         }
 
         // dr 
-        topObj = hpArr.DownRightObj(X, Y);
-        if (hasValue(topObj))
+        neighbor = hpArr.DownRightObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.DownRightObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.DownRightObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
         }
 
         // right 
-        topObj = hpArr.RightObj(X, Y);
-        if (hasValue(topObj))
+        neighbor = hpArr.RightObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.RightObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.RightObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
             obj = hpArr.LeftObj(X, Y);
-            if (hasValue(obj)) result.Add(new HexaPair(topObj, obj));
+            if (hasValue(obj)) result.Add(new HexaPair(neighbor, obj));
         }
 
         // left 
-        topObj = hpArr.LeftObj(X, Y);
-        if (hasValue(topObj))
+        neighbor = hpArr.LeftObj(X, Y);
+        if (hasValue(neighbor))
         {
-            HexaScript obj = hpArr.LeftObj(topObj.X, topObj.Y);
-            if (hasValue(obj)) result.Add(new HexaPair(obj, topObj));
+            HexaScript obj = hpArr.LeftObj(neighbor.X, neighbor.Y);
+            if (hasValue(obj)) result.Add(new HexaPair(obj, neighbor));
         }
 
         return result;

@@ -179,8 +179,8 @@ namespace Assets.Scripts.Scenes.SelleRix
             this.disp?.UpperMenuControllerSCR?.RefreshLevelInfo();
 
             long legacyScore = ReadAndClearLegacyLocalScore();
-            long resolved = profile.total_score < 0L ? 0L : profile.total_score;
-            if (legacyScore > resolved)
+            long resolvedScore = profile.total_score < 0L ? 0L : profile.total_score;
+            if (legacyScore > resolvedScore)
             {
                 ApiResult scoreResult = null;
                 ApiAnonymousUserResponse scored = null;
@@ -191,17 +191,17 @@ namespace Assets.Scripts.Scenes.SelleRix
                 });
                 if (scoreResult != null && scoreResult.Success && scored != null)
                 {
-                    resolved = scored.total_score;
+                    resolvedScore = scored.total_score;
                 }
                 else
                 {
-                    resolved = legacyScore;
+                    resolvedScore = legacyScore;
                 }
             }
 
             if (this.disp?.MyUserConf?.MyGameSettings != null)
             {
-                this.disp.MyUserConf.MyGameSettings.TotalScore = resolved < 0L ? 0L : resolved;
+                this.disp.MyUserConf.MyGameSettings.TotalScore = resolvedScore < 0L ? 0L : resolvedScore;
                 this.disp.MyUserConf.ClearLocalTotalScoreKey();
             }
 

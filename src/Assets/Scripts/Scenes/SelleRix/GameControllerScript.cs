@@ -677,9 +677,9 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         void intializeChoiceField()
         {
-            foreach (var huhu in _choiceFieldScript.HpArr.data)
-                foreach (var hu in huhu)
-                    hu.gameObject.SetActive(false);
+            foreach (var column in _choiceFieldScript.HpArr.data)
+                foreach (var cell in column)
+                    cell.gameObject.SetActive(false);
 
             // Darstellung am aktiven Modus ausrichten (kein Hardcoding Dezimal):
             // Nicht-negative Darstellungen deaktivieren "-", dezimalfremde Ziffern.

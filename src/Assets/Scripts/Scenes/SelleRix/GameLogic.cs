@@ -1435,10 +1435,10 @@ namespace Assets.Scripts.Scenes.SelleRix
                     {
                         continue;
                     }
-                    bool itutMutable = hex.MyState == HexaState.TargetMutable
+                    bool isMutableTarget = hex.MyState == HexaState.TargetMutable
                         || hex.IsOpenWritableTargetCell();
                     hex.Text = "";
-                    hex.MyState = itutMutable ? HexaState.TargetMutable : HexaState.Empty;
+                    hex.MyState = isMutableTarget ? HexaState.TargetMutable : HexaState.Empty;
                     hex.IsGrounded = false;
                 }
             }
@@ -2322,10 +2322,10 @@ namespace Assets.Scripts.Scenes.SelleRix
 
                 foreach (var hex in toClear)
                 {
-                    bool itutMutable = hex.MyState == HexaState.TargetMutable
+                    bool isMutableTarget = hex.MyState == HexaState.TargetMutable
                         || hex.IsOpenWritableTargetCell();
                     hex.Text = "";
-                    hex.MyState = itutMutable ? HexaState.TargetMutable : HexaState.Empty;
+                    hex.MyState = isMutableTarget ? HexaState.TargetMutable : HexaState.Empty;
                     hex.IsGrounded = false;
                 }
 
@@ -2464,7 +2464,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             }
 
             pendingMoveSound = GameMoveSoundResolver.Resolve(
-                isHexplayer: ctr?.Disp?.IsPlayLikeMode == true,
+                isPlayLikeMode: ctr?.Disp?.IsPlayLikeMode == true,
                 isUndoRedo: false,
                 oldValue: evt.OldValue,
                 newValue: hex.Text,

@@ -3,7 +3,7 @@ using Assets.Scripts.Conf;
 namespace Assets.Scripts.Scenes.SelleRix
 {
     /// <summary>
-    /// Shared normalization for host-authored <see cref="LOAD.Room.messageToDisplay"/> strings.
+    /// Shared normalization for host-authored <see cref="Game.msg"/> strings.
     /// </summary>
     public static class GameMessage
     {
@@ -11,7 +11,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         public const string PlaceholderLiteral = "<game message>";
         public const string PlaceholderLocKey = "gamelist.game_message_placeholder";
 
-        /// <summary>List row meta placeholder when the host left <see cref="LOAD.Room.messageToDisplay"/> at the built-in default; set a custom game message or list text to use your own line.</summary>
+        /// <summary>List row meta placeholder when the host left <see cref="Game.msg"/> at the built-in default; set a custom game message or list text to use your own line.</summary>
         public const string ListPlaceholderLiteral = "<list message>";
         public const string ListPlaceholderLocKey = "gamelist.list_message_placeholder";
 

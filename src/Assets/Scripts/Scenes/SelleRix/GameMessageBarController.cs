@@ -260,7 +260,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
             TMP_Dropdown dropdown = dropdownGo.AddComponent<TMP_Dropdown>();
 
-            Single dropdownHalf = GameMessageBarTextFit.ScaledFontSizeMax();
+            Single dropdownFontSize = GameMessageBarTextFit.ScaledFontSizeMax();
 
             GameObject labelGo = CreateChildRect("Label", dropdownGo.transform);
             RectTransform labelRt = labelGo.GetComponent<RectTransform>();
@@ -276,7 +276,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             GameMessageBarTextFit.ApplyRepresentationDropdownItemStyle(
                 labelText,
                 TextAlignmentOptions.Center,
-                dropdownHalf);
+                dropdownFontSize);
 
             GameObject arrowGo = CreateChildRect("Arrow", dropdownGo.transform);
             RectTransform arrowRt = arrowGo.GetComponent<RectTransform>();
@@ -348,7 +348,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             itemRt.anchorMax = new Vector2(1f, 1f);
             itemRt.pivot = new Vector2(0.5f, 1f);
             Single itemHeight = GameMessageBarTextFit
-                .RepresentationDropdownItemHeight(dropdownHalf);
+                .RepresentationDropdownItemHeight(dropdownFontSize);
             itemRt.sizeDelta = new Vector2(
                 0f,
                 itemHeight);
@@ -386,7 +386,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             GameMessageBarTextFit.ApplyRepresentationDropdownItemStyle(
                 itemLabel,
                 TextAlignmentOptions.Center,
-                dropdownHalf);
+                dropdownFontSize);
 
             popupScroll.viewport = viewportRt;
             popupScroll.content = contentRt;
@@ -452,10 +452,10 @@ namespace Assets.Scripts.Scenes.SelleRix
             inputField.textComponent = text;
             inputField.customCaretColor = true;
             inputField.caretColor = SelleRixUiTheme.ButtonText;
-            Single editorScreenliness = MobileUiDpiScale.ComputeScale();
+            Single editorDpiScale = MobileUiDpiScale.ComputeScale();
             inputField.caretWidth = Mathf.Max(
                 2,
-                Mathf.RoundToInt(2f * editorScreenliness / 2f));
+                Mathf.RoundToInt(2f * editorDpiScale / 2f));
             inputField.caretBlinkRate = 0.85f;
             inputField.selectionColor = new Color(0.35f, 0.55f, 0.95f, 0.35f);
             inputField.resetOnDeActivation = false;

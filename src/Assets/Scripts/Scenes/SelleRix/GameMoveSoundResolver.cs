@@ -3,14 +3,14 @@ namespace Assets.Scripts.Scenes.SelleRix
     public static class GameMoveSoundResolver
     {
         public static MoveSoundOutcome Resolve(
-            bool isHexplayer,
+            bool isPlayLikeMode,
             bool isUndoRedo,
             string oldValue,
             string newValue,
             bool isArithmeticError,
             bool isGrounded)
         {
-            if (!isHexplayer || isUndoRedo)
+            if (!isPlayLikeMode || isUndoRedo)
             {
                 return MoveSoundOutcome.None;
             }

@@ -1290,18 +1290,18 @@ namespace Assets.Scripts.Scenes.SelleRix
         private TMP_InputField CreateInputRow(GameObject parent, string labelKey, bool password = false,
             bool email = false, string hintKey = null)
         {
-            TextMeshProUGUI labelGo = CreateLabelIn(parent, labelKey + "_label", 22f);
-            labelGo.alignment = TextAlignmentOptions.MidlineLeft;
-            SelleRixUgUiStyles.ApplyBodyLabel(labelGo);
-            labelGo.gameObject.AddComponent<LayoutElement>().minHeight = dialogMetrics.LabelRowHeight;
+            TextMeshProUGUI label = CreateLabelIn(parent, labelKey + "_label", 22f);
+            label.alignment = TextAlignmentOptions.MidlineLeft;
+            SelleRixUgUiStyles.ApplyBodyLabel(label);
+            label.gameObject.AddComponent<LayoutElement>().minHeight = dialogMetrics.LabelRowHeight;
 
-            TextMeshProUGUI hintGo = null;
+            TextMeshProUGUI hintLabel = null;
             if (!string.IsNullOrEmpty(hintKey))
             {
-                hintGo = CreateLabelIn(parent, labelKey + "_hint", 18.7f, FontStyles.Italic);
-                hintGo.alignment = TextAlignmentOptions.MidlineLeft;
-                hintGo.color = SelleRixUiTheme.BodyTextDim;
-                hintGo.gameObject.AddComponent<LayoutElement>().minHeight = dialogMetrics.LabelRowHeight * 0.85f;
+                hintLabel = CreateLabelIn(parent, labelKey + "_hint", 18.7f, FontStyles.Italic);
+                hintLabel.alignment = TextAlignmentOptions.MidlineLeft;
+                hintLabel.color = SelleRixUiTheme.BodyTextDim;
+                hintLabel.gameObject.AddComponent<LayoutElement>().minHeight = dialogMetrics.LabelRowHeight * 0.85f;
             }
 
             GameObject borderGo = new GameObject(labelKey.Replace('.', '_'), typeof(RectTransform));
@@ -1374,15 +1374,15 @@ namespace Assets.Scripts.Scenes.SelleRix
             }
             localizedInputs.Add(new LocalizedInput
             {
-                Label = labelGo,
-                Hint = hintGo,
+                Label = label,
+                Hint = hintLabel,
                 Input = input,
                 LabelKey = labelKey,
                 HintKey = hintKey
             });
-            labelGo.text = HexLocalization.Get(labelKey);
-            if (hintGo != null)
-                hintGo.text = HexLocalization.Get(hintKey);
+            label.text = HexLocalization.Get(labelKey);
+            if (hintLabel != null)
+                hintLabel.text = HexLocalization.Get(hintKey);
             phText.text = HexLocalization.Get(labelKey);
             SelleRixUgUiDialogScaffold.RegisterFocusable(inputScope, input);
             return input;

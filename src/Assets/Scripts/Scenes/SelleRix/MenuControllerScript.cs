@@ -198,20 +198,20 @@ namespace Assets.Scripts.Scenes.SelleRix
         {
             if (menuOverlayCanvas == null)
             {
-                var goo = new GameObject("MenuOverlays");
-                goo.transform.SetParent(Disp.transform, false);
-                menuOverlayCanvas = goo.AddComponent<Canvas>();
+                var overlaysGo = new GameObject("MenuOverlays");
+                overlaysGo.transform.SetParent(Disp.transform, false);
+                menuOverlayCanvas = overlaysGo.AddComponent<Canvas>();
                 menuOverlayCanvas.renderMode = RenderMode.ScreenSpaceOverlay;
                 menuOverlayCanvas.sortingOrder = 250;
-                var scaler = goo.AddComponent<CanvasScaler>();
+                var scaler = overlaysGo.AddComponent<CanvasScaler>();
                 scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
                 scaler.referenceResolution = new Vector2(1080f, 1920f);
                 scaler.matchWidthOrHeight = 0.5f;
-                goo.AddComponent<GraphicRaycaster>();
+                overlaysGo.AddComponent<GraphicRaycaster>();
 
                 var rootGo = new GameObject("MenuOverlayRoot", typeof(RectTransform));
                 menuOverlayRoot = rootGo.GetComponent<RectTransform>();
-                menuOverlayRoot.SetParent(goo.transform, false);
+                menuOverlayRoot.SetParent(overlaysGo.transform, false);
                 menuOverlayRoot.anchorMin = Vector2.zero;
                 menuOverlayRoot.anchorMax = Vector2.one;
                 menuOverlayRoot.offsetMin = Vector2.zero;

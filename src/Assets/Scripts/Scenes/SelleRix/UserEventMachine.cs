@@ -46,7 +46,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
             return instance;
         }
 
-        public string ChoiseFieldText(KeyCode key) {
+        public string ChoiceFieldText(KeyCode key) {
             if (gCtr?.ChoiceFieldKeysAndTexts == null) {
                 return "";
             }
@@ -54,7 +54,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
         }
 
         public string ChoiceFieldPurpose(KeyCode key) {
-            return HexLocalization.ResolvePurpose(ChoiseFieldText(key));
+            return HexLocalization.ResolvePurpose(ChoiceFieldText(key));
         }
 
         public bool ClickedDigit(HexaScript hex) {

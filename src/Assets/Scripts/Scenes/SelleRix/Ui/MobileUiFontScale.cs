@@ -16,8 +16,8 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         public static float ScaledTmpFontSize(float baseSize = MenuButtonBaseFontSize)
         {
-            float viewport = baseSize > 0f ? baseSize : SelleRixUiStyleProvider.Current.FontSizeBody;
-            return Mathf.Clamp(viewport * MobileUiDpiScale.ComputeScale(), viewport * 1.35f, 56f);
+            float effectiveBaseSize = baseSize > 0f ? baseSize : SelleRixUiStyleProvider.Current.FontSizeBody;
+            return Mathf.Clamp(effectiveBaseSize * MobileUiDpiScale.ComputeScale(), effectiveBaseSize * 1.35f, 56f);
         }
 
         /// <summary>Tamaño de texto proporcional a la altura de caja, con tope DPI segun rejilla del menu.</summary>

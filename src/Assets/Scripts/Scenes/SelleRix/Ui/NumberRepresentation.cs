@@ -10,7 +10,7 @@ namespace Assets.Scripts.Scenes.SelleRix
     /// </summary>
     public static class NumberRepresentation
     {
-        /// <summary>Código canónico decimal; <c>numberValueCij</c> puede venir vacío o null.</summary>
+        /// <summary>Código canónico decimal; <see cref="Game.r"/> puede venir vacío o null.</summary>
         public const string CodeDecimal = "10";
 
         /// <summary>Máximo de caracteres en representación con signo.</summary>

@@ -9,8 +9,8 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
     {
         public static TextMeshProUGUI CreateScrollableBody(Transform layoutParent, DialogLayoutMetrics metrics, SelleRixDialogInputScope inputScope = null)
         {
-            var flHeight = metrics.HeightLayoutUnits(18f);
-            return CreateScrollableBody(layoutParent, flHeight, 8f, metrics, inputScope);
+            var minHeight = metrics.HeightLayoutUnits(18f);
+            return CreateScrollableBody(layoutParent, minHeight, 8f, metrics, inputScope);
         }
 
         public static TextMeshProUGUI CreateScrollableBody(Transform layoutParent, float minHeight = 200f, float heightWeight = 8f, DialogLayoutMetrics metrics = default, SelleRixDialogInputScope inputScope = null)

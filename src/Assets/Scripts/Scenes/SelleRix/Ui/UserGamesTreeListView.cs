@@ -339,7 +339,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 catch { payload = null; }
             }
             var kind = UserGamesEntryDisplay.Classify(row.Node.IsFolder, payload);
-            int streamCount = kind == UserGamesEntryKind.GameList
+            int gameCount = kind == UserGamesEntryKind.GameList
                 ? UserGamesEntryDisplay.TryCountGamesInList(payload)
                 : 0;
 
@@ -395,7 +395,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             labelRt.offsetMax = new Vector2(-6f, -LabelVerticalInset);
 
             var tmp = labelGo.AddComponent<TextMeshProUGUI>();
-            tmp.text = UserGamesEntryDisplay.FormatRowLabel(row.Node.Name, kind, streamCount);
+            tmp.text = UserGamesEntryDisplay.FormatRowLabel(row.Node.Name, kind, gameCount);
             tmp.alignment = TextAlignmentOptions.MidlineLeft;
             tmp.fontStyle = UserGamesEntryDisplay.IsFolderBold(kind) ? FontStyles.Bold : FontStyles.Normal;
             SelleRixUgUiStyles.SetWordWrapping(tmp, false);
