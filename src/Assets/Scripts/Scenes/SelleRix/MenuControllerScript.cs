@@ -689,7 +689,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         }
 
         /// <summary>
-        /// Режим, в который переходит кнопка «играть» в окне загрузки п. 9.1:
+        /// Режим, в который переходит кнопка «играть» в окне загрузки:
         /// hexcreator остаётся в редакторе, иначе — ручная игра.
         /// </summary>
         public static GameModeType ResolveLoadGameMode(GameModeType currentMode)
@@ -710,7 +710,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                    && !GameSaveKindSupport.HasState(loaded);
         }
 
-        /// <summary>Приоритеты п. 2 для ручной игры: state → показ решения →
+        /// <summary>Приоритеты для ручной игры: state → показ решения →
         /// область стартового preset → полное решение в редакторе.</summary>
         public static ReceivedBoardAction ResolveReceivedBoardAction(
             GameModeType mode,
@@ -736,7 +736,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             return ReceivedBoardAction.None;
         }
 
-        /// <summary>Загрузка с классификацией полей (п. 2): state и solution independent;
+        /// <summary>Загрузка с классификацией полей: state и solution independent;
         /// для hexplayer в boardLogic попадают только стартовые клетки solution.</summary>
         public static void ApplyLoadedGameForPlayMode(GameModeType loadMode, Game loaded)
         {
@@ -864,7 +864,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 : GameModeType.Hexplayer;
         }
 
-        /// <summary>Редактор: список из триггера (машинка «сырые» → «собранный список», п. 9.3).</summary>
+        /// <summary>Редактор: список из триггера (машинка «сырые» → «собранный список»).</summary>
         public void StartFreshEditorSession()
         {
             if (Disp.GameListWorking == null)
