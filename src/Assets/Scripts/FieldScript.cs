@@ -114,7 +114,7 @@ public class FieldScript : MonoBehaviour
                     GameObject hqo = Instantiate(hexSquare, transform);
                     hqs = hqo.GetComponent<HexaScript>();
                     hpArr.SetObjByIdx(hqs, x, y);
-                    hqo.transform.localPosition = new Vector3((float)hp.WorldX, (float)hp.WorldY, 0f);
+                    hqo.transform.localPosition = new Vector3(hp.WorldX, hp.WorldY, 0f);
                     hqo.transform.localScale = new Vector3(slotWidth * hpArr.CommonMult, slotHeight * hpArr.CommonMult, 0f);
                     hqs.MyPoint = hp;
                     hqs.MyFieldScript = this;

@@ -76,7 +76,7 @@ namespace Assets.Scripts
                     return list;
                 case JTokenType.Integer:
                     object v = ((JValue)token).Value;
-                    return v is long ? v : (object)(double)token;
+                    return v is long ? v : (double)token;
                 case JTokenType.Float:
                     return (double)token;
                 case JTokenType.Boolean:

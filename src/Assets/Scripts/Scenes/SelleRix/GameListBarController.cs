@@ -279,7 +279,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             }
 
             GameList list = disp.GameListWorking.BuildForSave(
-                (Game)null,
+                null,
                 disp.GameListWorking.List?.msg);
             if (list == null)
             {

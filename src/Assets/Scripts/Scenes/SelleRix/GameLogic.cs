@@ -2445,9 +2445,8 @@ namespace Assets.Scripts.Scenes.SelleRix
                 }
             }
 
-            var result = HexaScriptHelper.FindConnectedHexasByPairList(
+            return HexaScriptHelper.FindConnectedHexasByPairList(
                 HexaScriptHelper.FindConnectedPairs(new List<HexaScript>(anchor)));
-            return result;
         }
 
         /// <summary>

@@ -389,10 +389,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 }
             }
 
-            var result1 = (minX + maxX) / 2;
-            var result2 = (minY + maxY) / 2;
-            
-            return new int[] {result1, result2};
+            return new int[] {(minX + maxX) / 2, (minY + maxY) / 2};
         }
         
         internal static bool CheckSourcePlausibility(List<PrimitiveCell> sourceList)

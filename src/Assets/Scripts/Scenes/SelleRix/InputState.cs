@@ -260,8 +260,7 @@ namespace Assets.Scripts.Scenes.SelleRix
          */
         private bool determineTimeOrDistanceIsOver(Vector3 lastPos, System.DateTime lastTs, Vector3 currPos, System.DateTime currTs)
         {
-            bool ret = PointerClickClassifier.IsDragOrDrop(lastPos, currPos, (currTs - lastTs).TotalMilliseconds / 1000.0);
-            return ret;
+            return PointerClickClassifier.IsDragOrDrop(lastPos, currPos, (currTs - lastTs).TotalMilliseconds / 1000.0);
         }
 
         /** String-conversion for debugging purpose.
@@ -269,7 +268,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         public override string ToString() {
             bool anyEvent0 = derClick0 || derDrag0 || derDrop0;
             bool anyEvent1 = derClick1 || derDrag1 || derDrop1;
-            string ret = "{"
+            return "{"
                 + (anyEvent0 ? "EV0:{"
                     + (derClick0 ? " click" : "")
                     + (derDrag0 ? " drag" : "")
@@ -284,7 +283,6 @@ namespace Assets.Scripts.Scenes.SelleRix
                     + "}" : "")
                 + (keyDown != KeyCode.None ? " key:" + keyDown.ToString() : "")
                 + "}";
-            return ret;
         }
 
         /** Initialisierung un App-Kontext-Zuweisung.

@@ -481,10 +481,9 @@ namespace Assets.Scripts.Scenes.SelleRix
             if (Kind == NumberSetKind.Integers)
                 return text;
             StringBuilder digits = new StringBuilder(ElementWidth);
-            string s = text;
-            for (int i = 0; i < s.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                char c = char.ToLowerInvariant(s[i]);
+                char c = char.ToLowerInvariant(text[i]);
                 if (IsDigitAllowed(c))
                 {
                     digits.Append(c);
@@ -500,8 +499,7 @@ namespace Assets.Scripts.Scenes.SelleRix
         /// </summary>
         public string CommitTyping(string text)
         {
-            string s = SanitizeTyping(text);
-            return s;
+            return SanitizeTyping(text);
         }
 
         public bool IsDigitAllowed(char ch)

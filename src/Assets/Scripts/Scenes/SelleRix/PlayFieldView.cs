@@ -21,12 +21,12 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return true;
             }
 
-            Conf.ContradictingCellTreatment contradicting = (Conf.ContradictingCellTreatment)(settings != null
-                ? (int)settings.ContradictingCellTreatment
-                : (int)Conf.ContradictingCellTreatment.Mark);
-            Conf.BaselessCellTreatment baseless = (Conf.BaselessCellTreatment)(settings != null
-                ? (int)settings.BaselessCellTreatment
-                : (int)Conf.BaselessCellTreatment.Mark);
+            Conf.ContradictingCellTreatment contradicting = settings != null
+                ? settings.ContradictingCellTreatment
+                : Conf.ContradictingCellTreatment.Mark;
+            Conf.BaselessCellTreatment baseless = settings != null
+                ? settings.BaselessCellTreatment
+                : Conf.BaselessCellTreatment.Mark;
 
             if (state == Prefabs.HexaState.Conflict)
             {
@@ -61,12 +61,12 @@ namespace Assets.Scripts.Scenes.SelleRix
 
             bool hl = settings != null && settings.HighlightDisabledCells;
 
-            Conf.ContradictingCellTreatment contradicting = (Conf.ContradictingCellTreatment)(settings != null
-                ? (int)settings.ContradictingCellTreatment
-                : (int)Conf.ContradictingCellTreatment.Mark);
-            Conf.BaselessCellTreatment baseless = (Conf.BaselessCellTreatment)(settings != null
-                ? (int)settings.BaselessCellTreatment
-                : (int)Conf.BaselessCellTreatment.Mark);
+            Conf.ContradictingCellTreatment contradicting = settings != null
+                ? settings.ContradictingCellTreatment
+                : Conf.ContradictingCellTreatment.Mark;
+            Conf.BaselessCellTreatment baseless = settings != null
+                ? settings.BaselessCellTreatment
+                : Conf.BaselessCellTreatment.Mark;
 
             bool contradictingDisabled = state == Prefabs.HexaState.Conflict && contradicting == Conf.ContradictingCellTreatment.Disable;
             bool strictDisable = isStrictConstructionLocked && baseless == Conf.BaselessCellTreatment.Disable;
@@ -96,8 +96,8 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return Prefabs.HexaState.SetAndUngrounded;
             }
 
-            int baseless = settings != null ? (int)settings.BaselessCellTreatment : (int)Conf.BaselessCellTreatment.Mark;
-            if (baseless != (int)Conf.BaselessCellTreatment.Error)
+            Conf.BaselessCellTreatment baseless = settings != null ? settings.BaselessCellTreatment : Conf.BaselessCellTreatment.Mark;
+            if (baseless != Conf.BaselessCellTreatment.Error)
             {
                 return Prefabs.HexaState.SetAndUngrounded;
             }

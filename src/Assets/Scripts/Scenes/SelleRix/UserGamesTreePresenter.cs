@@ -1268,11 +1268,8 @@ namespace Assets.Scripts.Scenes.SelleRix
 
             if (StringStoreOps.IsFile(store, fullPath))
             {
-                StringStore capturedStore = store;
-                string capturedPath = fullPath;
-                string capturedJson = json;
                 RequestConfirm?.Invoke(HexLocalization.Format("msg.confirm_overwrite", "name", trimmed, "path", fullPath),
-                    () => CompleteSaveAfterConfirm(capturedStore, capturedPath, capturedJson));
+                    () => CompleteSaveAfterConfirm(store, fullPath, json));
                 return;
             }
 
@@ -1460,8 +1457,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             GameList list = GameListWorkingBuffer.CreateFromGames(sorted, trimmed);
             if (list == null) return;
 
-            string capturedFolder = effectiveFolder;
-            WriteJsonToFolder(capturedFolder, trimmed, () => list.ToJson());
+            WriteJsonToFolder(effectiveFolder, trimmed, () => list.ToJson());
         }
 
         // ------------------------------------------------------------------ JSON helpers

@@ -243,8 +243,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                     if (value >= 0)
                         return FormatUnsignedMagnitude(value, true);
 
-                    int bitsComp = BitWidth >= 31 ? int.MaxValue : (1 << BitWidth) - 1;
-                    int mask = bitsComp;
+                    int mask = BitWidth >= 31 ? int.MaxValue : (1 << BitWidth) - 1;
                     int raw = value & mask;
                     return FormatFixedWidth(raw, ComplementDigits);
                 }
@@ -451,8 +450,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 var sb = new StringBuilder(stack.Count);
                 while (stack.Count > 0)
                     sb.Append(stack.Pop());
-                string result = sb.ToString();
-                return result;
+                return sb.ToString();
             }
 
             private string FormatFixedWidth(int unsignedValue, int width)
