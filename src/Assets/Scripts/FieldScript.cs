@@ -67,7 +67,7 @@ public class FieldScript : MonoBehaviour
         tr.localScale = new Vector3((float)rectOuter.Width(), (float)rectOuter.Height(), 1f);
         GameObject bgGo = tr.gameObject;
         SpriteRenderer spriteRenderer = bgGo.GetComponent<SpriteRenderer>();
-        spriteRenderer.sortingOrder = IsChooseField ? 3000 : -10;
+        spriteRenderer.sortingOrder = IsChooseField ? ChoiceFieldIcons.BackgroundSortingOrder : -10;
         spriteRenderer.color = backgroundColor;
 
         leftBorderX = (float)hpArr.leftBorderX;

@@ -377,7 +377,7 @@ namespace Prefabs
                 choiceIconRenderer = go.AddComponent<SpriteRenderer>();
             }
 
-            choiceIconRenderer.sortingOrder = 3040;
+            choiceIconRenderer.sortingOrder = ChoiceFieldIcons.SortingOrder;
             choiceIconRenderer.color = Color.white;
             choiceIconRenderer.enabled = false;
         }
@@ -388,13 +388,13 @@ namespace Prefabs
                 return;
 
             if (RendererBg1 != null)
-                RendererBg1.sortingOrder = 3010;
+                RendererBg1.sortingOrder = ChoiceFieldIcons.CellBg1SortingOrder;
             if (RendererBg2 != null)
-                RendererBg2.sortingOrder = 3020;
+                RendererBg2.sortingOrder = ChoiceFieldIcons.CellBg2SortingOrder;
             if (MyTextObj != null)
-                MyTextObj.sortingOrder = 3030;
+                MyTextObj.sortingOrder = ChoiceFieldIcons.CellTextSortingOrder;
             if (choiceIconRenderer != null)
-                choiceIconRenderer.sortingOrder = 3040;
+                choiceIconRenderer.sortingOrder = ChoiceFieldIcons.SortingOrder;
         }
 
         void SyncChoiceIconTransform()
@@ -403,14 +403,14 @@ namespace Prefabs
                 return;
 
             var t = choiceIconRenderer.transform;
-            t.localPosition = new Vector3(0f, 0f, -0.02f);
+            t.localPosition = new Vector3(0f, 0f, ChoiceFieldIcons.LocalZ);
             t.localRotation = Quaternion.identity;
 
             // Deterministic local geometry: a square budget inside the -- unit -- cell.
             // This deliberately avoids relying on editor-authored child Transform values.
             Vector2 spriteSize = choiceIconRenderer.sprite.bounds.size;
             float maxSpriteEdge = Mathf.Max(spriteSize.x, spriteSize.y, 0.0001f);
-            const float budget = 0.55f;
+            const float budget = ChoiceFieldIcons.LocalFillFraction;
             float scale = budget / maxSpriteEdge;
             t.localScale = new Vector3(scale, scale, 1f);
         }
@@ -491,7 +491,7 @@ namespace Prefabs
                 targetBullseyeRenderer = go.AddComponent<SpriteRenderer>();
             }
 
-            targetBullseyeRenderer.sortingOrder = 250;
+            targetBullseyeRenderer.sortingOrder = PlayFieldPresentation.TargetBullseyeSortingOrder;
             targetBullseyeRenderer.color = PlayFieldPresentation.TargetBullseyeTint;
             targetBullseyeRenderer.enabled = false;
         }
@@ -502,7 +502,7 @@ namespace Prefabs
                 return;
 
             var t = targetBullseyeRenderer.transform;
-            t.localPosition = new Vector3(0f, 0f, -3f);
+            t.localPosition = new Vector3(0f, 0f, PlayFieldPresentation.TargetBullseyeLocalZ);
             t.localRotation = Quaternion.identity;
 
             // Match the lens ring diameter (stroke radius) relative to this hex's world scale.

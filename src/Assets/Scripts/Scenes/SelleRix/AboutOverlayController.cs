@@ -89,7 +89,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             titleLabel.alignment = TextAlignmentOptions.Center;
             SelleRixUgUiStyles.ApplyTitleLabel(titleLabel);
 
-            var bodyHeight = dialogMetrics.HeightLayoutUnits(18f);
+            var bodyHeight = dialogMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogScrollBodyHeightPercent);
             bodyLabel = SelleRixOverlayWidgets.CreateScrollableBody(panelGo.transform, bodyHeight, 1f, dialogMetrics,
                 inputScope);
             bodyLabel.richText = true;

@@ -307,7 +307,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             textArea.AddComponent<RectMask2D>();
 
             listMessageInput = listMessageEditorRoot.AddComponent<TMP_InputField>();
-            listMessageInput.characterLimit = 255;
+            listMessageInput.characterLimit = GameMessage.MaxLength;
             listMessageInput.lineType = TMP_InputField.LineType.SingleLine;
             listMessageInput.targetGraphic = editorBg;
             listMessageInput.textViewport = textAreaRt;
@@ -839,7 +839,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             {
                 return true;
             }
-            float cap = barWidth * 0.75f;
+            float cap = barWidth * AwardsBarLayout.ListMessageWidthPercent;
             AwardsBarLayout.ApplyListMessageWidth(listMessageRect, cap, barWidth);
             SetListEdgeZonesVisible(false);
             SetListCenterBandAnchors(false);
@@ -895,7 +895,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             StyleListMessageLabelOn(listMessagePlaceholder, GameMessageBarTextFit.ScaledFontSizeMax());
             metricLabel.ForceMeshUpdate(true, false);
             float textWidth = metricLabel.preferredWidth;
-            float chipWidth = AwardsBarLayout.ListMessageChipWidth(Mathf.Max(96f, textWidth), barWidth);
+            float chipWidth = AwardsBarLayout.ListMessageChipWidth(Mathf.Max(AwardsBarLayout.ListMessageMinEditableInnerWidth, textWidth), barWidth);
             AwardsBarLayout.ApplyListMessageWidth(listMessageRect, chipWidth, barWidth);
             return true;
         }

@@ -77,7 +77,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             if (rt == null) return;
 
             rt.anchorMin = new Vector2(0f, 0f);
-            rt.anchorMax = new Vector2(75f / 100f, 1f);
+            rt.anchorMax = new Vector2(ListMessageWidthPercent, 1f);
             rt.pivot = new Vector2(0f, 0.5f);
             rt.offsetMin = Vector2.zero;
             rt.offsetMax = Vector2.zero;

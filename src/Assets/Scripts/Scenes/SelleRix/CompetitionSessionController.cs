@@ -121,7 +121,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             // Same duration as the GameAudio victory fanfare.
             float fanfareDuration = disp.GameAudioSCR != null
                 ? disp.GameAudioSCR.VictoryFanfareDurationSeconds
-                : 7f;
+                : GameAudioController.DefaultVictoryFanfareDurationSeconds;
             float fanfareEndsAt = Time.realtimeSinceStartup + fanfareDuration;
 
             solvePending = true;

@@ -301,7 +301,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             float wait = allDone
                 ? (disp.GameAudioSCR != null
                     ? disp.GameAudioSCR.VictoryFanfareDurationSeconds
-                    : 7f)
+                    : GameAudioController.DefaultVictoryFanfareDurationSeconds)
                 : 0.35f;
             if (wait > 0f)
             {

@@ -54,10 +54,10 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return null;
             }
 
-            if (merged.Count > 30)
+            if (merged.Count > GameList.MaxGames)
             {
                 error = HexLocalization.Format("gamelist.unite_too_many",
-                    "max", 30.ToString());
+                    "max", GameList.MaxGames.ToString());
                 return null;
             }
 

@@ -86,7 +86,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return false;
             }
 
-            if (Count >= 30)
+            if (Count >= GameList.MaxGames)
             {
                 errorKey = "gamelist.too_many";
                 return false;
@@ -106,7 +106,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return false;
             }
 
-            if (Count >= 30)
+            if (Count >= GameList.MaxGames)
             {
                 errorKey = "gamelist.too_many";
                 return false;

@@ -1957,8 +1957,8 @@ namespace Assets.Scripts.Scenes.SelleRix
                 float endBlinkTime = gameListActive && !playVictoryFanfare
                     ? 0.35f
                     : (competitionActive || (gameListActive && playVictoryFanfare))
-                        ? (ctr.Disp.GameAudioSCR?.VictoryFanfareDurationSeconds ?? 7f)
-                        : 10f;
+                        ? (ctr.Disp.GameAudioSCR?.VictoryFanfareDurationSeconds ?? GameAudioController.DefaultVictoryFanfareDurationSeconds)
+                        : EndOfGameCOR.StandaloneVictoryLifetimeSeconds;
                 var endOfGameTargets = valueOnlyGame ? GetAllValueOnlyWinningCells() : GetAllLocatedTargetCells();
                 var cor = EndOfGameCOR.GetInstance(ctr, null, null, endBlinkTime,
                     target.Path, target, ctr.Disp.MyUserConf.MyGameSettings,

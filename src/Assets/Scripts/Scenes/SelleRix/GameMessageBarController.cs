@@ -177,7 +177,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 bandRoot.transform,
                 "ScrollLeftZone",
                 new Vector2(0f, 0f),
-                new Vector2(0.1f, 1f),
+                new Vector2(GameMessageBarTextFit.EdgeZoneWidthPercent, 1f),
                 "‹",
                 () => ScrollReadOnly(forward: false),
                 out _);
@@ -231,8 +231,8 @@ namespace Assets.Scripts.Scenes.SelleRix
 
             progressRoot = CreateChildRect("ProgressZone", playerRoot.transform);
             RectTransform progressRt = progressRoot.GetComponent<RectTransform>();
-            progressRt.anchorMin = new Vector2(0.75f, 0f);
-            progressRt.anchorMax = new Vector2(1f, 1f);
+            progressRt.anchorMin = new Vector2(GameMessageBarTextFit.ProgressZoneStartPercent, 0f);
+            progressRt.anchorMax = new Vector2(GameMessageBarTextFit.ProgressZoneEndPercent, 1f);
             progressRt.offsetMin = Vector2.zero;
             progressRt.offsetMax = Vector2.zero;
             progressDropdown = CreateProgressDropdown(
@@ -431,7 +431,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             areaGo.AddComponent<RectMask2D>();
 
             inputField = inputRoot.AddComponent<TMP_InputField>();
-            inputField.characterLimit = 255;
+            inputField.characterLimit = GameMessage.MaxLength;
             inputField.lineType = TMP_InputField.LineType.SingleLine;
             inputField.targetGraphic = inputImage;
             inputField.textViewport = editorTextAreaRt;
@@ -515,14 +515,14 @@ namespace Assets.Scripts.Scenes.SelleRix
         private static void SetMessageBandAnchors(RectTransform rt)
         {
             rt.anchorMin = Vector2.zero;
-            rt.anchorMax = new Vector2(0.75f, 1f);
+            rt.anchorMax = new Vector2(GameMessageBarTextFit.MessageZoneWidthPercent, 1f);
             rt.offsetMin = Vector2.zero;
             rt.offsetMax = Vector2.zero;
         }
 
         private static void SetCenterBandAnchors(RectTransform rt, Boolean edgeZonesVisible)
         {
-            const Single edgeFraction = 0.1f;
+            const Single edgeFraction = GameMessageBarTextFit.EdgeZoneWidthPercent;
             rt.anchorMin = new Vector2(
                 edgeZonesVisible ? edgeFraction : 0f,
                 0f);
@@ -610,7 +610,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return;
             }
 
-            const Single stepFraction = 0.25f;
+            const Single stepFraction = GameMessageBarTextFit.ScrollStepNormalized;
             Single step = viewportWidth * stepFraction;
             Vector2 pos = readOnlyContent.anchoredPosition;
             pos.x = forward

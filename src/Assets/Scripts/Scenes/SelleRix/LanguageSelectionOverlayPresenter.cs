@@ -189,7 +189,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             scrollRect.horizontal = false;
             scrollRect.vertical = true;
             scrollRect.movementType = ScrollRect.MovementType.Clamped;
-            scrollRect.scrollSensitivity = 50f;
+            scrollRect.scrollSensitivity = SelleRixUgUiDialogScaffold.DialogScrollWheelSensitivity;
             scrollRectOut = scrollRect;
 
             var viewport = new GameObject("Viewport", typeof(RectTransform));

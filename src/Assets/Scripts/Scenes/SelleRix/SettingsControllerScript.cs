@@ -871,7 +871,7 @@ namespace Assets.Scripts.Scenes.SelleRix {
             }
 
             int level = 1 + index;
-            level = Mathf.Clamp(level, 1, 10);
+            level = Mathf.Clamp(level, GameSettings.MinGameLevel, GameSettings.MaxGameLevel);
             disp.MyUserConf.MyGameSettings.CurrentGameLevel = level;
             MarkSettingsEdited();
         }

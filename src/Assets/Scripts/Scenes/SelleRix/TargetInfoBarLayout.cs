@@ -322,7 +322,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         public static void ApplyRepresentationZoneAnchors(RectTransform rt)
         {
-            ApplyZoneAnchors(rt, RepresentationZoneStartPercent, 1f);
+            ApplyZoneAnchors(rt, RepresentationZoneStartPercent, RepresentationZoneEndPercent);
         }
 
         public static void ApplyCreatorTargetingModeZoneAnchors(RectTransform rt)
@@ -332,7 +332,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         public static void ApplyCreatorTargetValuesZoneAnchors(RectTransform rt)
         {
-            ApplyZoneAnchors(rt, CreatorTargetValuesZoneStartPercent, 0.5f);
+            ApplyZoneAnchors(rt, CreatorTargetValuesZoneStartPercent, CreatorTargetValuesZoneEndPercent);
         }
 
         public static void ApplyGameListChipsZoneAnchors(RectTransform rt)

@@ -496,7 +496,7 @@ namespace Assets.Scripts.Scenes.SelleRix
 
         private IEnumerator HideGameLogoTooltipAfterDelay()
         {
-            yield return new WaitForSecondsRealtime(4f);
+            yield return new WaitForSecondsRealtime(GameMessageBarTextFit.InfoTooltipVisibleSeconds);
             gameLogoTooltipHideRoutine = null;
             if (gameLogoTooltipRoot != null)
             {

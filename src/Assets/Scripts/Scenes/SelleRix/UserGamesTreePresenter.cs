@@ -729,7 +729,7 @@ namespace Assets.Scripts.Scenes.SelleRix
                 return;
             }
 
-            Texture2D captionTexture = QrCaptionImageBuilder.Create(matrix, url, 12);
+            Texture2D captionTexture = QrCaptionImageBuilder.Create(matrix, url, QrCaptionImageBuilder.DefaultPixelsPerModule);
             byte[] png = captionTexture.EncodeToPNG();
             bool copied = PlatformGameIO.CopyImageToClipboard(png);
             UnityEngine.Object.Destroy(captionTexture);

@@ -46,7 +46,7 @@ namespace Assets.Scripts.Util.Qr
             if (s.IndexOf("?gl=", StringComparison.OrdinalIgnoreCase) >= 0) return false;
             if (s.IndexOf("?s=", StringComparison.OrdinalIgnoreCase) >= 0) return false;
             if (s.IndexOf("?short=", StringComparison.OrdinalIgnoreCase) >= 0) return false;
-            return s.Length > 2000;
+            return s.Length > GameRecordIo.MaxEmbeddedShareUrlChars;
         }
 
         public static bool IsWithinQrCapacity(string url)

@@ -85,22 +85,22 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
         {
             var vs = VirtualScreen.Compute(physicalWidth, physicalHeight, minimalYXRatioPercent);
 
-            var buttonHeight = VirtualScreenMetrics.HeightLayoutUnits(7f, vs, physicalWidth, physicalHeight);
-            var spacing = VirtualScreenMetrics.HeightLayoutUnits(1f, vs, physicalWidth, physicalHeight);
-            var treeViewportHeight = VirtualScreenMetrics.HeightLayoutUnits(40f, vs, physicalWidth, physicalHeight);
-            var panelPaddingTop = VirtualScreenMetrics.HeightLayoutUnits(4f, vs, physicalWidth, physicalHeight);
-            var panelPaddingBottom = VirtualScreenMetrics.HeightLayoutUnits(4f, vs, physicalWidth, physicalHeight);
-            var panelPaddingHorizontal = VirtualScreenMetrics.WidthCanvasUnits(3.5f, vs);
-            var labelRowHeight = VirtualScreenMetrics.HeightLayoutUnits(4f, vs, physicalWidth, physicalHeight);
-            var titleRowHeight = VirtualScreenMetrics.HeightLayoutUnits(5f, vs, physicalWidth, physicalHeight);
-            var inputFieldHeight = VirtualScreenMetrics.HeightLayoutUnits(3.5f, vs, physicalWidth, physicalHeight);
-            var messageHeight = VirtualScreenMetrics.HeightLayoutUnits(5f, vs, physicalWidth, physicalHeight);
-            var treeRowHeight = VirtualScreenMetrics.HeightLayoutUnits(3.5f, vs, physicalWidth, physicalHeight);
-            var radioButtonSize = VirtualScreenMetrics.HeightLayoutUnits(4f, vs, physicalWidth, physicalHeight);
+            var buttonHeight = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogButtonHeightPercent, vs, physicalWidth, physicalHeight);
+            var spacing = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogControlSpacingPercent, vs, physicalWidth, physicalHeight);
+            var treeViewportHeight = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogTreeViewportHeightPercent, vs, physicalWidth, physicalHeight);
+            var panelPaddingTop = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogPanelPaddingVerticalPercent, vs, physicalWidth, physicalHeight);
+            var panelPaddingBottom = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogPanelPaddingVerticalPercent, vs, physicalWidth, physicalHeight);
+            var panelPaddingHorizontal = VirtualScreenMetrics.WidthCanvasUnits(SelleRixUiTheme.DialogPanelPaddingHorizontalPercent, vs);
+            var labelRowHeight = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogLabelRowHeightPercent, vs, physicalWidth, physicalHeight);
+            var titleRowHeight = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogTitleRowHeightPercent, vs, physicalWidth, physicalHeight);
+            var inputFieldHeight = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogInputFieldHeightPercent, vs, physicalWidth, physicalHeight);
+            var messageHeight = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogMessageHeightPercent, vs, physicalWidth, physicalHeight);
+            var treeRowHeight = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogTreeRowHeightPercent, vs, physicalWidth, physicalHeight);
+            var radioButtonSize = VirtualScreenMetrics.HeightLayoutUnits(SelleRixUiTheme.DialogRadioButtonSizePercent, vs, physicalWidth, physicalHeight);
 
-            var buttonFontSize = MobileUiFontScale.ScaledTmpFontSize(22f);
-            var bodyFontSize = buttonFontSize + 2f;
-            var titleFontSize = bodyFontSize + 2f;
+            var buttonFontSize = MobileUiFontScale.ScaledTmpFontSize(SelleRixUiTheme.FontSizeButton);
+            var bodyFontSize = buttonFontSize + SelleRixUiTheme.DialogBodyFontSizeOverButton;
+            var titleFontSize = bodyFontSize + SelleRixUiTheme.DialogTitleFontSizeOverBody;
             var treeFontSize = bodyFontSize;
             var radioFontSize = bodyFontSize;
 

@@ -9,7 +9,7 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
     {
         public static TextMeshProUGUI CreateScrollableBody(Transform layoutParent, DialogLayoutMetrics metrics, SelleRixDialogInputScope inputScope = null)
         {
-            var minHeight = metrics.HeightLayoutUnits(18f);
+            var minHeight = metrics.HeightLayoutUnits(SelleRixUiTheme.DialogScrollBodyHeightPercent);
             return CreateScrollableBody(layoutParent, minHeight, 8f, metrics, inputScope);
         }
 
@@ -24,7 +24,7 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
             scroll.horizontal = false;
             scroll.vertical = true;
             scroll.movementType = ScrollRect.MovementType.Clamped;
-            scroll.scrollSensitivity = 50f;
+            scroll.scrollSensitivity = SelleRixUgUiDialogScaffold.DialogScrollWheelSensitivity;
 
             var viewportRoot = new GameObject("Viewport", typeof(RectTransform));
             var viewportRt = viewportRoot.GetComponent<RectTransform>();
