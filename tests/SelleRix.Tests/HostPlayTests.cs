@@ -2,9 +2,12 @@ using System;
 using Assets.Scripts.App;
 using Assets.Scripts.Conf;
 using Assets.Scripts.Scenes.SelleRix;
+using Assets.Scripts.Scenes.SelleRix.Ui;
 using Prefabs;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace SelleRix.Tests
@@ -157,6 +160,15 @@ namespace SelleRix.Tests
 
             HostScene.Run("click SettingsButton");
             Assert.Contains("button SaveButton (disabled)", HostScene.Screen());
+            // Tab walks down the long list and round to its top; the list scrolls so that the focused row stays in view.
+            for (int i = 0; i < 17; i++)
+            {
+                HostScene.Run("key Tab");
+                GameObject focused = EventSystem.current.currentSelectedGameObject;
+                RectTransform view = focused.GetComponentInParent<ScrollRect>().viewport;
+                Bounds bounds = RectTransformUtility.CalculateRelativeRectTransformBounds(view, focused.transform);
+                Assert.True(bounds.min.y >= view.rect.yMin - 1 && bounds.max.y <= view.rect.yMax + 1, focused.name);
+            }
             HostScene.Run("choose GameLevelDropdown 1");
             HostScene.Run("slide BackgroundMusicVolumeSlider 40");
             HostScene.Run("slide SoundEffectsVolumeSlider 60");
@@ -175,6 +187,8 @@ namespace SelleRix.Tests
             Assert.False(disp.SettingsControllerGO.activeSelf);
             Assert.Equal(0.4f, music.volume, 3);
             Assert.Equal(NumberRepresentationPreference.Decimal, settings.NumberRepresentation);
+            settings.UiStyleCode = "dark";
+            disp.MyUserConf.SaveGameSettings();
 
             disp = HostScene.Start();
             Assert.True(HostScene.WaitFor("PlayField"));
@@ -182,6 +196,7 @@ namespace SelleRix.Tests
             Assert.Equal(2, disp.MyUserConf.MyGameSettings.CurrentGameLevel);
             Assert.Equal(NumberRepresentationPreference.Decimal, disp.MyUserConf.MyGameSettings.NumberRepresentation);
             Assert.Equal(40, disp.MyUserConf.MyGameSettings.BackgroundMusicVolumePercent);
+            Assert.Equal("dark", SelleRixUiStyleProvider.CurrentStyleCode);
         }
 
         [Fact]

@@ -480,7 +480,8 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
                 : scrollRect.transform as RectTransform;
             if (viewport == null) return;
             var selectedBounds = RectTransformUtility.CalculateRelativeRectTransformBounds(content, selectedRect);
-            var viewBounds = RectTransformUtility.CalculateRelativeRectTransformBounds(content, viewport);
+            var viewBounds = new Bounds(content.InverseTransformPoint(viewport.TransformPoint(viewport.rect.min)), Vector3.zero);
+            viewBounds.Encapsulate(content.InverseTransformPoint(viewport.TransformPoint(viewport.rect.max)));
 
             float contentHeight = content.rect.height;
             float viewHeight = viewport.rect.height;
@@ -498,12 +499,12 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
             if (selMin < viewMin)
             {
                 float overflow = viewMin - selMin;
-                pos = Mathf.Clamp01(pos - (overflow / scrollableHeight));
+                pos = Mathf.Clamp01(pos + (overflow / scrollableHeight));
             }
             else if (selMax > viewMax)
             {
                 float overflow = selMax - viewMax;
-                pos = Mathf.Clamp01(pos + (overflow / scrollableHeight));
+                pos = Mathf.Clamp01(pos - (overflow / scrollableHeight));
             }
 
             scrollRect.verticalNormalizedPosition = pos;
