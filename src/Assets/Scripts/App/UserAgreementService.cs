@@ -39,7 +39,7 @@ namespace Assets.Scripts.App
             yield return AcceptAndSync(CurrentTermsVersion, onComplete);
         }
 
-        public static IEnumerator AcceptAndSync(string termsVersion, Action<bool> onComplete)
+        public static IEnumerator AcceptAndSync(string termsVersion, Action<bool> onComplete, bool newsletterOptIn = false)
         {
             PlayerPrefs.SetString(AcceptedVersionKey, termsVersion ?? "");
             PlayerPrefs.Save();
@@ -51,7 +51,7 @@ namespace Assets.Scripts.App
                 yield break;
             }
 
-            var request = new ApiAcceptTermsRequest { terms_version = termsVersion, newsletter_opt_in = false };
+            var request = new ApiAcceptTermsRequest { terms_version = termsVersion, newsletter_opt_in = newsletterOptIn };
             ApiResult result = null;
             yield return GServerAPIClient.PostJson(
                 "/users/me/accept-terms?app=" + Uri.EscapeDataString(ApplicationSettings.AppCode),

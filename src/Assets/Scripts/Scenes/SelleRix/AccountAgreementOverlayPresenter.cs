@@ -96,7 +96,7 @@ namespace Assets.Scripts.Scenes.SelleRix
             {
                 ok = success;
                 done = true;
-            });
+            }, newsletterToggle.isOn);
             while (!done) yield return null;
             accepted = ok;
             resolved = true;
