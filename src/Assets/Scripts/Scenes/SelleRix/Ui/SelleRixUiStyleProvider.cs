@@ -21,7 +21,7 @@ namespace Assets.Scripts.Scenes.SelleRix.Ui
 
         public static void ApplyFromGameSettings(GameSettings settings)
         {
-            ApplyStyleCode(DefaultStyleCode);
+            ApplyStyleCode(settings.UiStyleCode);
         }
 
         public static void ApplyStyleCode(string styleCode)
