@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Auth;
@@ -181,6 +182,7 @@ namespace SelleRix.Tests
             Assert.True(HostScene.WaitUntil(() => disp.MyUserConf.GetTotalScoreValue() > 0));
             long anonymousScore = disp.MyUserConf.GetTotalScoreValue();
             LogIn("gus", "password123", stay: true);
+            Assert.DoesNotContain("password123", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
             // The anonymous points are merged into the account.
             Assert.Equal(anonymousScore, disp.MyUserConf.GetTotalScoreValue());
             // Access tokens live a second (as with --AccessTokenSeconds): the one stored has expired by the next start,

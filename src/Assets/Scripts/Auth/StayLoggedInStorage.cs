@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Assets.Scripts.Auth
 {
-    /// <summary>"Stay logged in": the login and password, used to log in again silently at start.</summary>
+    /// <summary>"Stay logged in": the login; the password is not kept (the persisted tokens log in again at start).</summary>
     public static class StayLoggedInStorage
     {
         private const string LoginKey = "STAY_LOGGED_IN_LOGIN";
@@ -11,7 +11,7 @@ namespace Assets.Scripts.Auth
         public static void Save(string login, string password)
         {
             PlayerPrefs.SetString(LoginKey, login ?? "");
-            PlayerPrefs.SetString(PasswordKey, password ?? "");
+            PlayerPrefs.DeleteKey(PasswordKey);
             PlayerPrefs.Save();
         }
 
